@@ -1,0 +1,6 @@
+using System;
+
+namespace Worm.Settings
+{
+    public delegate void SavedEventHandler(object sender, EventArgs e);
+}

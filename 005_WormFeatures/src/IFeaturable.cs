@@ -1,0 +1,11 @@
+using System.Linq.Expressions;
+
+
+namespace Worm.Features
+{
+    public interface IFeaturable
+        : IDbObject
+    {
+        FeatureSet Features { get; }
+    }
+}

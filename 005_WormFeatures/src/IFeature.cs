@@ -1,0 +1,7 @@
+namespace Worm.Features
+{
+    public interface IFeature
+    {
+        object Value { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Worm.Features
+{
+    public interface IFeatureDef : IDbObject
+    {
+        string Shortcut { get; }
+        Type ValueType { get; set; }
+    }
+}

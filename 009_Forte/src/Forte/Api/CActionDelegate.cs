@@ -1,0 +1,6 @@
+using Worm;
+
+namespace Forte.Api
+{
+    public delegate Result ActionDelegate(CFactory xFactory);
+}

@@ -1,0 +1,9 @@
+namespace Hydra.Enova
+{
+    using Worm;
+
+    [DbTable("PozycjeDokHan", TableFlags.ReadOnly | TableFlags.Preload)]
+    public sealed class PackageDocumentLine : DocumentLine<PackageDocument, PackageDocumentLine>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Hydra.Forte
+{
+    public class StElement : StElementBase<StElement>
+    {
+    }
+}

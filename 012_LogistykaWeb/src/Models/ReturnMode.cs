@@ -1,0 +1,11 @@
+namespace Logistyka.Web.Models
+{
+    /// <summary>
+    /// Document kind used for returns.
+    /// </summary>
+    public enum ReturnMode
+    {
+        Mm,
+        Rw
+    }
+}

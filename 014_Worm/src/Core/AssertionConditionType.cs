@@ -1,0 +1,9 @@
+namespace Worm.Core;
+
+public enum AssertionConditionType
+{
+    IS_TRUE = 0,
+    IS_FALSE = 1,
+    IS_NULL = 2,
+    IS_NOT_NULL = 3
+}

@@ -1,0 +1,8 @@
+using System.Linq.Expressions;
+
+namespace Worm.Expressions;
+
+public interface IParser
+{
+    LambdaExpression Parse(string expressionText);
+}

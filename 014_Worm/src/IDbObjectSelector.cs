@@ -1,0 +1,11 @@
+using System.Linq.Expressions;
+
+namespace Worm;
+
+public interface IDbObjectSelector
+{
+    IDbObjectSelector LParen();
+    IDbObjectCommand None();
+    IDbObjectCommand All();
+    IDbObjectCommand Where(FieldDef field, object? value);
+}

@@ -1,0 +1,8 @@
+namespace Worm;
+
+public interface IDeletable
+{
+    bool IsDeletable { get; }
+    void SetDeletable();
+    void SuppressValidation();
+}

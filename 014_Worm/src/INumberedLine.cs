@@ -1,0 +1,6 @@
+namespace Worm;
+
+public interface INumberedLine
+{
+    int LineNr { get; set; }
+}

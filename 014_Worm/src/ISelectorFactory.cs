@@ -1,0 +1,6 @@
+namespace Worm;
+
+public interface ISelectorFactory
+{
+    IDbObjectCommand CreateSelector();
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Worm;
+
+public interface IWorkerFactory
+{
+    Dictionary<object, string> Keys { get; }
+    Type WorkerType { get; }
+}

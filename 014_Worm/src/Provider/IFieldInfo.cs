@@ -1,0 +1,9 @@
+using System.Data;
+
+namespace Worm.Provider;
+
+public interface IFieldInfo : IDbObject
+{
+    string ColumnName { get; }
+    DbType DataType { get; }
+}

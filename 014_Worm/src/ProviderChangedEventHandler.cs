@@ -1,0 +1,6 @@
+using Worm.Provider;
+
+namespace Worm;
+
+public delegate void ProviderChangedEventHandler(TableAdapter sender, ProviderChangedEventArgs e);
+public delegate DbProvider ProviderChangingEventHandler(TableAdapter sender, ProviderChangingEventArgs e);

@@ -1,0 +1,11 @@
+using System.Linq.Expressions;
+
+namespace Worm.Queryable
+{
+	public sealed class GroupingInfo
+	{
+		public LambdaExpression Key { get; set; }
+
+		public Expression Subquery { get; set; }
+	}
+}

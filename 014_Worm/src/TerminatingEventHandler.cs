@@ -1,0 +1,7 @@
+namespace Worm;
+
+public delegate void TerminatingEventHandler(object sender, TerminatingEventArgs e);
+
+public delegate void TickEventHandler(object sender, TickEventArgs e);
+
+public delegate void TraceEventHandler(object sender, TraceEventArgs e);

@@ -1,0 +1,7 @@
+/*
+ * Declares a delegate that takes no arguments and returns nothing.
+ */
+namespace Worm.Ui.Core
+{
+    public delegate void UiCustomControlEventArgs();
+}

@@ -1,0 +1,7 @@
+namespace Worm.Ui.Core
+{
+    [System.Serializable]
+    public class UiMultiObject : UiObjectBase
+    {
+    }
+}
