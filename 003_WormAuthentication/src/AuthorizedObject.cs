@@ -1,5 +1,4 @@
 using System;
-using Worm.Criteria.Core;
 
 namespace Worm.Authentication
 {

@@ -142,7 +142,13 @@ namespace Worm.Authentication
         Aux1 = 0x40,
         Aux2 = 0x80,
 
-        All = Create | Read | Update | Delete | Aux1 | Aux2
+        All = Create | Read | Update | Delete | Aux1 | Aux2,
+
+        Nothing = None,
+        View = Read,
+        ReadOnly = Read,
+        Change = Update,
+        Option = Aux1
     }
 
     public enum SystemPermission
@@ -155,7 +161,9 @@ namespace Worm.Authentication
         BusinessObject = 10004,
         DataSource = 10005,
         DataSet = 10006,
-        Messenger = 10007
+        Messenger = 10007,
+        DataAccess = 10008,
+        SuperUser = 10009
     }
 
     public delegate void RoleChangedEventHandler(object sender, RoleChangedEventArgs args);

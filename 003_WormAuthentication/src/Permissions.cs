@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Worm.Security;
 
 namespace Worm.Authentication
 {

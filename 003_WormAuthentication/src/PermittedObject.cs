@@ -1,5 +1,4 @@
 using System.Linq;
-using Worm.Security;
 
 namespace Worm.Authentication
 {

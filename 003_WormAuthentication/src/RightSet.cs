@@ -1,5 +1,4 @@
 using System;
-using Worm.Security;
 
 namespace Worm.Authentication
 {

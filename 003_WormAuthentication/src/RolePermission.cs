@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Worm.Criteria.Joins;
 using Worm.Resource;
 
 namespace Worm.Authentication

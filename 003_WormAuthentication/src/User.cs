@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using Worm.Core;
 using Worm.Resource;
 using Worm.Tools;
-using Worm.Caching;
 
 namespace Worm.Authentication
 {

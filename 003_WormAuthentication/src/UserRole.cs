@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Worm.Criteria.Joins;
 using Worm.Resource;
 
 namespace Worm.Authentication
@@ -188,6 +187,7 @@ namespace Worm.Authentication
             {
                 usersRoles.Reset(false);
             };
+            Role.Changed += (sender, args) => usersRoles.Reset(false);
         }).Preload(() => All().AsEnumerable().GroupBy(ur => ur.UserId).ToDictionary(g => g.Key, g => g.ToArray()));
     }
 }

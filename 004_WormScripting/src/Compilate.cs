@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
 using Worm;
-using Worm.Entities;
 #pragma warning disable 1591
 
 namespace Worm.Scripting

@@ -100,7 +100,7 @@ namespace Worm.Scripting
                 var compilerResult = provider.CompileAssemblyFromSource(options, script);
 
                 if (!compilerResult.Errors.HasErrors && !generateInMemory)
-                    Assembly.LoadFrom(compilerResult.CompiledAssembly.CodeBase.Substring(8));
+                    Assembly.LoadFrom(new Uri(compilerResult.CompiledAssembly.CodeBase).LocalPath);
                 return compilerResult;
             }
         }

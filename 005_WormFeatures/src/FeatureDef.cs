@@ -312,6 +312,12 @@ namespace Worm.Features
         MultiChoose = 8,
         HasGet = 0x10,
         HasSet = 0x20,
+        Grouped = Group,
+        ContainsScript = Script,
+        Constant = Group,
+        Local = Group,
+        SingleValue = Group,
+        String = Group,
     }
 
     public static class FeatureDefExtensions

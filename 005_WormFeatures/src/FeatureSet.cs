@@ -64,6 +64,11 @@ namespace Worm.Features
             get { return this[shortcut]; }
         }
 
+        IEnumerator<IFeature> IEnumerable<IFeature>.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
         public IEnumerable<IFeatureDef> GetDefinitions()
         {
             return Definitions;

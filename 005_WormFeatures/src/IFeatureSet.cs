@@ -7,7 +7,7 @@ namespace Worm.Features
         IFeatureSet NativeFeatures { get; }
     }
 
-    public interface IFeatureSet : IDbSet
+    public interface IFeatureSet : IDbSet, IEnumerable<IFeature>
     {
         IFeature this[string shortcut] { get; }
         IFeature this[IFeatureDef definition] { get; }

@@ -17,11 +17,23 @@ namespace Worm
         /// <summary>
         /// -1 means not given; FieldDef.Size then falls back to the db type's default size.
         /// </summary>
-        internal readonly int Size;
+        internal int Size;
 
         internal readonly int Scale;
 
-        internal readonly FieldFlags Flags;
+        public FieldFlags Flags { get; set; }
+
+        /// <summary>
+        /// Named forms of the size, e.g. MaxLength = Int32.MaxValue for a long text column.
+        /// </summary>
+        public int MaxLength { get => Size; set => Size = value; }
+
+        public int Length { get => Size; set => Size = value; }
+
+        /// <summary>
+        /// The column's value meaning "none" (e.g. "-1"), kept as text.
+        /// </summary>
+        public string DefaultValue { get; set; }
 
         /// <summary>
         /// May stay null; FieldDef.DbName returns it unchanged.
@@ -47,6 +59,11 @@ namespace Worm
 
         public DbFieldAttribute(FieldFlags flags) : this(-1, flags)
         {
+        }
+
+        public DbFieldAttribute(FieldFlags flags, string onInvalid) : this(flags)
+        {
+            DefaultValue = onInvalid;
         }
 
         public DbFieldAttribute(int size) : this(size, -1)

@@ -203,7 +203,9 @@ namespace Worm
 				return All();
 
 			var expressor = new WhereExpressor<T>(this, predicate);
-			_predicate = _predicate == null ? predicate : null; // inaczej trzeba skompilować ręcznie
+			// Only a first clause can stand as the predicate; after any other clause (also a text or
+			// IN one, which leaves _predicate null) the predicate is parsed from the whole text.
+			_predicate = WhereBuilder.Length == 0 ? predicate : null;
 
 			expressor.Evaluate();
 
@@ -321,6 +323,11 @@ namespace Worm
 		{
 			var dbo = GetOrCreate();
 			return dbo.IsNew ? null : dbo;
+		}
+
+		public T FirstOrDefault()
+		{
+			return Get();
 		}
 
 		IDbObject IDbObjectCommand.Get()

@@ -5,7 +5,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.CompilerServices;
-using Worm.SqlExpressions;
 using Worm.Provider;
 
 namespace Worm

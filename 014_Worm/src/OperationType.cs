@@ -13,8 +13,13 @@ public enum OperationType
     Lock = 16,
     Unlock = 32,
 
+    Added = Insert,
+    Deleted = Delete,
+
     Save = Insert | Update,
     Modify = Save | Delete,
     LockUnlock = Lock | Unlock,
-    All = Modify | LockUnlock
+    All = Modify | LockUnlock,
+    // The changes a module broadcasts to the other workstations (013 PrirorenModule).
+    Evcom = Modify
 }

@@ -212,7 +212,7 @@ namespace Worm
             return new string(CapitalizeInternal(input, true).Where(ch => !char.IsWhiteSpace(ch) && !char.IsControl(ch)).ToArray());
         }
 
-        public static string GetUniqueName(string prefix)
+        public static string GetUniqueName(this string prefix)
         {
             // Keeps only letters and digits from the prefix. The Guid's "N" format adds 32 hex
             // digits with no hyphens.

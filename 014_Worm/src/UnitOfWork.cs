@@ -19,7 +19,10 @@ namespace Worm
             Unmodified,
             Modified,
             Added,
-            Deleted
+            Deleted,
+            Unchanged = Unmodified,
+            Updated = Modified,
+            Inserted = Added
         }
        
         public class Item

@@ -564,6 +564,28 @@ namespace Worm.Provider
 			return name.Replace("`", "");
 		}
 
+		/// <summary>
+		/// MariaDB reads date literals only in the ISO form, e.g. '1900-01-01 00:00:00.000'.
+		/// </summary>
+		public override string FormatValue(object value)
+		{
+			return value is DateTime date
+				? date.ToString("\\'yyyy-MM-dd HH:mm:ss.fff\\'", System.Globalization.CultureInfo.InvariantCulture)
+				: base.FormatValue(value);
+		}
+
+		/// <summary>
+		/// MySQL takes an explicit AUTO_INCREMENT value without SET IDENTITY_INSERT, and
+		/// LAST_INSERT_ID(@Id) hands that value back to the SELECT LAST_INSERT_ID() that follows.
+		/// </summary>
+		public override string DeleteRollbackQuery(TableAdapter adapter)
+		{
+			string objectName = ObjectName(adapter.TableName);
+			return base.DeleteRollbackQuery(adapter)
+				.Replace("SET IDENTITY_INSERT " + objectName + " ON;", "")
+				.Replace("SET IDENTITY_INSERT " + objectName + " OFF;", "SELECT LAST_INSERT_ID(" + ParameterName(adapter.IdentityField.DbName) + ")");
+		}
+
 		public override DbDataAdapter GetDataAdapter(DbCommand command)
 		{
 			return new MySqlDataAdapter((MySqlCommand)command);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Worm.Authentication;
-using Worm.Cache;
 
 namespace Worm.Revisions
 {
@@ -19,7 +18,7 @@ namespace Worm.Revisions
              .LoadItem(dbo => dbo.GetAdapter().UpdatableFields.Except(((IRevisable)dbo).NonRevisableFields).ToArray());
 
 
-        [DbField("Data", int.MaxValue, FieldFlags.Readonly)]
+        [DbField("Data", int.MaxValue, FieldFlags.Readonly | FieldFlags.Nullable)]
         private byte[] _data;
         private IDbObject _dbObject;
         private Revision _previous;

@@ -23,7 +23,7 @@ namespace Worm.Notification
         private static readonly Dictionary<TableAdapter, OperationType> __adapterOps = new Dictionary<TableAdapter, OperationType>();
         private static readonly Dictionary<DbObjectKey, Notification> __remoteLocks = new Dictionary<DbObjectKey, Notification>();
         private static readonly DbSet<Notification> __localNotifs = new DbSet<Notification>();
-        private static readonly TimeSpan __maxNotificationAge = TimeSpan.FromSeconds(IntervalSeconds * 5);
+        private static TimeSpan __maxNotificationAge => TimeSpan.FromSeconds(IntervalSeconds * 5);
 
         private static bool _flushPending;
         private static bool _thereAnyRegisteredAdapters;

@@ -1,0 +1,9 @@
+using System;
+
+namespace Worm;
+
+public interface ICreated
+{
+    DateTime? CreatedDate { get; }
+    string CreatedBy { get; }
+}

@@ -1,0 +1,5 @@
+namespace Worm;
+
+public interface ICreatedModified : ICreated, IModified
+{
+}

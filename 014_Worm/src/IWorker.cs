@@ -1,0 +1,8 @@
+namespace Worm;
+
+/// <summary>
+/// A worker built by WorkerFactory for a context of type TContext.
+/// </summary>
+public interface IWorker<TContext>
+{
+}
