@@ -132,6 +132,26 @@ namespace Hydra.Core
       return !(a == b);
     }
 
+    public static bool operator <(CurrencyValue a, decimal b)
+    {
+      return a.Value < b;
+    }
+
+    public static bool operator >(CurrencyValue a, decimal b)
+    {
+      return a.Value > b;
+    }
+
+    public static bool operator <=(CurrencyValue a, decimal b)
+    {
+      return a.Value <= b;
+    }
+
+    public static bool operator >=(CurrencyValue a, decimal b)
+    {
+      return a.Value >= b;
+    }
+
     public static CurrencyValue operator +(CurrencyValue a, CurrencyValue b)
     {
       // Both Name and Rate must match, so the same name at two different rates throws

@@ -1,6 +1,5 @@
 using System.Linq;
 using Worm;
-using Worm.Query;
 
 namespace Hydra.Forte
 {

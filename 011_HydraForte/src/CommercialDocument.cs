@@ -26,7 +26,7 @@ namespace Hydra.Forte
             set
             {
                 Currency = value.Currency.Name;
-                NetCurrencyValue = value.Value;
+                NetCurrencyValue = (double) value.Value;
             }
         }
         public CurrencyValue Gross { get { return new CurrencyValue(NetValue + VatValue); } }

@@ -20,7 +20,7 @@ namespace Hydra.Forte
             set
             {
                 Currency = value.Currency.Name;
-                PriceCurrencyValue = value.Value;
+                PriceCurrencyValue = (double) value.Value;
             }
         }
         public CurrencyValue Net
@@ -29,13 +29,13 @@ namespace Hydra.Forte
             set
             {
                 Currency = value.Currency.Name;
-                NetCurrencyValue = value.Value;
+                NetCurrencyValue = (double) value.Value;
             }
         }
         public override CurrencyValue Vat
         {
             get { return new CurrencyValue(VatValue); }
-            set { VatValue = value.Value; }
+            set { VatValue = (double) value.Value; }
         }
         public override CurrencyValue Gross { get { return new CurrencyValue(NetValue + VatValue); } }
         public override string ToString()

@@ -2,8 +2,6 @@ using System;
 using Forte.Api;
 using Hydra.Core;
 using Worm;
-using Worm.Criteria;
-using NotSupportedException = Hydra.Core.NotSupportedException;
 
 namespace Hydra.Forte
 {

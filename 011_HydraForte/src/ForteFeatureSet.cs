@@ -44,6 +44,11 @@ namespace Hydra.Forte
             get { return this[(ForteFeatureDef)definition]; }
         }
 
+        IEnumerator<IFeature> IEnumerable<IFeature>.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
         public IEnumerable<IFeatureDef> GetDefinitions()
         {
             return Definitions;

@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 using Worm;
 using Worm.Features;
 using Worm.Attachments;
-using Equatable=Worm.Equatable;
 
 namespace Hydra.Forte
 {

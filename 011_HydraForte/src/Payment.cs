@@ -28,7 +28,7 @@ namespace Hydra.Forte
             set
             {
                 Currency = value.Currency.Name;
-                Value = value.Value;
+                Value = (double) value.Value;
             }
         }
 
@@ -38,7 +38,7 @@ namespace Hydra.Forte
             set
             {
                 Currency = value.Currency.Name;
-                ClearedValue = value.Value;
+                ClearedValue = (double) value.Value;
             }
         }
 

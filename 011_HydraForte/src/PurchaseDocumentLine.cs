@@ -5,7 +5,7 @@ namespace Hydra.Forte
 {
     using global::Forte.Api;
     [DbTable("HM.DP", "subtyp=202", TableFlags.TempStorageFake | TableFlags.LocalStorage)]
-    public class PurchaseDocumentLine : CommercialDocumentLine<PurchaseDocument, PurchaseDocumentLine>
+    public class PurchaseDocumentLine : CommercialDocumentLine<PurchaseDocument, PurchaseDocumentLine>, IDocumentLine
     {
         protected override HmBase Base { get { return HmBase.PurchaseDocument; } }
 

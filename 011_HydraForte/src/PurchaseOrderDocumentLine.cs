@@ -5,7 +5,7 @@ namespace Hydra.Forte
 {
     using global::Forte.Api;
     [DbTable("HM.ZP", "subtyp=203", TableFlags.TempStorageFake | TableFlags.LocalStorage)]
-    public class PurchaseOrderDocumentLine : CommercialDocumentLine<PurchaseOrderDocument, PurchaseOrderDocumentLine>
+    public class PurchaseOrderDocumentLine : CommercialDocumentLine<PurchaseOrderDocument, PurchaseOrderDocumentLine>, IDocumentLine
     {
         protected override HmBase Base { get { return HmBase.PurchaseOrderDocumentLine; } }
 

@@ -5,7 +5,7 @@ namespace Hydra.Forte
 {
     using global::Forte.Api;
     [DbTable("HM.DP", "subtyp=0", TableFlags.TempStorageFake | TableFlags.LocalStorage)]
-    public class SalesDocumentLine : CommercialDocumentLine<SalesDocument, SalesDocumentLine>
+    public class SalesDocumentLine : CommercialDocumentLine<SalesDocument, SalesDocumentLine>, IDocumentLine
     {
         protected override HmBase Base { get { return HmBase.SalesDocumentLine; } }
 

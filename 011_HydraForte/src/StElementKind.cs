@@ -1,5 +1,4 @@
 using Worm;
-using Worm.Criteria;
 
 namespace Hydra.Forte
 {

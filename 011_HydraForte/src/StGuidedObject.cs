@@ -1,6 +1,5 @@
 using System;
 using Worm;
-using Worm.Criteria;
 
 namespace Hydra.Forte
 {

@@ -35,6 +35,14 @@ namespace Hydra.Forte
 			get { return HmBase.StoreDocument; }
 		}
 
+		/// <summary>
+		/// Definicja dokumentu wraz z charakterem dokumentu magazynowego.
+		/// </summary>
+		public new DocumentDef DocumentDef
+		{
+			get { return (DocumentDef)base.DocumentDef; }
+		}
+
 		public DbSet<Lot> Lots
 		{
 			get { return _lots ?? (_lots = Where<Lot>(lot => lot.DocumentId == Id).Load()); }

@@ -7,7 +7,7 @@ namespace Forte.Api
     public class Messages: CObject
     {
         public Messages(dynamic instance)
-            : base(instance)
+            : base((object)instance)
         {
         }
 
