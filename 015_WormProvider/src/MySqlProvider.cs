@@ -574,18 +574,6 @@ namespace Worm.Provider
 				: base.FormatValue(value);
 		}
 
-		/// <summary>
-		/// MySQL takes an explicit AUTO_INCREMENT value without SET IDENTITY_INSERT, and
-		/// LAST_INSERT_ID(@Id) hands that value back to the SELECT LAST_INSERT_ID() that follows.
-		/// </summary>
-		public override string DeleteRollbackQuery(TableAdapter adapter)
-		{
-			string objectName = ObjectName(adapter.TableName);
-			return base.DeleteRollbackQuery(adapter)
-				.Replace("SET IDENTITY_INSERT " + objectName + " ON;", "")
-				.Replace("SET IDENTITY_INSERT " + objectName + " OFF;", "SELECT LAST_INSERT_ID(" + ParameterName(adapter.IdentityField.DbName) + ")");
-		}
-
 		public override DbDataAdapter GetDataAdapter(DbCommand command)
 		{
 			return new MySqlDataAdapter((MySqlCommand)command);

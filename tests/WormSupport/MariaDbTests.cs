@@ -14,12 +14,6 @@ namespace Tests.WormSupport
         [DbField(40)] public string Note { get; set; }
     }
 
-    [DbTable("Ticket")]
-    public sealed class Ticket : DbObject<Ticket>
-    {
-        [DbField(40)] public string Note { get; set; }
-    }
-
     /// <summary>
     /// Version 1 of a table whose date column is still nullable.
     /// </summary>
@@ -71,23 +65,6 @@ namespace Tests.WormSupport
             var altered = provider.AlterTable(DbObject<AppointmentV2>.Adapter);
             Assert.True(altered.Succeed, altered.ToString());
             Assert.Equal(new DateTime(1900, 1, 1), DbObject<AppointmentV2>.All().Load().Single().When);
-        }
-
-        [Fact]
-        public void DeletedObjectSavedAgainKeepsItsId()
-        {
-            WormFixture.CreateDatabase("worm_test_support_rollback");
-            Assert.True(DbObject<Ticket>.Adapter.CreateTable().Succeed);
-            var first = new Ticket { Note = "a" };
-            var second = new Ticket { Note = "b" };
-            Assert.True(first.Save().Succeed);
-            Assert.True(second.Save().Succeed);
-            Assert.True(first.Delete().Succeed);
-
-            var restored = first.Save();
-            Assert.True(restored.Succeed, restored.ToString());
-            Assert.Equal("a", DbObject<Ticket>.Get(first.Id).Note);
-            Assert.Equal(2, DbObject<Ticket>.All().Count());
         }
     }
 }
