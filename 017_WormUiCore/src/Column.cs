@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Xml.Serialization;
-using Worm.Entities.Meta;
 
 namespace Worm.Ui.Core
 {

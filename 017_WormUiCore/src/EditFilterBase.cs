@@ -5,7 +5,6 @@
  * other than "0" as true.
  */
 using System.Linq;
-using Worm.Criteria.Core;
 using Worm.Provider;
 
 namespace Worm.Ui.Core

@@ -298,7 +298,7 @@ namespace FeatureScript {
 			}
 		}
 
-		public Dictionary Dictionary {
+		public Features.Dictionary Dictionary {
 			get {
 				return FDef.Dictionary;
 			}

@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using System.Linq.Expressions;
 using System.Reflection;
 using Worm.Core;
-using Worm.Orm;
 using Worm.Ui.Core.Reports;
 using Worm.Provider;
 

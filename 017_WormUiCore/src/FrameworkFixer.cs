@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Transactions;
 using System.Xml.Linq;
-using Worm.Cache;
 using Worm.Features;
 using Worm.Provider;
 using Worm.Settings;

@@ -4,7 +4,6 @@
  */
 using System.ComponentModel;
 using System.Linq.Expressions;
-using Worm.Criteria.Core;
 
 namespace Worm.Ui.Core
 {

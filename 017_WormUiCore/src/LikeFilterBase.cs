@@ -3,7 +3,6 @@
  * first argument and the converted filter value as the second.
  */
 using System.Linq.Expressions;
-using Worm.Criteria.Core;
 
 namespace Worm.Ui.Core
 {
@@ -16,10 +15,10 @@ namespace Worm.Ui.Core
         protected MethodCallExpression LikeExpression()
         {
             object value = GetValue();
-            var parameter = Expression.Convert( Expression.Constant( value ), Field.Type );
+            var parameter = System.Linq.Expressions.Expression.Convert( System.Linq.Expressions.Expression.Constant( value ), Field.Type );
             // This overload of Expression.Call takes a static method. The lookup is by name alone,
             // so only one public Like may exist.
-            return Expression.Call( typeof ( StringExtension ).GetMethod( "Like" ), Field, parameter );
+            return System.Linq.Expressions.Expression.Call( typeof ( StringExtension ).GetMethod( "Like" ), Field, parameter );
         }
     }
 }

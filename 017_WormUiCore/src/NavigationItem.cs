@@ -13,6 +13,7 @@ namespace Worm.Ui.Core
         public NavigationItem()
         {
             Type = TemplateType.MenuItem;
+            ContentText = "";
         }
 
         public override int PermissionId => UiHelper.GetUniquePermitionId(ViewName);

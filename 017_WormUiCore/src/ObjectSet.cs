@@ -6,7 +6,6 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using Worm.Sorting;
 
 namespace Worm.Ui.Core
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
-using Worm.Entities.Meta;
 
 namespace Worm.Ui.Core
 {

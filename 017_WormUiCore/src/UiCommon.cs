@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
-using Worm.Query;
 
 
 using Param=System.Collections.Generic.KeyValuePair<string, System.Type>;
@@ -133,7 +132,11 @@ namespace Worm.Ui.Core
 		[System.ComponentModel.Description("Nieaktywny")]
 		Inactive,
 		[System.ComponentModel.Description("Aktywny")]
-		Active
+		Active,
+		[System.ComponentModel.Description("Nowy")]
+		New,
+		[System.ComponentModel.Description("Zapisany")]
+		Saved
 	}
 
 	public enum PropertyRights
@@ -195,7 +198,8 @@ namespace Worm.Ui.Core
 	public enum SaveParamMode
 	{
 		OnChanged,
-		WithView
+		WithView,
+		ToAllUsers
 	}
 
 	public enum ShowMenuMode

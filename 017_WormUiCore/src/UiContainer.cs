@@ -4,11 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
 using Worm.Authentication;
-using Worm.Entities;
-using Worm.Entities.Meta;
-using Worm.Events;
-using Worm.FeatureTriggers;
-using Worm.OperationLog;
 
 namespace Worm.Ui.Core
 {

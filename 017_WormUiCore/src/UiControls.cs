@@ -363,7 +363,7 @@ namespace Worm.Ui.Core
             {
                 name = string.Format("Kopia({0})_{1}", i, sourceName);
                 string name1 = name;
-                hasName = DbObject<Master.Data.Worm.Template>.Get(t => t.Name == name1) != null;
+                hasName = DbObject<Template>.Get(t => t.Name == name1) != null;
                 i++;
             } while (hasName);
             return name;

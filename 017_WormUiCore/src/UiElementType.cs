@@ -209,7 +209,12 @@ namespace Worm.Ui.Core
         /// <summary>
         /// Skrypt
         /// </summary>
-        Script
+        Script,
+
+        /// <summary>
+        /// Pole obiektu (filtr bazy danych na polu)
+        /// </summary>
+        Field = Database
     }
 
 
@@ -472,7 +477,10 @@ namespace Worm.Ui.Core
         /// <summary>
         /// Brak
         /// </summary>
-        [Description("Brak")] None
+        [Description("Brak")] None,
+
+        Asc = Ascending,
+        Desc = Descending
     }
 
     /// <summary>
@@ -548,6 +556,11 @@ namespace Worm.Ui.Core
         /// <summary>
         /// Baza danych
         /// </summary>
-        Database
+        Database,
+
+        /// <summary>
+        /// Pojedynczy plik
+        /// </summary>
+        SingleFile = File
     }
 }

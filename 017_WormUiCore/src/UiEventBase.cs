@@ -14,8 +14,7 @@ namespace Worm.Ui.Core
 
         public string Usings =
             string.Format(
-                "using System.Linq;{0}using System.Windows;{0}using Worm;{0}using Worm.Authentication;{0}using Worm.Ui.Wpf;" +
-                "{0}using Worm.Ui.Core;{0}using Worm.Ui.Wpf.Forms;{0}using Worm.Ui.Wpf.Views;",
+                "using System.Linq;{0}using Worm;{0}using Worm.Authentication;{0}using Worm.Ui.Core;",
                 Environment.NewLine);
 
         public string GetUsings()

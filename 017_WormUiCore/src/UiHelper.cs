@@ -308,7 +308,7 @@ namespace Worm.Ui.Core
         /// <param name="typeName">Nazwa typu</param>
         /// <param name="assembly">Plik DLL (dodatek lub assembly z GlobalSettings.** assemblies)</param>
         /// <returns>Typ obiektu</returns>
-        public static Type ResolveType(string typeName, string assembly = null)
+        public static Type ResolveType(this string typeName, string assembly = null)
         {
             // With an assembly name, the lookup key becomes "assembly.typeName", e.g. assembly
             // "Core" and type "Order" give "Core.Order".
@@ -423,7 +423,7 @@ namespace Worm.Ui.Core
                 : propertyInfos.Where(info => Attribute.GetCustomAttributes(info, attribute, true).Any());
         }
 
-        public static Type GetGenericObjectType(object objectOrCollection)
+        public static Type GetGenericObjectType(this object objectOrCollection)
         {
             // A non-collection reports its runtime type. A string counts as a collection, so a
             // non-empty string gives char.
@@ -439,13 +439,13 @@ namespace Worm.Ui.Core
             return enumerator.Current.GetType();
         }
 
-        public static Type GetGenericObjectType(Type type)
+        public static Type GetGenericObjectType(this Type type)
         {
             // A non-generic type is returned unchanged; for Dictionary<K,V> only K is returned.
             return type.GetGenericArguments().FirstOrDefault() ?? type;
         }
 
-        public static string GetValueFromScript(string script, string regexPattern)
+        public static string GetValueFromScript(this string script, string regexPattern)
         {
             // A null or empty script gives empty text, and so does a pattern that does not match,
             // because a failed Match has an empty Value.
@@ -506,7 +506,7 @@ namespace Worm.Ui.Core
             return Enum.GetValues(input.GetType()).Cast<Enum>().Where(input.HasFlag);
         }
 
-        public static bool IsFileLocked(FileInfo file)
+        public static bool IsFileLocked(this FileInfo file)
         {
             FileStream stream = null;
 

@@ -27,6 +27,14 @@ namespace Worm.Ui.Core
         /// <summary>
         /// Słownik dodatkowy
         /// </summary>
-        MultiDictionary
+        MultiDictionary,
+        /// <summary>
+        /// Wyliczenie
+        /// </summary>
+        Enum,
+        /// <summary>
+        /// Parametr filtra
+        /// </summary>
+        UiFilterParameter
     }
 }

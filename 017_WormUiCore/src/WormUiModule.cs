@@ -9,7 +9,7 @@ using Worm.Scripting;
 using Worm.Ui.Core.Modules;
 using Worm.Ui.Core.Reports;
 using Worm.Settings;
-using Settings = Worm.Ui.Core.Properties.Settings;
+using Settings = Worm.Ui.Core.Settings;
 
 
 namespace Worm.Ui.Core

@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using System.Security.Principal;
 using Worm.Scripting;
-using Worm.Ui.Core.SimpleExtensions;
 
 namespace Worm.Ui.Core.Product
 {

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using Worm.Authentication;
 using Worm.Core;
 using Worm.Provider;
+using Worm.Ui.Core.Transposers;
 
 namespace Worm.Ui.Core.Reports
 {

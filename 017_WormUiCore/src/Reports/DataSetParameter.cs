@@ -1,9 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using Worm.Exchange;
 using Worm;
-using Worm.Query;
-using Worm.Entities;
 
 namespace Worm.Ui.Core.Reports
 {
@@ -19,7 +16,7 @@ namespace Worm.Ui.Core.Reports
 		/// <summary>
 		/// Пользователь
 		/// </summary>
-		[DbField(FieldFlags.Reference)]
+		[DbField(FieldFlags.Reference | FieldFlags.Nullable)]
 		public int? UserId { get; set; }
 
 		/// <summary>

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Worm.Attributes;
 using Worm.Tools;
 using Worm.Provider;
-using Worm.Query;
 
 namespace Worm.Ui.Core.Reports
 {

@@ -13,13 +13,10 @@ using DevExpress.XtraReports.UI;
 using Worm;
 using Worm.Core;
 using Worm.Features;
-using Worm.Logging;
 using Worm.Provider;
-using Worm.Query;
 using Parameter = DevExpress.XtraReports.Parameters.Parameter;
 using System.Data;
 using DevExpress.XtraPrinting;
-using DevExpress.XtraReports.UI.Crosstab;
 
 namespace Worm.Ui.Core.Reports
 {
@@ -363,7 +360,7 @@ namespace Worm.Ui.Core.Reports
 				var uiParameter = uiReport.ParameterFilters.FirstOrDefault(p => p.Text == parameter.Key);
 				if (uiParameter == null) continue;
 				var match = DataSet.PramValueRegEx.Match(parameter.Value);
-				if (match.Success && uiParameter.ValuesType != ParameterValuesType.UiFilterParameter)
+				if (match.Success && uiParameter.ValuesType != ValuesType.UiFilterParameter)
 				{
 					uiParameter.DisplayValue = match.Groups["display"].Value;
 					uiParameter.ExpressionArguments = match.Groups["value"].Value;

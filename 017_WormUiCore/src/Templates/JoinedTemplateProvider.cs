@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Worm.Attachments;
-using Worm.Exchange.Services;
 using Worm.Notification;
-using Worm.Reports;
 using Worm.Scripting;
 
 namespace Worm.Ui.Core.Templates

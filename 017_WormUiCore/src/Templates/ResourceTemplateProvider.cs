@@ -67,7 +67,7 @@ namespace Worm.Ui.Core.Templates
 
         private static IEnumerable<ResourceSetItem> ResourceSetItems(AssemblyResource assRes, string folder)
         {
-            var resManifestNames = assRes.LoadResourcesNames(resExt: "xml", folder: folder);
+            var resManifestNames = assRes.LoadResourcesNames(extension: "xml", folder: folder);
             foreach (var resManifestName in resManifestNames)
             {
                 var stream = assRes.GetStream(folder + "/" + resManifestName);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using Worm.Ui.Core.UiElements;
-using Worm.Ui.Core.WorkContext;
 
 namespace Worm.Ui.Core.UiElements
 {
