@@ -17,6 +17,7 @@ namespace Worm.Authentication
                 yield return DbObject<Role>.Adapter;
                 yield return DbObject<RolePermission>.Adapter;
                 yield return DbObject<UserRole>.Adapter;
+                yield return DbObject<Right>.Adapter;
                 if (UseSessions) yield return DbObject<Session>.Adapter;
             }
         }

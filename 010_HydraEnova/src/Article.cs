@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Hydra.Core;
-using Hydra.Core.Extensions;
 using Soneta.Business;
 using Soneta.Towary;
 using Worm;
@@ -11,7 +10,7 @@ using Worm.Attachments;
 
 namespace Hydra.Enova;
 [DbTable("Towary", Flags = TableFlags.Update | TableFlags.Inserted)]
-public sealed class Article : NamedEnovaObject<Article>, IArticle
+public sealed class Article : NamedEnovaObject<Article>, IArticle, IAttachable
 {
     private CnCode _cnCode;
     private UnitOfMeasure _unitOfMeasure;
@@ -30,7 +29,7 @@ public sealed class Article : NamedEnovaObject<Article>, IArticle
     private DbSet<ArticleContractorPrice> _contractorPrices;
     private ArticleKind _kind;
     private ArticleCatalog _catalog;
-    private DbSet<Attachment> _attachments;
+    private DbSet<Worm.Attachments.Attachment> _attachments;
     private PriceWorkerFactory _priceWorker;
     private StockWorkerFactory _stockWorker;
 
@@ -193,7 +192,7 @@ public sealed class Article : NamedEnovaObject<Article>, IArticle
 
     public DbSet<Price> Prices => Price.Load(this);
 
-    public IEnumerable<ILot> Lots => _lots ?? (_lots = Stock.Load(this));
+    public IEnumerable<ILot> Lots => _lots ?? (_lots = Stock.Load(this, (Store)null));
 
     /// <summary>
     /// Definicja stawki VAT.
@@ -285,7 +284,7 @@ public sealed class Article : NamedEnovaObject<Article>, IArticle
 
     public ArticleCatalog Catalog => _catalog ?? (_catalog = DbObject<ArticleCatalog>.GetOrCreate(CatalogId));
 
-    DbSet<Attachment> IAttachable.Attachments => _attachments ?? (_attachments = Attachment.Load(this));
+    DbSet<Worm.Attachments.Attachment> IAttachable.Attachments => _attachments ?? (_attachments = Worm.Attachments.Attachment.Load(this));
 
     public PriceWorkerFactory PriceWorker => _priceWorker ?? (_priceWorker = new PriceWorkerFactory(this));
 
@@ -310,6 +309,28 @@ public sealed class Article : NamedEnovaObject<Article>, IArticle
     public IStock GetStock(IStore store) => Stock.GetOrCreate(this, (Store)store);
 
     public IStock GetStock(IEnumerable<IStore> stores) => Stock.GetOrCreate(this, stores.Cast<Store>());
+
+    public IStock GetStock(DateTime date) => GetStock(null, date);
+
+    /// <summary>
+    /// Stan na koniec dnia: bieżące zasoby bez dostaw późniejszych, plus wydania po tej dacie z dostaw wcześniejszych.
+    /// </summary>
+    public IStock GetStock(IStore store, DateTime date)
+    {
+        var stock = Stock.GetOrCreate(this, (Store)store);
+        var day = date.Date.AddDays(1);
+        foreach (var lot in Stock.Load(this, (Store)store).Where(s => s.Date >= day))
+            stock.Quantity -= lot.Quantity;
+        var issues = Turnover.Where(t => t.ArticleId == Id).Load().Where(t => store == null || t.StoreId == store.Id);
+        foreach (var t in issues)
+        {
+            var outDoc = DbObject<StoreDocument>.Get(t.OutDocumentId);
+            var inDoc = DbObject<StoreDocument>.Get(t.InDocumentId);
+            if (outDoc != null && outDoc.Date >= day && (inDoc == null || inDoc.Date < day))
+                stock.Quantity += t.Quantity;
+        }
+        return stock;
+    }
 
     /// <summary>
     /// Przelicza ilość wyrażoną w jednostkach podstawowych na inną jednostkę miary.
@@ -417,8 +438,8 @@ public sealed class Article : NamedEnovaObject<Article>, IArticle
         if (target.KodCN != source.CnCode?.Shortcut)
             target.KodCN = source.CnCode?.Shortcut ?? "";
         //--- Type
-        if (target.Typ != source.Type)
-            target.Typ = source.Type;
+        if ((int)target.Typ != (int)source.Type)
+            target.Typ = (TypTowaru)source.Type;
         //--- UnitOfMeasure
         if (target.Jednostka.ID != source.UmId)
             target.Jednostka = target.Module.Jednostki[source.Um];

@@ -8,11 +8,11 @@ namespace Hydra.Enova
     /// </summary>
     public sealed class Contractor : ContractorBase<Contractor>, IAttachable
     {
-        private DbSet<Attachment> _attachments;
+        private DbSet<Worm.Attachments.Attachment> _attachments;
 
         /// <summary>
         /// Pobiera zestaw rejestrów zdarzeń odwołujących się do danego obiektu.
         /// </summary>
-        DbSet<Attachment> IAttachable.Attachments => _attachments ?? (_attachments = Worm.Attachments.Attachment.Load(this));
+        DbSet<Worm.Attachments.Attachment> IAttachable.Attachments => _attachments ?? (_attachments = Worm.Attachments.Attachment.Load(this));
     }
 }

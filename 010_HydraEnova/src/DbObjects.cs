@@ -10,7 +10,6 @@ using System.Runtime.ExceptionServices;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using Hydra.Core;
-using Hydra.Core.Linq;
 using Soneta.Business;
 using Soneta.Business.App;
 using Soneta.CRM;

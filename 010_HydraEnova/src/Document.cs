@@ -227,7 +227,7 @@ namespace Hydra.Enova
                     {
                         var documents = hm.DokHandlowe;
                         var doc = documents[Id];
-                        doc.Stan = newState;
+                        doc.Stan = (StanDokumentuHandlowego)(int)newState;
                         session.Events.Invoke();
                         tr.Commit();
                     }

@@ -242,7 +242,7 @@ namespace Hydra.Enova
 
             enovaDocLine.Towar = enovaTowar;
 
-            SetQuantity(line, enovaDocLine);
+            SetQuantity<TDoc, TLine>(line, enovaDocLine);
             enovaDocLine.Rabat = new Percent(line.DiscountPercent);
 
             foreach (EnovaFeature f in line.NativeFeatures.Where(f => f.Value != null))
@@ -256,7 +256,7 @@ namespace Hydra.Enova
             if (storeDocumentLine != null)
             {
                 if (storeDocumentLine.LotsQty.Any() || storeDocumentLine.LotId > Worm.DbObject.ZeroId)
-                    AddLots(line, enovaDoc, storeDocumentLine, enovaDocLine);
+                    AddLots<TDoc, TLine>(line, enovaDoc, storeDocumentLine, enovaDocLine);
 
                 //relable LotGroup
                 var grp = storeDocumentLine.LotGroup;
@@ -327,7 +327,7 @@ namespace Hydra.Enova
                 if (lot != null)
                 {
                     enovaDocLine.Dostawa = lot;
-                    SetQuantity(line, enovaDocLine);
+                    SetQuantity<TDoc, TLine>(line, enovaDocLine);
                 }
             }
             else

@@ -27,6 +27,8 @@ namespace Hydra.Enova
 		/// Anulowany
 		/// </summary>
 		[Description("Anulowany")]
-		Canceled = 3
+		Canceled = 3,
+		[Description("W realizacji")]
+		InProcess = 4
 	}
 }

@@ -20,6 +20,8 @@ namespace Hydra.Enova
             _dbObject = dbObject;
         }
 
+        IEnumerator<IFeature> IEnumerable<IFeature>.GetEnumerator() => ((IEnumerable<EnovaFeature>)this).GetEnumerator();
+
         /// <summary>
         /// Pobiera listę dostępnych definicji właściwości.
         /// </summary>

@@ -1,5 +1,4 @@
 using Soneta.Business.Db;
-using Worm.Orm;
 using Worm.Provider;
 
 namespace Hydra.Enova

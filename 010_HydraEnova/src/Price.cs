@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using Hydra.Core;
-using Hydra.Core.Extensions;
 using Worm;
 
 namespace Hydra.Enova;

@@ -64,7 +64,7 @@ namespace Hydra.Enova
             {
                 EnovaLoader.Load();
 
-                Task reminder;
+                Soneta.Business.Db.Task reminder;
 
                 using (var session = EnovaLoader.CreateSession(credential))
                 {
@@ -74,7 +74,7 @@ namespace Hydra.Enova
 
                         if (IsNew)
                         {
-                            reminder = new Task(null);
+                            reminder = new Soneta.Business.Db.Task(null);
                             module.Tasks.AddRow(reminder);
                         }
                         else
@@ -85,7 +85,7 @@ namespace Hydra.Enova
                         reminder.Start = Start;
                         reminder.End = End;
                         reminder.Notification = Notification;
-                        reminder.Progress = Progress;
+                        reminder.Progress = (int)Progress;
                         reminder.Name = Name;
                         reminder.Description = Description;
                         t.Commit();

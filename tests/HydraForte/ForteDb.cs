@@ -36,7 +36,7 @@ namespace Tests.HydraForte
                 return _provider;
             }
             var provider = WormFixture.CreateDatabase("worm_test_forte");
-            foreach (var adapter in Factory.GetTableAdapters(typeof(Hydra.Forte.Article).Assembly))
+            foreach (var adapter in Factory.GetTableAdapters(typeof(global::Hydra.Forte.Article).Assembly))
             {
                 var result = new Result();
                 if (provider.TableExists(adapter))
