@@ -1,0 +1,8 @@
+namespace Lorvirix.Manufacture.Business
+{
+    public enum DataType
+    {
+        Number = 0,
+        Text = 1
+    }
+}

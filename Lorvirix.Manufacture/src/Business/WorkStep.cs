@@ -1,0 +1,8 @@
+namespace Lorvirix.Manufacture.Business
+{
+    public enum WorkStep
+    {
+        GetLabels = 0,
+        Execute = 1
+    }
+}
