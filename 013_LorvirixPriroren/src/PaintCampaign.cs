@@ -14,18 +14,18 @@ namespace Lorvirix.Priroren
     public class PaintCampaign : PaintBase<PaintCampaign>
     {
         #region Properties
-        [DbField(FieldFlags.ExcludeInsertUpdate)]
+        [DbField(FieldFlags.Nullable | FieldFlags.ExcludeInsertUpdate)]
         public DateTime? StartDate { get; set; }
-        [DbField(FieldFlags.ExcludeInsertUpdate)]
+        [DbField(FieldFlags.Nullable | FieldFlags.ExcludeInsertUpdate)]
         public DateTime? FinishDate { get; set; }
         [DbField] public int MachineId { get; set; }
         [DbField] public int PaintUsableScrapId { get; set; }
 
-        [DbField(FieldFlags.ExcludeInsertUpdate)]
+        [DbField(FieldFlags.Nullable | FieldFlags.ExcludeInsertUpdate)]
         public int? PaintItemId { get; set; }
-        [DbField(FieldFlags.ExcludeInsertUpdate)]
+        [DbField(FieldFlags.Nullable | FieldFlags.ExcludeInsertUpdate)]
         public int? ActivatorItemId { get; set; }
-        [DbField(FieldFlags.ExcludeInsertUpdate)]
+        [DbField(FieldFlags.Nullable | FieldFlags.ExcludeInsertUpdate)]
         public int? ThinnerItemId { get; set; }
 
         private Item _paint;

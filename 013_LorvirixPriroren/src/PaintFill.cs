@@ -47,7 +47,7 @@ namespace Lorvirix.Priroren
                 PaintLotId = _paintLot == null ? ZeroId : _paintLot.Id;
             }
         }
-        [DbField(FieldFlags.ExcludeInsertUpdate)]
+        [DbField(FieldFlags.Nullable | FieldFlags.ExcludeInsertUpdate)]
         public int? ShiftScrap { get; set; }
 
         /// <summary>

@@ -9,7 +9,7 @@ public abstract class PaintItemBase<T> : PaintBase<T> where T : PaintItemBase<T>
     [DbField(FieldFlags.NRU)]
     public virtual int PaintCampaignId { get; set; }
 
-    [DbField(FieldFlags.Protected)]
+    [DbField(FieldFlags.Nullable | FieldFlags.Protected)]
     public int? Issue { get; set; }
 
     [DbField]

@@ -9,8 +9,6 @@ using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Business.Schedules;
 using Worm;
 using Worm.Core;
-using Worm.Criteria;
-using Worm.Customization.Fields;
 using Worm.Features;
 using Lorvirix.Manufacture.Location;
 

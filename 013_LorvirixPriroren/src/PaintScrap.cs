@@ -6,10 +6,9 @@ using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Business.Schedules;
 using Worm;
 using Worm.Core;
-using Worm.Criteria;
-using Worm.Customization.Fields;
 using Worm.Features;
 using Lorvirix.Manufacture.Location;
+using Stock = Lorvirix.Manufacture.Location.Stock;
 
 namespace Lorvirix.Priroren
 {
@@ -120,5 +119,12 @@ namespace Lorvirix.Priroren
 		Unload = 2,
 		Usable = 4,
 		LoadUsable = 5,
+		// The web app's names: loading scrap and usable (ERP) scrap are the kinds PaintLine counts
+		// as Load and LoadUsable; painting scrap is booked on unloading.
+		Loading = Load,
+		Enova = LoadUsable,
+		Painting = Unload,
+		Cutting = 8,
+		Internal = 16,
 	}
 }

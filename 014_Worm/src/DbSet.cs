@@ -46,9 +46,27 @@ namespace Worm
             return DbObject<T>.Adapter;
         }
 
+        private readonly List<T> _removed = new List<T>();
+
+        /// <summary>
+        /// Takes the object of the same id out of the set; the next Save deletes it.
+        /// </summary>
+        public new bool Remove(T item)
+        {
+            var index = FindIndex(i => ReferenceEquals(i, item) || !item.IsNew && i.Id == item.Id);
+            if (index < 0)
+                return false;
+            _removed.Add(this[index]);
+            RemoveAt(index);
+            return true;
+        }
+
         public Result Save()
         {
             var result = new Result();
+            foreach (var item in _removed.Where(i => !i.IsNew && !i.IsDeleted).ToArray())
+                result.Append(item.Delete());
+            _removed.Clear();
             foreach (var item in ToArray())
                 result.Append(item.Save());
             return result;
@@ -65,7 +83,7 @@ namespace Worm
                 var deleted = item.Delete();
                 result.Append(deleted);
                 if (deleted.Succeed)
-                    Remove(item);
+                    base.Remove(item);
             }
             OnCollectionReset();
             return result;

@@ -19,16 +19,11 @@ namespace Worm
         public DbProvider NewProvider { get; }
     }
 
+    /// <summary>
+    /// Argument of ProviderChangedEventHandler; no caller raises that event yet.
+    /// </summary>
     public sealed class ProviderChangedEventArgs : EventArgs
     {
-        public ProviderChangedEventArgs(DbProvider oldProvider, DbProvider newProvider)
-        {
-            OldProvider = oldProvider;
-            NewProvider = newProvider;
-        }
-
-        public DbProvider OldProvider { get; }
-        public DbProvider NewProvider { get; }
     }
 
     /// <summary>

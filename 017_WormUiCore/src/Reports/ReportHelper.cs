@@ -73,7 +73,7 @@ namespace Worm.Ui.Core.Reports
 			return Factory.Provider.CreateProvider(Factory.Provider.ConnectParams);
 		}
 
-		public static Result QuickPrint(object obj, string reportName, string printerName = null,
+		public static Result QuickPrint(this object obj, string reportName, string printerName = null,
 			IEnumerable<string[]> parameters = null, int? copies = null, UiContainer uiContainer = null)
 		{
 			var result = new Result();
