@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Logistyka.Web.Models;
 using Worm;
-using Worm.Orm;
 
 namespace Logistyka.Web
 {

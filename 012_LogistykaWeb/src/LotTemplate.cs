@@ -5,6 +5,7 @@ using Worm;
 using Worm.Ui.Core;
 using Logistyka.Web.Models.WorkInProgress;
 using Logistyka.Web.ViewModel;
+using TypedValue = Logistyka.Web.ViewModel.TypedValue;
 
 namespace Logistyka.Web {
     public class LotTemplate {

@@ -10,6 +10,10 @@ namespace Logistyka.Web
     [Flags]
     public enum Modules
     {
+        None = 0,
+
+        Empty = None,
+
         [Description("Produkty")] Issue = 0x01,
 
         [Description("Lokalizacje")] Location = 0x02,

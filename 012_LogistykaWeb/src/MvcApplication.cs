@@ -13,9 +13,8 @@ using Lorvirix.Manufacture.Location;
 using Worm;
 using Worm.Authentication;
 using Worm.Features;
-using Worm.ModelView;
-using Worm.Orm;
 using Worm.Ui.Core;
+using Stock = Lorvirix.Manufacture.Location.Stock;
 
 namespace Logistyka.Web
 {

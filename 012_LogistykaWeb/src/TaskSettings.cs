@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Hydra.Enova;
 using Logistyka.Web.Models;
-using Logistyka.Web.Models.Stock;
 using Logistyka.Web.ViewModel;
 using Newtonsoft.Json;
 using Lorvirix.Manufacture.Business;
@@ -35,7 +34,7 @@ namespace Logistyka.Web
 
 		protected override string File => FileName;
 
-		public static TaskSettings Load() => Load<TaskSettings>(FileName);
+		public static TaskSettings Load() => Load(FileName);
 	}
 
 	public sealed class TimeRegisterSettings : JsonSettingsBase<TimeRegisterSettings>
@@ -54,13 +53,13 @@ namespace Logistyka.Web
 
 		protected override string File => FileName;
 
-		public static TimeRegisterSettings Load() => Load<TimeRegisterSettings>(FileName);
+		public static TimeRegisterSettings Load() => Load(FileName);
 
 		public string GetToDoQty(TimeSheetData model)
 		{
 			// With no format configured this returns null rather than an empty string, so views
 			// can tell "not configured" from a blank result.
-			return ToDoQtyFormat.IsNullOrEmpty() ? null : TypeHelper.Format(model, ToDoQtyFormat);
+			return string.IsNullOrEmpty(ToDoQtyFormat) ? null : TypeHelper.Format(model, ToDoQtyFormat);
 		}
 	}
 }

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Web.Mvc;
 using System.Web.Routing;
 using Hydra.Enova;
-using Logistyka.Web.Enova;
 using Logistyka.Web.Extensions;
 using Logistyka.Web.Models;
 using Lorvirix.Manufacture.Business;

@@ -5,31 +5,16 @@ using System.Web;
 using System.Web.Mvc;
 
 using Worm;
-using Worm.Search;
-using Worm.Criteria.Joins;
-using Hydra.Enova.Documents;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
-using Lorvirix.Criteria.Compare;
 using Lorvirix.Priroren;
-using Worm.Criteria;
 using Worm.Ui.Core;
-using Worm.Ui.Core.Query;
 using Logistyka.Web.Extensions;
 using Logistyka.Web.ViewModel;
 using Logistyka.Web.Models;
 using Logistyka.Web.Models.Campaign;
-using Worm.Ui.Core.Views;
-using Lorvirix.UI.Models.Reports;
-using Worm.Features.Criteria;
-using Worm.Notifications;
-using Hydra.Enova.Commercial;
-using Worm.Criteria.FeatureDef;
-using Lorvirix.UI.Models.Grid.Config;
-using Worm.Ui.Core.Configuration;
 using Worm.Ui.Core.Reports;
-using Hydra.Core.Transactions;
-using Worm.Ui.Core.Grid;
+using StockInProgress = Logistyka.Web.Models.Campaign.StockInProgress;
 
 namespace Logistyka.Web.Controllers
 {

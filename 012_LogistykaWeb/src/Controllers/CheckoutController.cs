@@ -10,6 +10,7 @@ using Lorvirix.Manufacture.Business;
 using Worm;
 using Worm.Features;
 using static Worm.Factory;
+using Result = Worm.Result;
 
 namespace Logistyka.Web.Controllers
 {

@@ -12,7 +12,7 @@ using Lorvirix.Manufacture.Location;
 using Worm;
 using Worm.Authentication;
 using Worm.Settings;
-using Worm.Ui.Mvc.Helpers;
+using Device = Logistyka.Web.Models.Device;
 
 namespace Logistyka.Web.Controllers
 {

@@ -7,10 +7,9 @@ namespace Logistyka.Web.Controllers
     using System;
     using System.Linq;
     using System.Web.Mvc;
-    using Lorvirix.Hydra.Enova.Extensions;
     using Lorvirix.Manufacture.Business;
-    using Lorvirix.Manufacture.Controllers;
     using Worm;
+    using Employee = Lorvirix.Manufacture.Business.Employee;
 
     /// <summary>
     /// Last step of the shared serial, store, order, line wizard. From the chosen order line it

@@ -3,6 +3,7 @@ using System.Web.Mvc;
 using Logistyka.Web.Models;
 using Worm;
 using Worm.Ui.Core;
+using Logistyka.Web.Extensions;
 
 namespace Logistyka.Web.Controllers
 {

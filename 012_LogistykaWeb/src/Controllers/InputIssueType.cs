@@ -18,6 +18,8 @@ namespace Logistyka.Web.Controllers
 
         [Description("Zużycie/strata")] UsageAndWate = 4,
 
-        [Description("Składniki")] Info = 5
+        [Description("Składniki")] Info = 5,
+
+        Input = Usage
     }
 }

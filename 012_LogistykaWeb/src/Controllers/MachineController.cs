@@ -10,6 +10,7 @@ namespace Logistyka.Web.Controllers
     using Logistyka.Web.ViewModel;
     using Lorvirix.Manufacture.Business;
     using Worm;
+    using MachineState = Logistyka.Web.Models.MachineState;
 
     public class MachineController : SessionController
     {

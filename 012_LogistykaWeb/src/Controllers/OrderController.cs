@@ -7,7 +7,6 @@ using Worm;
 using Worm.Ui.Core;
 using Logistyka.Web.Extensions;
 using Worm.Authentication;
-using Worm.Sql;
 using Logistyka.Web.Models;
 using Logistyka.Web.Models.Order;
 using LorvirixUser = Lorvirix.Manufacture.Business.User;
@@ -31,6 +30,8 @@ using Lorvirix.Manufacture.Location;
 using Settings = Logistyka.Web.Settings;
 using System.Transactions;
 using IsolationLevel = System.Transactions.IsolationLevel;
+using Location = Lorvirix.Manufacture.Location.Location;
+using DocumentType = Logistyka.Web.Models.Order.DocumentType;
 
 namespace Logistyka.Web.Controllers
 {

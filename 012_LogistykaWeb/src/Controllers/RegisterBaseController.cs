@@ -6,9 +6,7 @@ namespace Logistyka.Web.Controllers
     using System;
     using System.Transactions;
     using System.Web.Mvc;
-    using Lorvirix.Hydra.Enova.Extensions;
     using Lorvirix.Manufacture.Business;
-    using Lorvirix.Manufacture.Controllers;
     using Lorvirix.Manufacture.Location;
     using ViewModel;
     using Worm;
@@ -52,7 +50,7 @@ namespace Logistyka.Web.Controllers
             form.ReturnUrl = UrlHelper.Action("Index", "Home");
 
             form.Field(m => m.Serial)
-                .WithValidate(Validate(m => m.Serial > 0, "Nie podano numeru w serii"));
+                .WithValidate(Validate<T>(m => m.Serial > 0, "Nie podano numeru w serii"));
 
             // Configuration errors are added as page errors only. They don't block the serial
             // field's own validation.
@@ -100,7 +98,7 @@ namespace Logistyka.Web.Controllers
             // Only stores in Settings.OrderCreatorStores can be picked. Zero or no selection fails
             // validation.
             form.Field(m => m.StoreId)
-                .WithValidate(Validate(m => m.StoreId > 0, "Nie wybrano magazynu"))
+                .WithValidate(Validate<T>(m => m.StoreId > 0, "Nie wybrano magazynu"))
                 .AvailableValues(m => Settings.OrderCreatorStores,
                                  new TableBuilder<Hydra.Enova.Store>(s => s.Id, new[]
                                      {
@@ -145,7 +143,7 @@ namespace Logistyka.Web.Controllers
                 .ReadOnly();
 
             form.Field(m => m.SalesOrderId)
-                .WithValidate(Validate(m => m.SalesOrderId > 0, "Nie wybrano zamówienia"))
+                .WithValidate(Validate<T>(m => m.SalesOrderId > 0, "Nie wybrano zamówienia"))
                 .AvailableValues(m => m.Store.GetOrders(m.Serial, false),
                                  new TableBuilder<Lorvirix.Manufacture.Business.SalesOrder>(s => s.Id, new[]
                                      {

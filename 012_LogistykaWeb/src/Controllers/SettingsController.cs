@@ -11,6 +11,7 @@ using Lorvirix.Manufacture.Location;
 using Worm;
 
 using Ext = Logistyka.Web.Extensions;
+using Location = Lorvirix.Manufacture.Location.Location;
 
 [AuthorizeAccess(Lorvirix.Manufacture.Business.Permission.LogisticSettings, Worm.Authentication.AccessRights.View)]
 public class SettingsController : SessionController

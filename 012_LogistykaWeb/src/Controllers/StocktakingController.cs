@@ -10,6 +10,7 @@ using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
 using Worm.Ui.Core;
+using Location = Lorvirix.Manufacture.Location.Location;
 
 namespace Logistyka.Web.Controllers
 {

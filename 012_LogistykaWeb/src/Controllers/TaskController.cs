@@ -6,7 +6,7 @@ using Logistyka.Web.Models;
 using Logistyka.Web.Models.Task;
 using Logistyka.Web.Models.WorkInProgress;
 using Logistyka.Web.ViewModel;
-using Logistyka.Web.Views.Shared.EditorTemplates;
+using Worm;
 
 namespace Logistyka.Web.Controllers
 {

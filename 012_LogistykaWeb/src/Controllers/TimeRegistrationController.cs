@@ -14,10 +14,6 @@ using System.Text.RegularExpressions;
 using Hydra.Core;
 using Newtonsoft.Json;
 using Lorvirix.Manufacture.Location;
-using Lorvirix.Manufacture.Location.Features;
-using Logistyka.Web.ViewModel.PlaceSelectionModels;
-using Lorvirix.Manufacture.Location.PlaceSelectionModels;
-using Lorvirix.Manufacture.Location.ViewModels.PlaceSelectionModels;
 
 namespace Logistyka.Web.Controllers
 {

@@ -10,8 +10,8 @@ using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
 using Worm.Settings;
-using Worm.Ui.Mvc;
-using Worm.Ui.Mvc.Helpers;
+using Contractor = Hydra.Enova.Contractor;
+using EnovaFeatureDef = Hydra.Enova.EnovaFeatureDef;
 
 namespace Logistyka.Web.Controllers
 {

@@ -14,8 +14,8 @@ using Worm.Features;
 using Worm.Ui.Core;
 using Worm.Ui.Core.Reports;
 using Logistyka.Web.Models.Synteza;
-using MProcess = Lorvirix.Manufacture.Business.MProcess;
-using Schedule = Lorvirix.Manufacture.Business.Schedule;
+using MProcess = Lorvirix.Manufacture.Business.Process;
+using Schedule = Lorvirix.Manufacture.Business.Schedules.Schedule;
 using System.Text.RegularExpressions;
 
 namespace Logistyka.Web.Controllers

@@ -7,10 +7,10 @@ using Logistyka.Web.ViewModel;
 using Lorvirix.Manufacture.Location;
 using Lorvirix.Manufacture.Business;
 using Worm;
-using Worm.Criteria;
 using Worm.Features;
 using System.Collections.Generic;
 using System.Linq.Expressions;
+using Employee = Lorvirix.Manufacture.Business.Employee;
 
 namespace Logistyka.Web.Extensions
 {

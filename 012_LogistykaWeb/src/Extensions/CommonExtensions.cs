@@ -11,6 +11,13 @@ namespace Logistyka.Web.Extensions
 {
 	public static class CommonExtensions {
 		/// <summary>
+		/// UiHelper.GetFlags as an extension, without the zero member (None) that HasFlag always matches.
+		/// </summary>
+		public static IEnumerable<Enum> GetFlags(this Enum input) {
+			return UiHelper.GetFlags(input).Where(f => Convert.ToInt64(f) != 0);
+		}
+
+		/// <summary>
 		/// Drops the sub-minute ticks; 10:15:42.7 becomes 10:15:00.
 		/// </summary>
 		public static DateTime TruncateToMinutes(this DateTime dateTime) {

@@ -9,6 +9,7 @@ using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
 using Stock = Lorvirix.Manufacture.Location.Stock;
+using Location = Lorvirix.Manufacture.Location.Location;
 
 namespace Logistyka.Web.Extensions
 {
@@ -23,7 +24,7 @@ namespace Logistyka.Web.Extensions
             return GetStocks(lot.Shortcut, allStores, lot.ArticleId);
         }
 
-        public static IEnumerable<Stock> GetStocks(string lotShortcut, bool allStores = true, int? articleId = null)
+        public static IEnumerable<Stock> GetStocks(this string lotShortcut, bool allStores = true, int? articleId = null)
         {
             if (string.IsNullOrEmpty(lotShortcut))
             {
@@ -111,7 +112,7 @@ namespace Logistyka.Web.Extensions
         /// Builds a detached copy holding quantities in the location operation unit for the given
         /// store, defaulting to the device's store; an unknown shortcut gives an empty LotGroup.
         /// </summary>
-        public static LotGroup GetOrCreate(string shortcut, Store store = null, int? articleId = null)
+        public static LotGroup GetOrCreate(this string shortcut, Store store = null, int? articleId = null)
         {
             store = store ?? DeviceConfig.Current.Store;
             var storeId = store.Id;
@@ -298,7 +299,7 @@ namespace Logistyka.Web.Extensions
         /// Drops a leading "DE" prefix; with GS1 on, AI 15 plus AI 10 gives "date lot", otherwise
         /// the AI 10 value, otherwise the code as given.
         /// </summary>
-        public static string CleanLot(string lotShortcut)
+        public static string CleanLot(this string lotShortcut)
         {
             if (lotShortcut == null)
             {
@@ -351,7 +352,7 @@ namespace Logistyka.Web.Extensions
             return res;
         }
 
-        public static Worm.Result ValidateLots(IEnumerable<WorkOrderIssue> issues)
+        public static Worm.Result ValidateLots(this IEnumerable<WorkOrderIssue> issues)
         {
             var res = new Worm.Result();
 

@@ -5,6 +5,7 @@ using Hydra.Core;
 using Hydra.Enova;
 using Lorvirix.Manufacture.Business;
 using Worm.Ui.Core;
+using BusinessObject = Lorvirix.Manufacture.Business.BusinessObject;
 
 namespace Logistyka.Web.Extensions
 {
@@ -75,7 +76,7 @@ namespace Logistyka.Web.Extensions
         /// Finds orders by serial number, filtered by store unless the store is new, by the
         /// configured date range, and by the allowed document definitions.
         /// </summary>
-        public static IEnumerable<SalesOrder> GetOrders(Hydra.Enova.Store store, int number, bool isInternal)
+        public static IEnumerable<SalesOrder> GetOrders(this Hydra.Enova.Store store, int number, bool isInternal)
         {
             var allowDefs = (isInternal ? Settings.Instance.InternalOrderDefs : Settings.Instance.ExternalOrderDefs)
                 .Split(',').Select(ds => ds.Trim());

@@ -9,7 +9,7 @@ namespace Logistyka.Web.Extensions
         /// A missing definition is created and saved at once, so reading a serial can write to the
         /// database.
         /// </summary>
-        public static SerialDefinition GetOrCreateDefinition(string shortcut)
+        public static SerialDefinition GetOrCreateDefinition(this string shortcut)
         {
             var def = SerialDefinition.Get(shortcut) ?? new SerialDefinition(shortcut);
 
@@ -21,7 +21,7 @@ namespace Logistyka.Web.Extensions
             return def;
         }
 
-        public static Serial Create(string number, string def, WorkOrderLine workOrderLine = null)
+        public static Serial Create(this string number, string def, WorkOrderLine workOrderLine = null)
         {
             var ser = new Serial
             {
@@ -44,7 +44,7 @@ namespace Logistyka.Web.Extensions
         /// <summary>
         /// Only a serial that does not exist is built, and that one is not saved here.
         /// </summary>
-        public static Serial GetOrCreate(string number, string def)
+        public static Serial GetOrCreate(this string number, string def)
         {
             return Serial.Get(GetOrCreateDefinition(def), number) ?? Create(number, def);
         }

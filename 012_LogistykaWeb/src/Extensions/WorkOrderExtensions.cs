@@ -19,7 +19,7 @@ namespace Logistyka.Web.Extensions
         /// Returns the 1-based position of the line within its work order, counted in ascending id
         /// order.
         /// </summary>
-        public static int GetOrdinalNo(WorkOrderLine workOrderLine) {
+        public static int GetOrdinalNo(this WorkOrderLine workOrderLine) {
 	        return Convert.ToInt32(Factory.Provider.ExecuteScalar($"(SELECT ordinalNo FROM (SELECT ROW_NUMBER() over (order by sib.id) as ordinalNo, sib.id AS wolId FROM Manufacture.WorkOrderItem SIB WHERE SIB.WorkOrderId = {workOrderLine.WorkOrderId}) AS t WHERE t.wolId = {workOrderLine.Id})"));
         }
     }

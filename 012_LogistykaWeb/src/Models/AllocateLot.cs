@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Logistyka.Web.ViewModel;
-using Lorvirix.Enova.Business;
 using Lorvirix.Manufacture.Business;
 using Worm;
 

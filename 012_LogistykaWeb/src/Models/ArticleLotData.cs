@@ -1,7 +1,5 @@
 using Hydra.Core;
 using Worm;
-using Worm.Criteria;
-using Worm.Criteria.Location;
 
 namespace Logistyka.Web.Models
 {

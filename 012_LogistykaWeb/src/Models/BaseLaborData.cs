@@ -5,7 +5,8 @@ using Worm;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WeflowFeatures.Settings;
+using Employee = Lorvirix.Manufacture.Business.Employee;
+using DocumentState = Lorvirix.Manufacture.Business.DocumentState;
 
 namespace Logistyka.Web.Models;
 

@@ -111,7 +111,7 @@ namespace Logistyka.Web.Models
         private decimal? GetLinkedLotQty()
         {
             return Convert.ToDecimal(GroupedLots.Select(
-                    gl => WorkInProgress.GetLot(gl, ManufactureModule.Settings.DefaultWorkInputStore.Id))
+                    gl => Lorvirix.Manufacture.Location.WorkInProgress.Models.WorkInProgress.GetLot(gl, ManufactureModule.Settings.DefaultWorkInputStore.Id))
                 .Sum(l => l.Available));
         }
 
@@ -215,7 +215,7 @@ namespace Logistyka.Web.Models
         {
             get
             {
-                return GroupedLots.Select(gl => new LotEx(WorkInProgress.GetLot(gl, gl.Key.Item1.StoreId), gl.Key.Item1))
+                return GroupedLots.Select(gl => new LotEx(Lorvirix.Manufacture.Location.WorkInProgress.Models.WorkInProgress.GetLot(gl, gl.Key.Item1.StoreId), gl.Key.Item1))
                     .Where(l => l.Available > 0)
                     .ToList();
             }

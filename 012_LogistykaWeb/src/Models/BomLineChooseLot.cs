@@ -2,7 +2,6 @@ using System.Linq;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
-using Worm.Criteria.Location;
 
 namespace Logistyka.Web.Models
 {

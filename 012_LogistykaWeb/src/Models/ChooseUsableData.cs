@@ -7,6 +7,9 @@ using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
 using Worm.Ui.Core.Reports;
+using Location = Lorvirix.Manufacture.Location.Location;
+using Employee = Lorvirix.Manufacture.Business.Employee;
+using Stock = Lorvirix.Manufacture.Location.Stock;
 
 namespace Logistyka.Web.Models
 {

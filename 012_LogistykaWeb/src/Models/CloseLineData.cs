@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
-using Lorvirix.Manufacture.Production;
 using Worm;
-using Worm.Criteria.Location;
 
 namespace Logistyka.Web.Models
 {

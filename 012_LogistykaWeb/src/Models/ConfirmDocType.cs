@@ -9,6 +9,9 @@ namespace Logistyka.Web.Models
         SubWorkOrderMmPwt,
         SetWorkOrderMmPwt,
         Return,
-        WorkOrderMm
+        WorkOrderMm,
+        Current,
+        Own,
+        Reserve
     }
 }

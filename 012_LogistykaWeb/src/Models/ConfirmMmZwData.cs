@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BaseData;
 using ClientCenter;
 using Hydra;
 using Hydra.Core;

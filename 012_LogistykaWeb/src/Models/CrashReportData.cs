@@ -2,7 +2,6 @@
 
 using System.Diagnostics.CodeAnalysis;
 using Lorvirix.Manufacture.Business;
-using Lorvirix.WebApp.Models;
 using Worm;
 
 #endregion

@@ -4,7 +4,7 @@ using Logistyka.Web.Extensions;
 using System;
 using Lorvirix.Manufacture.Location;
 using Worm;
-using Worm.Enova;
+using Location = Lorvirix.Manufacture.Location.Location;
 
 namespace Logistyka.Web.Models
 {

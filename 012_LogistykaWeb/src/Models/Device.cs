@@ -3,12 +3,8 @@
 using System;
 using System.Web;
 using Lorvirix.Manufacture.Business;
-using Lorvirix.WebApp.Models;
 using Worm;
-using Worm.Cache;
 
-using Worm.Orm;
-using Worm.Orm.Meta;
 
 using Worm.Ui.Core.Reports;
 

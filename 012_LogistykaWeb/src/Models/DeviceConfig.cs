@@ -215,7 +215,7 @@ namespace Logistyka.Web.Models
                 if (!Settings.Instance.UseModulesPerUser)
                     return AllowedModules;
 
-                var user = Session.LoggedUser;
+                var user = Worm.Authentication.Session.LoggedUser;
                 if (user == null)
                     return AllowedModules;
 

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Hydra.Enova;
-using Hydra.Enova.Printing;
 using Logistyka.Web.Extensions;
 using Lorvirix.Manufacture.Business;
 using Worm;
-using Worm.Logging;
 using Process = Lorvirix.Manufacture.Business.Process;
+using Employee = Lorvirix.Manufacture.Business.Employee;
 
 namespace Logistyka.Web.Models
 {

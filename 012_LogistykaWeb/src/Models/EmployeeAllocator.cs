@@ -4,7 +4,7 @@ using Hydra.Enova;
 using Logistyka.Web.Extensions;
 using Lorvirix.Manufacture.Business;
 using Worm;
-using Worm.Query;
+using Employee = Lorvirix.Manufacture.Business.Employee;
 
 namespace Logistyka.Web.Models
 {

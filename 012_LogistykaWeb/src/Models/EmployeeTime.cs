@@ -2,10 +2,8 @@ namespace Logistyka.Web.Models
 {
     using System.ComponentModel.DataAnnotations;
     using System.Web.Mvc;
-    using Lorvirix.Enova.Business;
     using Lorvirix.Manufacture.Business;
     using Worm;
-    using Worm.Orm;
 
     /// <summary>
     /// Labor time for one employee. EmployeeId is the posted form value and Employee is loaded from

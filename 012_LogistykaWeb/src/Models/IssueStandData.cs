@@ -5,14 +5,11 @@ using System.Web;
 using System.Web.SessionState;
 using Hydra.Core;
 using Hydra.Enova;
-using Logistyka.Web.Controllers.Api;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
-using Worm.Windows.CodetableWindow;
 using DbFactory = Worm.Factory;
 using Logistyka.Web.Extensions;
-using Lorvirix.Utils;
 
 namespace Logistyka.Web.Models
 {

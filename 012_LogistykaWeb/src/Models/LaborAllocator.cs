@@ -4,9 +4,8 @@ using Hydra.Enova;
 using Logistyka.Web.Extensions;
 using Lorvirix.Manufacture.Business;
 using Worm;
-using Worm.Enova;
 using Worm.Features;
-using Worm.Query;
+using Employee = Lorvirix.Manufacture.Business.Employee;
 
 namespace Logistyka.Web.Models
 {

@@ -5,8 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lorvirix.Manufacture.Location;
 using Worm;
-using Worm.Enova;
-using Worm.Query;
+using Location = Lorvirix.Manufacture.Location.Location;
 
 namespace Logistyka.Web.Models
 {

@@ -12,14 +12,11 @@ using System.Web.Mvc;
 using Hydra.Core;
 using Logistyka.Web.ViewModel;
 using Lorvirix.Priroren;
-using Lorvirix.WebApp.Models;
 using Worm;
 
 using Worm.Features;
 using Worm.Settings;
-using Worm.Ui.Core.Apply;
 using Worm.Ui.Core.Reports;
-using Logistyka.Web.Models.Input;
 using DataRow = System.Data.DataRow;
 using static Worm.Ui.Core.UiHelper;
 

@@ -5,6 +5,7 @@ using Hydra.Enova;
 using Logistyka.Web.Extensions;
 using Lorvirix.Manufacture.Location;
 using Worm;
+using Stock = Lorvirix.Manufacture.Location.Stock;
 
 namespace Logistyka.Web.Models
 {
@@ -28,7 +29,7 @@ namespace Logistyka.Web.Models
         /// Not cached: every read fetches or creates the lot again, with the article id when the
         /// article exists.
         /// </summary>
-        public virtual LotGroup Lot => _lot = LotExtensions.GetOrCreate(CleanLotShortcut, employeeOrLocation: Article.IsNew ? (int?) null : Article.Id);
+        public virtual LotGroup Lot => _lot = LotExtensions.GetOrCreate(CleanLotShortcut, articleId: Article.IsNew ? (int?) null : Article.Id);
 
         List<IArticle> _articles;
 

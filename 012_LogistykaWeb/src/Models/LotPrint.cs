@@ -4,13 +4,11 @@ using Logistyka.Web.Extensions;
 using Logistyka.Web.Models;
 using Newtonsoft.Json;
 using Worm;
-using Worm.Security;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Printing;
-using WeflowFeatures.Settings;
 
 namespace Logistyka.Web.Models;
 

@@ -6,6 +6,7 @@ using Logistyka.Web.Extensions;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
+using Location = Lorvirix.Manufacture.Location.Location;
 
 namespace Logistyka.Web.Models
 {

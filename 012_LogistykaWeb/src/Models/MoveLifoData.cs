@@ -4,6 +4,8 @@ using System.Linq;
 using Hydra.Enova;
 using Lorvirix.Manufacture.Location;
 using Worm;
+using Location = Lorvirix.Manufacture.Location.Location;
+using Stock = Lorvirix.Manufacture.Location.Stock;
 
 namespace Logistyka.Web.Models
 {

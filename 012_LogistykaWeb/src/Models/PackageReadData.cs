@@ -12,6 +12,9 @@ using Lorvirix.Manufacture.Location;
 using Worm;
 using Worm.Features;
 using Worm.Ui.Core;
+using Result = Worm.Result;
+using TypeHelper = Worm.TypeHelper;
+using DocumentState = Lorvirix.Manufacture.Business.DocumentState;
 
 namespace Logistyka.Web.Models
 {

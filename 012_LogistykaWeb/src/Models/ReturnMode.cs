@@ -6,6 +6,7 @@ namespace Logistyka.Web.Models
     public enum ReturnMode
     {
         Mm,
-        Rw
+        Rw,
+        Return
     }
 }

@@ -86,9 +86,9 @@ namespace Logistyka.Web.Models
             _labor.Cost = GetCost(Sheet, employee);
         }
 
-        private TimeSheet CreateTimeSheet()
+        private Lorvirix.Manufacture.Business.TimeSheet CreateTimeSheet()
         {
-            return new TimeSheet
+            return new Lorvirix.Manufacture.Business.TimeSheet
             {
                 Shift = GetShiftShortcut(),
                 WorkCenter = _timeSheet.Process.WorkCenter

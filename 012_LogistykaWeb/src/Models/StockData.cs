@@ -1,12 +1,13 @@
 using Hydra.Core;
 using Hydra.Enova;
 using System;
-using Hydra.Enova.Extension;
 using Logistyka.Web.Extensions;
 using Lorvirix.Priroren;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
+using Location = Lorvirix.Manufacture.Location.Location;
+using Stock = Lorvirix.Manufacture.Location.Stock;
 
 namespace Logistyka.Web.Models
 {

@@ -2,6 +2,7 @@ using System;
 using Hydra.Enova;
 using Lorvirix.Manufacture.Location;
 using Worm;
+using Stock = Lorvirix.Manufacture.Location.Stock;
 
 namespace Logistyka.Web.Models
 {

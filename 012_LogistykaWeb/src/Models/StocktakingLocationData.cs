@@ -5,6 +5,8 @@ using Hydra.Core;
 using Hydra.Enova;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
+using Location = Lorvirix.Manufacture.Location.Location;
+using Stock = Lorvirix.Manufacture.Location.Stock;
 
 namespace Logistyka.Web.Models
 {

@@ -2,8 +2,6 @@ using Hydra.Enova;
 using Logistyka.Web.Extensions;
 using Logistyka.Web.Models.TimeSheet;
 using Logistyka.Web.ViewModel;
-using Logistyka.Web.ViewModel.Features;
-using Logistyka.Web.ViewModel.TimeSheet;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -24,6 +22,8 @@ using Worm.Features;
 using Worm.Notification;
 using Worm.Ui.Core;
 using DataType = Lorvirix.Manufacture.Business.DataType;
+using Employee = Lorvirix.Manufacture.Business.Employee;
+using TypeHelper = Worm.TypeHelper;
 
 namespace Logistyka.Web.Models
 {
@@ -214,6 +214,7 @@ namespace Logistyka.Web.Models
         public bool RegisterScrap => Process?.QuanityMethod == QuanityMethodType.DirectRegistration;
         public bool RegisterScrapReason => Process?.QuanityMethod == QuanityMethodType.ScrapReason;
         public bool RegisterTaken => Process?.QuanityMethod == QuanityMethodType.OrderedTaken;
+        public bool RegisterGood => Process != null && Process.QuanityMethod != QuanityMethodType.DontCount;
         /// <summary>
         /// Separate times per employee are offered only for a group of two or more, when the
         /// registration can finish, and only for StartStop or Slots logging.
@@ -294,7 +295,7 @@ namespace Logistyka.Web.Models
             {
                 if (_avaliableEmployes == null)
                 {
-                    var employees = DbObject<Employee>.Where(em => em.State == EmployeeState.Active).OrderBy(e => e.LastName).Load();
+                    IEnumerable<Employee> employees = DbObject<Employee>.Where(em => em.State == EmployeeState.Active).OrderBy(e => e.LastName).Load();
                     if (!string.IsNullOrEmpty(EmployeeFilter))
                     {
                         var split = EmployeeFilter.Split('=');

@@ -6,6 +6,9 @@ using System.Linq;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
+using Location = Lorvirix.Manufacture.Location.Location;
+using Stock = Lorvirix.Manufacture.Location.Stock;
+using Employee = Lorvirix.Manufacture.Business.Employee;
 
 namespace Logistyka.Web.Models
 {
@@ -34,7 +37,7 @@ namespace Logistyka.Web.Models
             _programShortcut = program;
         }
 
-        public UsedStockData(int currentStep, string program, string scanedCode, int? locationId, int? sheetQty, int? employeeId) : base(currentStep)
+        public UsedStockData(int currentStep, string program, string scanedCode, int? locationId, int? sheetQty = null, int? employeeId = null) : base(currentStep)
         {
             _programShortcut = program;
             _scanedCode = scanedCode;

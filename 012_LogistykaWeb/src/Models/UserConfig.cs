@@ -27,7 +27,7 @@ namespace Logistyka.Web.Models
         {
             get
             {
-                var user = Session.LoggedUser;
+                var user = Worm.Authentication.Session.LoggedUser;
                 return user == null ? null : Get(user.LoginName);
             }
         }

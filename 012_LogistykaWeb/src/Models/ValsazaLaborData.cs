@@ -13,6 +13,9 @@ using Store = Hydra.Enova.Store;
 using StoreDocument = Hydra.Enova.StoreDocument;
 using StoreDocumentLine = Hydra.Enova.StoreDocumentLine;
 using UnitOfMeasure = Hydra.Enova.UnitOfMeasure;
+using Employee = Lorvirix.Manufacture.Business.Employee;
+using Hydra.Core;
+using DocumentState = Lorvirix.Manufacture.Business.DocumentState;
 
 namespace Logistyka.Web.Models
 {

@@ -10,12 +10,7 @@ using Lorvirix.Priroren;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
-using Worm.Configuration;
-using Worm.Criteria;
-using Worm.Criteria.Core;
 using Worm.Features;
-using Worm.ObjectMapping;
-using Worm.Orm;
 using Worm.Ui.Core;
 using Worm.Ui.Core.Events;
 
@@ -362,8 +357,8 @@ namespace Logistyka.Web.Models
             {
                 return string.Empty;
             }
-            var data = uiScript.Executer.Execute($"{methodName[0]}.{methodName[1]}", methodName[2], WorkOrder,
-                lotsShortcut, result);
+            var data = uiScript.Executer.Execute($"{methodName[0]}.{methodName[1]}", methodName[2], new object[] { WorkOrder,
+                lotsShortcut, result });
             return data.Succeed ? data.Data as string : string.Empty;
         }
 

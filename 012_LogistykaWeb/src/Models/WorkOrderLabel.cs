@@ -1,11 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using Hydra.Enova;
-using Hydra.Enova.Printing;
 using Logistyka.Web.Extensions;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;
-using Worm.Logging;
 using Process = Lorvirix.Manufacture.Business.Process;
 
 namespace Logistyka.Web.Models

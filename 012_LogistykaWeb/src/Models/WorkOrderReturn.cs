@@ -1,6 +1,5 @@
 using System.Linq;
 using Logistyka.Web.Extensions;
-using Logistyka.Web.Models.Inputs.Return;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Location;
 using Worm;

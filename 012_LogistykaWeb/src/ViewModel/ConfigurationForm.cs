@@ -27,7 +27,7 @@ namespace Logistyka.Web.ViewModel
             var machineBuilder = new SelectBuilder<MachineModel>(m => m.Id, m => m.Name);
             // The default MachineModel comes first so the list offers a blank choice with a null
             // Id, letting the device stay unlinked; only enabled machines follow.
-            var machines = _emptyMachine.Concat(Machine.Where(m => m.State == MachineState.Enabled).Load().Select(m => new MachineModel(m)));
+            var machines = _emptyMachine.Concat(Machine.Where(m => m.State == Lorvirix.Manufacture.Business.MachineState.Enabled).Load().Select(m => new MachineModel(m)));
             form.Field(m => m.MachineId).AvailableValues(mi => machines, machineBuilder)
                 .WithLabel("Maszyna");
             return form;

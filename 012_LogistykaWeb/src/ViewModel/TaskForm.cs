@@ -8,11 +8,9 @@ using Logistyka.Web.Models;
 using Logistyka.Web.Models.Task;
 using Logistyka.Web.Models.WorkInProgress;
 using Lorvirix.Priroren;
-using Lorvirix.FlowMachine;
 using Lorvirix.Manufacture.Business;
 using Lorvirix.Manufacture.Business.Schedules;
 using Lorvirix.Manufacture.Location;
-using Lorvirix.Manufacture.Location.Models.Schedule.WorkInProgress;
 using Lorvirix.Manufacture.Location.WorkInProgress.Models;
 using Worm;
 

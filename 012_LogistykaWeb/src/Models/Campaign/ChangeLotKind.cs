@@ -8,6 +8,7 @@ using Worm;
 using Worm.Features;
 using Worm.Ui.Core.Reports;
 using Lorvirix.Manufacture.Business;
+using Employee = Lorvirix.Manufacture.Business.Employee;
 
 namespace Logistyka.Web.Models.Campaign
 {

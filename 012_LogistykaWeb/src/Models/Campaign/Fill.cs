@@ -4,7 +4,6 @@ using Hydra.Core;
 using Hydra.Enova;
 using Lorvirix.Priroren;
 using Lorvirix.Manufacture.Location;
-using Lorvirix.Manufacture.Settings;
 
 namespace Logistyka.Web.Models.Campaign
 {

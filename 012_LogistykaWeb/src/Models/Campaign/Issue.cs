@@ -7,14 +7,11 @@ using Hydra.Enova;
 using Lorvirix.Priroren;
 using Lorvirix.Manufacture.Business;
 using Worm;
-using Worm.Criteria;
 using Logistyka.Web.Extensions;
-using Logistyka.Web.Models.Priroren;
 using Lorvirix.Manufacture.Location;
 using Worm.Features;
-using Worm.Orm;
-using Worm.Query;
 using Worm.Ui.Core.Reports;
+using Employee = Lorvirix.Manufacture.Business.Employee;
 
 namespace Logistyka.Web.Models.Campaign
 {

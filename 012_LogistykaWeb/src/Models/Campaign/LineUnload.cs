@@ -11,6 +11,8 @@ using Worm.Authentication;
 using Worm.Features;
 using Worm.Ui.Core.Reports;
 using Logistyka.Web.Extensions;
+using Location = Lorvirix.Manufacture.Location.Location;
+using Employee = Lorvirix.Manufacture.Business.Employee;
 
 namespace Logistyka.Web.Models.Campaign
 {

@@ -9,6 +9,9 @@ using Lorvirix.Manufacture.Business.Schedules;
 using Lorvirix.Manufacture.Location;
 using Worm;
 using Logistyka.Web.Extensions;
+using Location = Lorvirix.Manufacture.Location.Location;
+using Stock = Lorvirix.Manufacture.Location.Stock;
+using Employee = Lorvirix.Manufacture.Business.Employee;
 
 namespace Logistyka.Web.Models.Campaign
 {

@@ -13,6 +13,8 @@ namespace Logistyka.Web.Models.Campaign
 
         [Description("Złom")] Scrap = 2,
 
-        None = 3
+        None = 3,
+
+        First = God
     }
 }

@@ -198,7 +198,7 @@ namespace Logistyka.Web.Models.Task
         {
             get
             {
-                var machines = DbObject<Machine>.Where(m => m.State == MachineState.Active);
+                var machines = DbObject<Machine>.Where(m => m.State == Lorvirix.Manufacture.Business.MachineState.Active);
                 if (WorkCenterId != DbObject.ZeroId)
                     machines = machines.Where(m => m.WorkCenterId == WorkCenterId);
                 return machines.Load();
