@@ -27,6 +27,10 @@ namespace Hydra.Enova
 		/// </summary>
 		PrzesunięcieDo = 5,
 		/// <summary>
+		/// MM/ZW: relacja przesunięcia do dokumentu w magazynie docelowym (ta sama co PrzesunięcieDo)
+		/// </summary>
+		MmZw = PrzesunięcieDo,
+		/// <summary>
 		/// inwentaryzacja
 		/// </summary>
 		Inwentaryzacja = 6,

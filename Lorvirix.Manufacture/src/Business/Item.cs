@@ -7,7 +7,7 @@ using Worm;
 namespace Lorvirix.Manufacture.Business
 {
     [DbTable("Item")]
-    public class Item : ManufactureObject<Item>
+    public class Item : ManufactureObject<Item>, Worm.Features.IFeaturable
     {
         private Article _article;
         private LotGroup _lot;

@@ -45,8 +45,8 @@ namespace Lorvirix.Manufacture.Business
         [DbField]
         public DateTime StartDate { get; set; }
 
-        [DbField(FieldFlags.Nullable)]
-        public DateTime? FinishDate { get; set; }
+        [DbField]
+        public DateTime FinishDate { get; set; }
 
         [DbField(FieldFlags.Nullable)]
         public TimeSpan? EventTime { get; set; }

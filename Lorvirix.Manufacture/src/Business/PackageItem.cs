@@ -10,6 +10,7 @@ namespace Lorvirix.Manufacture.Business
     public class PackageItem : ManufactureObject<PackageItem>
     {
         private Article _article;
+        private LotGroup _lot;
 
         [DbField(FieldFlags.Indexed)]
         public int PackageId { get; set; }
@@ -29,10 +30,13 @@ namespace Lorvirix.Manufacture.Business
             set { ArticleId = value?.Id ?? ZeroId; _article = value; }
         }
 
+        public LotGroup Lot => string.IsNullOrEmpty(LotShortcut) ? null : _lot ?? (_lot = LotGroup.Get(LotShortcut, Article));
+
         public override void Clear()
         {
             base.Clear();
             _article = null;
+            _lot = null;
         }
     }
 }

@@ -99,6 +99,8 @@ namespace Lorvirix.Manufacture.Business
             _issues = null;
         }
 
+        public Result QuickSave() => Save();
+
         public override string ToString()
         {
             return Shortcut;

@@ -16,6 +16,7 @@ namespace Lorvirix.Manufacture.Business
         private WorkOrder _workOrder;
         private WorkOrderLine _workOrderLine;
         private Item _item;
+        private BOMLine _bomLine;
         private Store _store;
         private WorkOrderLabor _workOrderLabor;
         private EmployeeLabor _employeLabor;
@@ -88,6 +89,8 @@ namespace Lorvirix.Manufacture.Business
             get => _workOrderLine ?? (_workOrderLine = DbObject<WorkOrderLine>.Get(WorkOrderLineId));
             set { WorkOrderLineId = value?.Id ?? ZeroId; _workOrderLine = value; }
         }
+
+        public BOMLine BOMLine => _bomLine ?? (_bomLine = DbObject<BOMLine>.Get(BOMLineId));
 
         public Item Item
         {
@@ -167,6 +170,7 @@ namespace Lorvirix.Manufacture.Business
             _workOrder = null;
             _workOrderLine = null;
             _item = null;
+            _bomLine = null;
             _store = null;
             _workOrderLabor = null;
             _employeLabor = null;

@@ -13,7 +13,7 @@ namespace Lorvirix.Manufacture.Business
     {
         private WorkOrder _workOrder;
         private Item _item;
-        private BOM _bom;
+        private WorkOrderBOM _bom;
         private BOM _sourceBom;
         private SalesOrderLine _salesOrderLine;
         private DbSet<BOMLine> _bomLines;
@@ -70,9 +70,9 @@ namespace Lorvirix.Manufacture.Business
         /// </summary>
         public Item Manufacture => Item;
 
-        public BOM BOM
+        public WorkOrderBOM BOM
         {
-            get => _bom ?? (_bom = DbObject<BOM>.Get(BOMId));
+            get => _bom ?? (_bom = DbObject<WorkOrderBOM>.Get(BOMId));
             set { BOMId = value?.Id ?? ZeroId; _bom = value; }
         }
 

@@ -32,8 +32,8 @@ namespace Lorvirix.Manufacture.Location
         /// <summary>
         /// The object the location stands for (the machine of a machine location).
         /// </summary>
-        [DbField]
-        public int EntityId { get; set; }
+        [DbField(FieldFlags.Nullable)]
+        public int? EntityId { get; set; }
 
         /// <summary>
         /// How the lots of the location are issued.

@@ -1,4 +1,6 @@
 using Hydra.Core;
+using Lorvirix.Manufacture.Business;
+using Worm;
 
 namespace Lorvirix.Manufacture.Location
 {
@@ -7,6 +9,8 @@ namespace Lorvirix.Manufacture.Location
     /// </summary>
     public class LotQty
     {
+        private Item _item;
+
         public LotQty(ILot lot, decimal quantity)
         {
             Lot = lot;
@@ -16,5 +20,7 @@ namespace Lorvirix.Manufacture.Location
         public ILot Lot { get; }
 
         public decimal Quantity { get; set; }
+
+        public Item Item => _item ?? (_item = DbObject<Item>.Get(i => i.ArticleId == Lot.Article.Id));
     }
 }
