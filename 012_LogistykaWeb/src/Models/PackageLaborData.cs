@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Lorvirix.Manufacture.Business;
 using Worm;
+using TimeLoggingType = Lorvirix.Manufacture.Business.TimeRegistrationMethod;
 
 namespace Logistyka.Web.Models
 {

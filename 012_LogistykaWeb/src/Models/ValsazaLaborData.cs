@@ -16,6 +16,7 @@ using UnitOfMeasure = Hydra.Enova.UnitOfMeasure;
 using Employee = Lorvirix.Manufacture.Business.Employee;
 using Hydra.Core;
 using DocumentState = Lorvirix.Manufacture.Business.DocumentState;
+using Logistyka.Web.Extensions;
 
 namespace Logistyka.Web.Models
 {

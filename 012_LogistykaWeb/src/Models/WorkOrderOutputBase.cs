@@ -25,7 +25,7 @@ namespace Logistyka.Web.Models
         }
 
         [Display(Name = "Ilość")]
-        public int IssueQty { get; set; }
+        public double IssueQty { get; set; }
 
         /// <summary>
         /// The package (lot) the output is registered on; none by default.
@@ -54,7 +54,7 @@ namespace Logistyka.Web.Models
             var issues = new List<WorkOrderIssue>();
             foreach (var bomLine in WorkOrderLine.BomLines.Where(bl => bl.Input))
             {
-                var qty = bomLine.Quantity / bomLine.BaseBom.BatchSize * IssueQty;
+                var qty = bomLine.Quantity / bomLine.BaseBom.BatchSize * (decimal)IssueQty;
                 if (qty <= decimal.Zero)
                 {
                     continue;

@@ -557,7 +557,7 @@ namespace Logistyka.Web.ViewModel
                 {
                     return result.AddError(string.Format("Brak pracownika o Id={0}", timeSheet.CurrentEmployeeId));
                 }
-                if (employee.State == ObjectState.Inactive)
+                if (employee.State == EmployeeState.Inactive)
                 {
                     return result.AddError("Pracownik " + employee.EmployeeName + " jest nieaktywny.");
                 }

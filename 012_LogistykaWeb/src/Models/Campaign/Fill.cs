@@ -155,7 +155,7 @@ namespace Logistyka.Web.Models.Campaign
           {
             Lorvirix.Manufacture.Business.BOMLine activator = Campaign.Activator;
             if (activator != null)
-              ActivQty = Math.Truncate(activator.Quantity * PaintQty / activator.BaseBom.BatchSize * 1000) / 1000;
+              ActivQty = Math.Truncate((double)activator.Quantity * PaintQty / (double)activator.BaseBom.BatchSize * 1000) / 1000;
           }
           break;
 
@@ -223,7 +223,7 @@ namespace Logistyka.Web.Models.Campaign
 
     private static Article GetByEan(string ean)
     {
-      return string.IsNullOrEmpty(ean) ? null : Article.Get(article => article.Barcode == ean);
+      return string.IsNullOrEmpty(ean) ? null : Hydra.Enova.Article.Get(article => article.Barcode == ean);
     }
 
     /// <summary>

@@ -509,7 +509,7 @@ namespace Logistyka.Web.Models.Campaign
                 result.AddError("Tworzeniue zlewki. Brak wprowadzonej farby!");
                 return 0m;
             }
-            var paint = fill.PaintLot.Article;
+            var paint = (Article)fill.PaintLot.Article;
             var price = paint.GetPrice(PriceDef.GetOrCreate("Cena odpadowa")).NetValue;
             var paintScrap = PaintScrapQty;
             var totalNetValue = price * paintScrap;

@@ -378,8 +378,8 @@ namespace Logistyka.Web.Models.Campaign
                 {
                     var rate = fl.Lot.GetMaterialRate();
                     // Sheet count is converted to material quantity by the lot's product to
-                    // material rate, e.g. 4 sheets with ProductRate 3 and MaterialRate 2 give 6.
-                    return (decimal)fl.Qty * rate.ProductRate / rate.MaterialRate;
+                    // material rate, e.g. 4 sheets with numerator 3 and denominator 2 give 6.
+                    return (decimal)fl.Qty * rate.numerator / rate.denominator;
                 })))).ToArray();
                 var issue = WorkOrder.CreateIssue(Campaign.Material, Convert.ToDecimal(paintLotQtys.Sum(pl => pl.Quantity)), decimal.Zero,
                     labor);
