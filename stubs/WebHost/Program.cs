@@ -208,6 +208,12 @@ namespace WebHost
             }
         }
 
+        public override void FlushResponse(bool finalFlush)
+        {
+            if (finalFlush)
+                Done.Set();
+        }
+
         public override void EndOfRequest()
         {
             Done.Set();

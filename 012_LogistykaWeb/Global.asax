@@ -1,0 +1,1 @@
+<%@ Application Codebehind="MvcApplication.cs" Inherits="Logistyka.Web.MvcApplication" Language="C#" %>
