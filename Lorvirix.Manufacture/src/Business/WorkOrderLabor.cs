@@ -1,5 +1,5 @@
 /*
- * Rejestracja pracy on an operation of a work order: the quantity made and scrapped on a machine
+ * Labor registered on an operation of a work order: the quantity made and scrapped on a machine
  * within a schedule, and the employees who did it.
  */
 using System;
