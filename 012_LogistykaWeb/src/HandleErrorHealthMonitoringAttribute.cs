@@ -30,7 +30,16 @@ namespace Logistyka.Web
 			{ return; }
 			// Event codes for custom web events must start at WebEventCodes.WebExtendedBase
 			// (100000), so 100001 falls in the allowed range.
-			new GenericWebRequestErrorEvent("Unhandled exception occurred.", this, 100001, filterContext.Exception).Raise();
+			Raise(filterContext.Exception);
+		}
+
+		/// <summary>
+		/// A method of its own, so that a System.Web without health monitoring (Mono's) compiles
+		/// OnException and fails only where the event is raised.
+		/// </summary>
+		private void Raise(Exception exception)
+		{
+			new GenericWebRequestErrorEvent("Unhandled exception occurred.", this, 100001, exception).Raise();
 		}
 	}
 }

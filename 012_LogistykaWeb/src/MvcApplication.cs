@@ -13,6 +13,8 @@ using Lorvirix.Manufacture.Location;
 using Worm;
 using Worm.Authentication;
 using Worm.Features;
+using Worm.Notification;
+using Worm.Settings;
 using Worm.Ui.Core;
 using Stock = Lorvirix.Manufacture.Location.Stock;
 
@@ -63,6 +65,7 @@ namespace Logistyka.Web
 			Settings.Storage.Path = Server.MapPath("~/App_Data/Settings.ini");
 			EnovaLoader.EnovaDllPath = Settings.Instance.DllPath;
 			EnovaLoader.WithExtensions = Settings.Instance.LoadExt;
+			ManufactureModule.CompanyName = Settings.Instance.CompanyName;
 			GlobalSettings.CommonApplicationDataFolder = Server.MapPath("~/App_Data");
 			ClientCenter.Cacher.StorageFile = GlobalSettings.CommonApplicationDataFolder + "\\lcache.cxm";
 			Factory.AppId = "Lorvirix MES";
@@ -86,23 +89,20 @@ namespace Logistyka.Web
 			{
 				WormModule.RegisterModule(new PrirorenModule());
 				PaintScrap.ScrapLocation = Settings.Instance.PrirorenScrapLocation;
-				PaintCampaign.ArticleGroupFeature = Settings.Instance.ArticleGroupFeature;
 			}
 			if (Settings.AllowedModules.HasFlag(Logistyka.Web.Modules.Stand))
 			{
 				WormModule.RegisterModule(new StandModule());
 			}
 			
+			WormModule.RegisterModules(new AuthenticationModule(), new SettingsModule(), new NotificationModule(), new FeaturesModule(), new ManufactureModule(ProductId));
+
 			if (Settings.Instance.InstallModules)
 			{
 				// The true argument is passed to InstallModules here, as it is in Install and
 				// Reinstall.
 				ret.Append(WormModule.InstallModules(true));
 			}
-
-			// Features and Manufacture are registered after the optional install, so they are not
-			// part of that install pass.
-			WormModule.RegisterModules(new FeaturesModule(), new ManufactureModule(ProductId));
 
 			// This switches the user schema before InitModules, so initialisation reads users from
 			// the schema that actually exists.
@@ -112,6 +112,9 @@ namespace Logistyka.Web
 			}
 
 			ret.Append(WormModule.InitModules());
+			// The feature name is a database setting: written once the install has made its table.
+			if (Settings.AllowedModules.HasFlag(Logistyka.Web.Modules.Priroren))
+				PaintCampaign.ArticleGroupFeature = Settings.Instance.ArticleGroupFeature;
 
 			if (Settings.Instance.AllowNotAcceptedLot)
 			{

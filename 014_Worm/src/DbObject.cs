@@ -357,6 +357,17 @@ namespace Worm
             return IdEqualityComparer.Equals(this, other);
         }
 
+        // Stored objects equal by type and id (the callers group and compare objects loaded apart).
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as IDbObject);
+        }
+
+        public override int GetHashCode()
+        {
+            return IdEqualityComparer.GetHashCode(this);
+        }
+
         internal static bool ValuesEqual(object a, object b)
         {
             if (a is byte[] x && b is byte[] y)

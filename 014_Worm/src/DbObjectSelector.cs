@@ -321,8 +321,10 @@ namespace Worm
 		// Pobranie obiektu
 		public T Get()
 		{
-			var dbo = GetOrCreate();
-			return dbo.IsNew ? null : dbo;
+			// a row not found gives null without asking the empty object for its id (a computed
+			// id, like an ERP feature's, needs its fields)
+			var dbo = new T();
+			return Adapter.Load(dbo, this) && !dbo.IsNew ? dbo : null;
 		}
 
 		public T FirstOrDefault()

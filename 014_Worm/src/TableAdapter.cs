@@ -100,16 +100,31 @@ namespace Worm
             {
                 if (_tableName != null && _tableNameSchema == Factory.DefaultSchema)
                     return _tableName;
+                if (_tableName != null)
+                {
+                    // the queries were made for the name under the former default schema
+                    if ((CustomQuery & QueryType.Select) == 0) _selectQuery = null;
+                    if ((CustomQuery & QueryType.Insert) == 0) _insertQuery = null;
+                    if ((CustomQuery & QueryType.Update) == 0) _updateQuery = null;
+                    if ((CustomQuery & QueryType.Delete) == 0) _deleteQuery = null;
+                    _deleteRollbackQuery = _whereIdQuery = null;
+                }
                 _tableNameSchema = Factory.DefaultSchema;
                 var name = _tableAttribute?.TableName;
                 if (string.IsNullOrEmpty(name))
                     name = ObjectType.Name;
                 if (!name.Contains('.') && !string.IsNullOrEmpty(Factory.DefaultSchema) &&
-                    (Flags & TableFlags.NoDefaultSchema) == 0)
+                    (Flags & TableFlags.NoDefaultSchema) == 0 && !IsErpTable)
                     name = Factory.DefaultSchema + "." + name;
                 return _tableName = name;
             }
         }
+
+        /// <summary>
+        /// The ERP integration (Hydra.*) maps the ERP's own tables, which stand outside the program's
+        /// default schema, as the domain's mappings of those tables say with NoDefaultSchema.
+        /// </summary>
+        private bool IsErpTable => ObjectType.Namespace?.StartsWith("Hydra.") == true;
 
         public string TableSchema
         {

@@ -58,9 +58,12 @@ namespace Worm
         public TValue GetValue<TValue>()
         {
             var val = Value;
-            // Gives default(TValue) both when the value is null and when it has a different type.
+            // Gives default(TValue) both when the value is null and when it has a different type;
+            // an enum is read from its number (a feature of type int holding an enum).
             if (val is TValue value)
                 return value;
+            if (val != null && typeof(TValue).IsEnum && val.GetType() == Enum.GetUnderlyingType(typeof(TValue)))
+                return (TValue)Enum.ToObject(typeof(TValue), val);
             return default(TValue);
         }
 

@@ -90,8 +90,9 @@ namespace DevExpress.XtraPrinting
         internal short RaiseStartPrint(string printerName)
         {
             if (StartPrint == null) return 1;
+            // the printer is the spool folder: Mono's PrinterSettings.PrinterName looks the name up
+            // among the system's (CUPS) printers and fails on one it lacks
             var document = new PrintDocument();
-            document.PrinterSettings.PrinterName = printerName;
             StartPrint(this, new PrintDocumentEventArgs(document));
             return document.PrinterSettings.Copies;
         }

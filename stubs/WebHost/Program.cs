@@ -135,7 +135,7 @@ namespace WebHost
         public readonly System.Threading.ManualResetEvent Done = new System.Threading.ManualResetEvent(false);
 
         public WorkerRequest(Request request, Response response)
-            : base(request.Path.TrimStart('/'), request.Query, TextWriter.Null)
+            : base(Uri.UnescapeDataString(request.Path).TrimStart('/'), request.Query, TextWriter.Null)
         {
             _request = request;
             _response = response;

@@ -27,11 +27,12 @@ namespace Tests.Hydra
             if (_provider == null)
             {
                 _provider = WormFixture.CreateDatabase("hydra_enova");
+                Factory.ChangeProvider(_provider);
                 EnovaLoader.SetConnection(Company, "Administrator", "");
                 EnovaLoader.Load();
                 Seed();
             }
-            Factory.Provider = _provider;
+            Factory.ChangeProvider(_provider);
         }
 
         /// <summary>A row of the ERP's configuration that no job writes (currencies, rate tables ...).</summary>
@@ -56,7 +57,7 @@ namespace Tests.Hydra
             }
         }
 
-        private static void Seed()
+        internal static void Seed()
         {
             using (var session = EnovaLoader.CreateSession())
             {

@@ -20,7 +20,7 @@ namespace Tests.UiCore
         [Fact]
         public void TemplateStoreSavesAndRestoresViewsAndMenu()
         {
-            WormFixture.CreateDatabase("worm_test_uicore_templates");
+            Factory.ChangeProvider(WormFixture.CreateDatabase("worm_test_uicore_templates"));
             foreach (var adapter in new TemplateModule().RegisteredAdapters)
                 Assert.True(adapter.CreateTable().Succeed, adapter.TableName);
             UserView.ClearCache();

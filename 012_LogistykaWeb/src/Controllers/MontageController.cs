@@ -4,7 +4,7 @@ using Logistyka.Web.Extensions;
 using Logistyka.Web.Models;
 using System.Web.Mvc;
 using Settings = Logistyka.Web.Settings;
-using Device = Logistyka.Web.Models.Device;
+using Device = Hydra.Enova.Device;
 
 namespace Logistyka.Web.Controllers
 {

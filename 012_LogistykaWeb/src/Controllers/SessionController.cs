@@ -91,6 +91,11 @@ public class SessionController : Controller
         {
             this.AddError(result.ToString());
         }
+        else if (EnovaLoader.DefaultCredential == null)
+        {
+            // After a restart of the application its users keep their log-on, not the ERP connection.
+            this.AddErrors(user.SetConnection(true, true));
+        }
     }
 
     protected internal void AddError(string errorMessage)

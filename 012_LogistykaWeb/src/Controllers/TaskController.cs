@@ -205,8 +205,8 @@ namespace Logistyka.Web.Controllers
                         {
                             scheduleId = model.ScheduleId,
                             bomLineId = model.BomLineId,
-                            qty = model.PlanQty,
-                            formType=typeof(Move),
+                            planQty = model.PlanQty,
+                            parentModel = typeof(Move),
                             returnUrl = UrlHelper.Action("Move", new
                             {
                                 scheduleId = model.ScheduleId,
@@ -324,8 +324,8 @@ namespace Logistyka.Web.Controllers
                         {
                             scheduleId = model.ScheduleId,
                             bomLineId = model.BomLineId,
-                            qty = model.ProductQty,
-                            formType=typeof(Return),
+                            planQty = model.ProductQty,
+                            parentModel = typeof(Return),
                             returnUrl = UrlHelper.Action("Return", new
                             {
                                 scheduleId = model.ScheduleId,
@@ -578,7 +578,7 @@ namespace Logistyka.Web.Controllers
                         {
                             scheduleId = model.ScheduleId,
                             bomLineId = model.BomLineId,
-                            formType=typeof(Usage),
+                            parentModel = typeof(Usage),
                             returnUrl = UrlHelper.Action("Usage", new
                             {
                                 scheduleId = model.ScheduleId,

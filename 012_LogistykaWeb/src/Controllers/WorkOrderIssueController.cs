@@ -936,7 +936,7 @@ namespace Logistyka.Web.Controllers
         {
             // Both "Powrót" and a successful "Nie" leave through the same back target.
             ActionResult Back() => RedirectToBack(model, RedirectToAction("Submenu", "Home",
-                            new { module = Modules.Issue }));
+                            new { category = Modules.Issue }));
 
             ModelState.Clear();
             switch (submitBtn)
@@ -1018,7 +1018,7 @@ namespace Logistyka.Web.Controllers
         public ActionResult OutOfOrderIssue(OutOfOrderIssue model, string submitBtn)
         {
             ModelState.Clear();
-            var returnAction = RedirectToAction("Submenu", "Home", new { module = model.Module });
+            var returnAction = RedirectToAction("Submenu", "Home", new { category = model.Module });
             if (submitBtn != null)
             {
                 switch (submitBtn)
@@ -1252,7 +1252,7 @@ namespace Logistyka.Web.Controllers
                 result.Append(HmSystemExtensions.InvokeInTransaction(model.Save));
                 if (result.Succeed)
                 {
-                    return RedirectToBack(model, RedirectToAction("Submenu", "Home", new { module = model.Module }));
+                    return RedirectToBack(model, RedirectToAction("Submenu", "Home", new { category = model.Module }));
                 }
                 AddErrors(result);
             }

@@ -25,7 +25,10 @@ namespace Logistyka.Web.Extensions
                 using (TransactionScope scope = Factory.Provider.CreateTransactionScope())
                 using (var enova = enovaTransaction ? EnovaLoader.CreateDbTransaction() : null)
                 {
-                    result.Append(action());
+                    var actionResult = action();
+                    result.Append(actionResult);
+                    // the caller reads what the action made (e.g. the saved issue)
+                    result.Data = actionResult?.Data;
                     if (result.Succeed)
                     {
                         enova?.Commit();
@@ -35,7 +38,7 @@ namespace Logistyka.Web.Extensions
             }
             catch (Exception e)
             {
-                result.AddError(e.Message);
+                result.AddError(e.ToString()); //PAINTDEBUG
             }
             return result;
         }

@@ -99,6 +99,8 @@ namespace Logistyka.Web.Models
             where TLine : IBomLine, new()
         {
             var component = Component.GetOrCreate(bomLine.ItemId);
+            // The material is taken from the store of its BOM line.
+            component.Store = bomLine.Store;
             // Scales the per-batch quantity to the planned quantity, e.g. 2 per batch of 10 with
             // plan 50 gives 10.
             var quantity = (bomLine.Quantity * planQty) / (decimal)bomLine.BaseBom.BatchSize;
@@ -215,7 +217,7 @@ namespace Logistyka.Web.Models
         {
             get
             {
-                return GroupedLots.Select(gl => new LotEx(Lorvirix.Manufacture.Location.WorkInProgress.Models.WorkInProgress.GetLot(gl, gl.Key.Item1.StoreId), gl.Key.Item1))
+                return GroupedLots.Select(gl => new LotEx(Lorvirix.Manufacture.Location.WorkInProgress.Models.WorkInProgress.GetLot(gl, _component.Store.Id), gl.Key.Item1))
                     .Where(l => l.Available > 0)
                     .ToList();
             }

@@ -14,7 +14,7 @@ using Worm.Ui.Core;
 
 namespace Logistyka.Web.Models
 {
-    [DbTable("Logistic.DeviceConfig", Flags = TableFlags.CacheAll)]
+    [DbTable("Logistic.DeviceConfig", Flags = TableFlags.CacheAll | TableFlags.SaveUnchanged)]
     public class DeviceConfig : Configuration<DeviceConfig>
     {
         public DeviceConfig()

@@ -17,7 +17,7 @@ namespace Logistyka.Web.Models
         public PackageLaborData(DateTime? date) : base(PackageStepNo, date) { }
         public PackageLaborData(int currentStep, int packageId, int routingLineId, int? employeeId = null, string scanedCode = "", DateTime? date = null, decimal? quantity = null, decimal? scrapQty = null) : base(currentStep, date)
         {
-            _scanedCode = scanedCode;
+            _scanedCode = scanedCode ?? string.Empty;
 
             // Codes look like "routing#package". The first group is greedy, so the split happens
             // at the last '#'.
@@ -137,7 +137,7 @@ namespace Logistyka.Web.Models
         /// <summary>
         /// For example, routing quantity 2 per batch of 10, times package quantity 500, gives 100.
         /// </summary>
-        private decimal ProceesQty { get => RoutingLine.Quantity / RoutingLine.BaseBom.BatchSize * Package.Quantity; }
+        private decimal ProceesQty { get => RoutingLine.BaseBom == null ? 0m : RoutingLine.Quantity / RoutingLine.BaseBom.BatchSize * Package.Quantity; }
         private decimal? _laborQty;
         private decimal LaborQty
         {

@@ -110,9 +110,9 @@ namespace Logistyka.Web.Models
                 // Uses the parent routing line when it belongs to this station, otherwise the
                 // child line for this station. With neither, an empty RoutingLine yields its
                 // Process.
-                var line = Parent.WorkCenter == defaultWc
+                var line = Parent.WorkCenterId == defaultWc.Id
                                ? Parent
-                               : Parent.RoutingChildren.FirstOrDefault(rl => rl.WorkCenter == defaultWc) ??
+                               : Parent.RoutingChildren.FirstOrDefault(rl => rl.WorkCenterId == defaultWc.Id) ??
                                  new RoutingLine();
                 return line.Process;
             }
@@ -200,7 +200,7 @@ namespace Logistyka.Web.Models
 
         private bool WasReaded()
         {
-            return Package.Readings.Any(pr => pr.WorkCenter == DefaultWorkCenter);
+            return Package.Readings.Any(pr => pr.WorkCenterId == DefaultWorkCenter.Id);
         }
 
         public override void MovePrev()

@@ -518,7 +518,7 @@ namespace Logistyka.Web.ViewModel
         {
             return m => m.Machine == null
                 ? new Result().AddError($"Brak maszyny o id={m.MachineId}")
-                : (!m.IsWorkOrder && !Settings.Instance.RcpTsDoNotCheckWorkCenter || m.IsWorkOrder) && m.Machine.WorkCenter != m.WorkCenter ? new Result().AddError($"Maszyna '{m.Machine}' niezgodna z stanowiskiem '{m.WorkCenter}'") : new Result();
+                : (!m.IsWorkOrder && !Settings.Instance.RcpTsDoNotCheckWorkCenter || m.IsWorkOrder) && !Equals(m.Machine.WorkCenter, m.WorkCenter) ? new Result().AddError($"Maszyna '{m.Machine}' niezgodna z stanowiskiem '{m.WorkCenter}'") : new Result();
         }
 
         public Form<TimeSheetData> Staff(TimeSheetData model)

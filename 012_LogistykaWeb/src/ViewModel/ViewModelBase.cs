@@ -42,7 +42,7 @@ namespace Logistyka.Web.ViewModel
                 Model = model ?? new T(),
                 ReturnUrl = model.ReturnUrl ?? _controller.UrlHelper.Action("Submenu", "Home", new
                 {
-                    module = model.Module
+                    category = model.Module
                 }),
                 Info = "Odczytaj zlecenie",
             };
@@ -204,7 +204,7 @@ namespace Logistyka.Web.ViewModel
                 Model = data,
                 ReturnUrl = _controller.UrlHelper.Action("Submenu", "Home", new
                 {
-                    module = data.Module
+                    category = data.Module
                 }),
             };
 

@@ -75,6 +75,9 @@ namespace Lorvirix.Manufacture.Business
             base.OnBeforeSave(result);
             if (IsNew && CreatedDate == null)
                 CreatedDate = Factory.DbNow;
+            // a reported event starts when it is created (the machine state board reads it so)
+            if (IsNew && StartDate == default(DateTime))
+                StartDate = CreatedDate.Value;
         }
     }
 }

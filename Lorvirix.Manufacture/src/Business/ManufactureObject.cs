@@ -36,6 +36,18 @@ namespace Lorvirix.Manufacture.Business
             _features = null;
         }
 
+        /// <summary>
+        /// An unchanged object is not written again, but its changed features are.
+        /// </summary>
+        public override Result Save()
+        {
+            if (IsNew || IsChanged || _features == null || _features.Count == 0)
+                return base.Save();
+            foreach (var feature in _features)
+                feature.ObjectId = Id;
+            return _features.Save();
+        }
+
         protected override void OnAfterSave(Result result)
         {
             base.OnAfterSave(result);

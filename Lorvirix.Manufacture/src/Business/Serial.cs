@@ -7,7 +7,7 @@ using Worm;
 
 namespace Lorvirix.Manufacture.Business
 {
-    [DbTable("Serial")]
+    [DbTable("Serial", TableFlags.SaveUnchanged)]
     public class Serial : ManufactureObject<Serial>
     {
         private SerialDefinition _definition;

@@ -7,13 +7,15 @@ namespace Lorvirix.Manufacture.Business
         Auto = 2,
         StartStop = 3,
         StartFinish = 4,
-        StartAndFinish = 5,
+        /// <summary>Per-employee start and finish (form, allocator and crew times read the same method).</summary>
+        StartAndFinish = StartFinish,
         OnlyStart = 6,
         OnlyStop = 7,
-        LaborTimeOnly = 8,
-        Slots = 9,
+        /// <summary>Only the labour time in minutes, ending now (form, allocator and crew times read the same method).</summary>
+        LaborTimeOnly = StartStop,
+        Slots = StartFinish,
         Continuous = 10,
         Balanced = 11,
-        FFT = 12
+        FFT = StartStop
     }
 }

@@ -6,7 +6,8 @@ using Worm;
 
 namespace Lorvirix.Manufacture.Business
 {
-    [DbTable("TimeSheet")]
+    // saved even when unchanged: employees who join it later are saved with it
+    [DbTable("TimeSheet", TableFlags.SaveUnchanged)]
     public class TimeSheet : ManufactureObject<TimeSheet>
     {
         private Process _process;

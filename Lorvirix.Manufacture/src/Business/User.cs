@@ -61,6 +61,7 @@ namespace Lorvirix.Manufacture.Business
                 return result.AddError("Nieustawiona baza danych (firma) enova.");
             var password = string.IsNullOrEmpty(EncryptedOperatorPassword) ? string.Empty : OperatorCrypto.DecryptBase64String(EncryptedOperatorPassword);
             var credential = new SessionCredential(company, op.Name, password, IsOperatorIntegrated);
+            EnovaLoader.Load();
             if (check)
             {
                 try

@@ -9,7 +9,8 @@ using Worm;
 
 namespace Lorvirix.Manufacture.Business
 {
-    [DbTable("WorkOrderLabor")]
+    // saved even when unchanged: employees who join it later are saved with it
+    [DbTable("WorkOrderLabor", TableFlags.SaveUnchanged)]
     public class WorkOrderLabor : ManufactureObject<WorkOrderLabor>
     {
         private WorkOrder _workOrder;

@@ -188,6 +188,9 @@ namespace Soneta.Business.App
                 Execute($"ALTER TABLE {Provider.ObjectName("Operators")} ADD {Provider.ObjectName("Password")} VARCHAR(100) NULL");
             if (!Columns("Operators").Contains("Locked"))
                 Execute($"ALTER TABLE {Provider.ObjectName("Operators")} ADD {Provider.ObjectName("Locked")} INT NOT NULL DEFAULT 0");
+            // the target store of an MM, which no mapping of Hydra.Enova reads
+            if (!Columns("DokHandlowe").Contains("MagazynDo"))
+                Execute($"ALTER TABLE {Provider.ObjectName("DokHandlowe")} ADD {Provider.ObjectName("MagazynDo")} INT NULL");
             lock (_columns)
                 _columns.Clear();
             if (!ReadRows("Operators", null, null).Any())
@@ -381,9 +384,13 @@ namespace Soneta.Business.App
 
         #region writing
 
-        /// <summary>Writes the rows of a session in one database transaction.</summary>
+        /// <summary>
+        /// Writes the rows of a session in one database transaction of the ERP's own connection,
+        /// apart from a transaction scope of the caller (the ERP is a database of its own).
+        /// </summary>
         internal void Write(Session session, List<Row> rows)
         {
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
             using (var wc = Provider.GetConnection())
             {
                 wc.Open();

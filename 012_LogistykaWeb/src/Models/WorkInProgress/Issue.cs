@@ -150,7 +150,7 @@ namespace Logistyka.Web.Models.WorkInProgress
             if (result.Fail)
                 return result;
 
-            result.Append(HMDocument.CreateIssueInputDocument(new IssueParams(WorkOrder.WorkOrderType), new[] { issue }, WorkOrder, store));
+            result.Append(HMDocument.CreateIssueInputDocument(new IssueParams(WorkOrder.WorkOrderType), new[] { issue }, WorkOrder, store ?? issue.Store));
             if (result.Fail)
                 return result;
             return result.AddInfo($"Przyjęto {OutputLine.Shortcut} {ToIssueQty} {OutputLine.Um}" + (string.IsNullOrEmpty(lot) ? "" : $", partia {lot}"));

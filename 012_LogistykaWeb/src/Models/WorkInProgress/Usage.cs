@@ -77,9 +77,11 @@ namespace Logistyka.Web.Models.WorkInProgress
             if (result.Fail)
                 return result;
 
+            // the quantities are read before the allocations are cleared
+            result.AddInfo("Rozliczono zużycie: " + string.Join(", ", lines.Select(l => $"{l.Component.Shortcut} {l.Qty} {l.Component.Um}")));
             foreach (var line in lines)
                 UserData.ClearData(string.Format(LotEx.KeyPrefix, line.Id), Settings.UserHostAddress);
-            return result.AddInfo("Rozliczono zużycie: " + string.Join(", ", lines.Select(l => $"{l.Component.Shortcut} {l.Qty} {l.Component.Um}")));
+            return result;
         }
     }
 }
