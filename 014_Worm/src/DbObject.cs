@@ -368,6 +368,17 @@ namespace Worm
             return IdEqualityComparer.GetHashCode(this);
         }
 
+        // The callers compare objects loaded apart with == and != (and cast to DbObject to do so).
+        public static bool operator ==(DbObject a, DbObject b)
+        {
+            return IdEqualityComparer.Equals(a, b);
+        }
+
+        public static bool operator !=(DbObject a, DbObject b)
+        {
+            return !IdEqualityComparer.Equals(a, b);
+        }
+
         internal static bool ValuesEqual(object a, object b)
         {
             if (a is byte[] x && b is byte[] y)

@@ -38,7 +38,7 @@ namespace Logistyka.Web.Extensions
             }
             catch (Exception e)
             {
-                result.AddError(e.ToString()); //PAINTDEBUG
+                result.AddError(e.Message);
             }
             return result;
         }

@@ -178,7 +178,7 @@ namespace Lorvirix.Manufacture.Business
         /// <summary>
         /// Sends the document to the ERP: builds the store document unless given, saves it there
         /// (in the buffer for the new and buffered states, approved otherwise) and marks the
-        /// document and its lines with the ERP ids. Data is the ERP document's id.
+        /// document and its lines with the ERP ids. Data is the ERP document (as the web app's callers read it).
         /// </summary>
         public static Result SaveStoreDocument(HMDocument hmDocument, StoreDocument storeDocument = null, DocumentState state = default(DocumentState))
         {
@@ -219,9 +219,9 @@ namespace Lorvirix.Manufacture.Business
                 erpLine += count;
             }
             result.Append(hmDocument.Save());
-            var number = DbObject<StoreDocument>.Get(foreignId)?.Shortcut;
-            result.AddInfo(WorkOrder.DocumentNumberMessage + number);
-            result.Data = foreignId;
+            var saved = DbObject<StoreDocument>.Get(foreignId);
+            result.AddInfo(WorkOrder.DocumentNumberMessage + saved?.Shortcut);
+            result.Data = saved;
             return result;
         }
 

@@ -21,6 +21,15 @@ namespace Lorvirix.Manufacture.Location
 
         public decimal Quantity { get; set; }
 
-        public Item Item => _item ?? (_item = DbObject<Item>.Get(i => i.ArticleId == Lot.Article.Id));
+        public Item Item
+        {
+            get
+            {
+                // Worm's where-translator reads member chains of two levels only, so the article id
+                // goes in as a value.
+                var articleId = Lot.Article.Id;
+                return _item ?? (_item = DbObject<Item>.Get(i => i.ArticleId == articleId));
+            }
+        }
     }
 }
