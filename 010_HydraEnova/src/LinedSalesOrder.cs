@@ -13,6 +13,8 @@ namespace Hydra.Enova
         static SalesOrderDocument()
         {
             var selectText = string.Format(ClearedSelect, Provider.IsNullFunction);
+            if (Provider.GetType().Name == "MySqlProvider")
+                MySqlExtensions.CreateConvertFunction(Provider);
             ((TableAdapter)Adapter).GetFieldDefByClrName("Cleared").SelectText = Provider.GetType().Name == "MySqlProvider" ? $"BigToInt({selectText})" : selectText;
         }
         [DbField]

@@ -53,14 +53,15 @@ namespace Logistyka.Web.Controllers
         }
 
         [HttpPost]
-        public ActionResult Details(string lotShortcut, int locationId, int articleId, int quantity, int currentStep,
+        public ActionResult Details(string lotShortcut, int? locationId, int articleId, int? quantity, int currentStep,
             string submit)
         {
             ModelState.Clear();
 
+            // An empty scan or quantity reaches the step checks as an unknown location or zero.
             var lot = LotExtensions.GetOrCreate(lotShortcut, null, articleId);
             var location = Location.GetOrCreate(locationId);
-            var model = new StocktakingLocationData(lot, location, quantity, currentStep);
+            var model = new StocktakingLocationData(lot, location, quantity ?? 0, currentStep);
 
             if (submit != null)
             {
