@@ -7,6 +7,7 @@
 set -e
 cd "$(dirname "$0")/.."
 bash scripts/db.sh
+bash scripts/printer.sh
 for p in 012_LogistykaWeb/Logistyka.Web.csproj stubs/WebHost/WebHost.csproj stubs/OrderService/OrderService.csproj stubs/Scale/Scale.csproj; do
   dotnet build "$p" -v q -nologo
 done

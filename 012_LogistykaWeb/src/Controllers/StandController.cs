@@ -36,7 +36,7 @@ namespace Logistyka.Web.Controllers
                     case "Nie":
                         r = HmSystemExtensions.InvokeInTransaction(() =>
                             model.Save(employeeId, submit == "Tak", DeviceConfig.Current.Printer2), false);
-                        if (r.Succeed) return RedirectToAction("SubMenu", "Home", new {module = Modules.Stand});
+                        if (r.Succeed) return RedirectToAction("Submenu", "Home", new {category = Modules.Stand});
                         AddError(r.ToString());
                         break;
                     default:

@@ -63,7 +63,7 @@ namespace Logistyka.Web.Models
 
         public decimal QtyToIssue
         {
-            get { return (InputLine?.Quantity*Quantity)/WorkOrderLine.PlanQty ?? 0m; }
+            get { return (InputLine?.Quantity*Quantity)/WorkOrderLine?.PlanQty ?? 0m; }
         }
 
         public int? LabelQty { get; set; }
@@ -81,7 +81,8 @@ namespace Logistyka.Web.Models
             {
                 var storeId = PwtStore.Id;
                 var articleId = InputLine.Item.ArticleId;
-                return LotGroup.Where(l => l.Available > 0 && l.StoreId == storeId && l.ArticleId == articleId).Load();
+                // Available and StoreId are not columns: the lots with stock in the store are chosen after the load.
+                return LotGroup.Where(l => l.ArticleId == articleId).Load().Where(l => l.Stocks.Any(s => s.StoreId == storeId && s.Quantity > 0));
             }
         }
 

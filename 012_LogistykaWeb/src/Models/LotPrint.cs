@@ -43,7 +43,7 @@ internal class LotPrint :IDisposable
     /// </summary>
     internal static PrintDocument CreatePrintDocument(string printer)
     {
-        return new PrintDocument
+        var document = new PrintDocument
         {
             PrinterSettings =
             {
@@ -55,6 +55,14 @@ internal class LotPrint :IDisposable
                 Margins = new Margins(PrintTools.MmToHInch(0), PrintTools.MmToHInch(0), PrintTools.MmToHInch(0), PrintTools.MmToHInch(0))
             },
         };
+        // Each copy is also kept as a print file App_Data/Print/<printer>/<document name>.ps.
+        document.BeginPrint += (sender, e) =>
+        {
+            var folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Print", document.PrinterSettings.PrinterName)).FullName;
+            document.PrinterSettings.PrintToFile = true;
+            document.PrinterSettings.PrintFileName = System.IO.Path.Combine(folder, document.DocumentName + ".ps");
+        };
+        return document;
     }
 
     /// <summary>
@@ -209,10 +217,12 @@ internal class LotPrint :IDisposable
     }
 
     /// <summary>
-    /// Disposes the graphics taken from the print event; fonts and pens are not disposed here.
+    /// Disposes the fonts; the graphics of the print event belong to the print controller, which
+    /// ends the page on them (disposed here, Mono's controller crashes in cairo).
     /// </summary>
     public void Dispose()
     {
-        _graphics?.Dispose();
+        _fontBigBold?.Dispose();
+        _fontSmall?.Dispose();
     }
 }
