@@ -420,7 +420,7 @@ namespace Tests.Web
             void Restart(string modules)
             {
                 File.WriteAllText(ini, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(ini), "AllowedModules = .*", "AllowedModules = " + modules));
-                App.Get("Settings/RestartApp");
+                App.Restart();
             }
             Has(App.Get("Home/Index"), "Linia Priroren");
             try

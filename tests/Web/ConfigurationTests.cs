@@ -192,7 +192,7 @@ namespace Tests.Web
             Assert.Contains("UseGs1Codes = True", ini);
             Assert.Contains("DevicePrefix = URZ", ini);
 
-            Assert.Contains("Aplikacja została uruchomiona ponownie", _app.Get("Settings/RestartApp"));
+            _app.Restart();
             Assert.Contains("value=\"URZ\"", _app.Get("Settings/Parameters?page=Prefix"));
         }
 

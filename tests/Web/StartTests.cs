@@ -14,7 +14,7 @@ namespace Tests.Web
         private static void Restart(WebApp app, string settings)
         {
             app.SetSettings(settings);
-            app.Get("Settings/RestartApp");
+            app.Restart();
         }
 
         [Fact]

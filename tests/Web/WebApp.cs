@@ -144,6 +144,22 @@ namespace Tests.Web
             File.WriteAllText(ini, text);
         }
 
+        /// <summary>
+        /// Settings/RestartApp. Mono's in-process session store, disposed with the domain while
+        /// this request still holds its lock, may answer it with an error page; the app serves
+        /// again on the next request.
+        /// </summary>
+        public void Restart()
+        {
+            try
+            {
+                Get("Settings/RestartApp");
+            }
+            catch (InvalidOperationException e) when (e.Message.Contains("Failed to acquire lock"))
+            {
+            }
+        }
+
         /// <summary>Messages the host wrote (errors of the app).</summary>
         public List<string> Log { get; } = new List<string>();
 
