@@ -45,7 +45,6 @@ namespace Tests.Web
         private readonly DbProvider _previousProvider;
 
         public string Folder { get; }
-        public string Database { get; }
         public Uri Address { get; }
 
         /// <summary>The address of the last page, after redirects.</summary>
@@ -53,7 +52,6 @@ namespace Tests.Web
 
         public WebApp(string database, int port, string settings = "")
         {
-            Database = database;
             Folder = Path.Combine(Path.GetTempPath(), "logistyka-" + database);
             Address = new Uri($"http://127.0.0.1:{port}/");
             if (Directory.Exists(Folder))
@@ -77,7 +75,7 @@ namespace Tests.Web
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             _host = Process.Start(info);
             _host.OutputDataReceived += (s, e) => { };
-            _host.ErrorDataReceived += (s, e) => { if (e.Data != null) Log.Add(e.Data); };
+            _host.ErrorDataReceived += (s, e) => { };
             _host.BeginOutputReadLine();
             _host.BeginErrorReadLine();
             _client = new HttpClient(new HttpClientHandler { CookieContainer = _cookies }) { BaseAddress = Address, Timeout = TimeSpan.FromMinutes(5) };
@@ -159,9 +157,6 @@ namespace Tests.Web
             {
             }
         }
-
-        /// <summary>Messages the host wrote (errors of the app).</summary>
-        public List<string> Log { get; } = new List<string>();
 
         /// <summary>
         /// A production user, with all rights (a system role) or none, working in the ERP as
