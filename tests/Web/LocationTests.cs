@@ -54,6 +54,8 @@ namespace Tests.Web
                 Settings.LocationInPlusDocumentDef = DocumentDef.Get("PZ");
                 Settings.LocationInMinusDocumentDef = DocumentDef.Get("WZ");
                 Settings.IssueToOrderDocumentDef = DocumentDef.Get("WZ");
+                // the relation of an order (ZO) to its issue (WZ), as the ERP's company holds it
+                LocationTests.Saved(new ChildRelationDef { RelationDefId = RelationDef.All().Load().First().Id, ParentDefinitionId = DocumentDef.Get("ZO").Id, ChildDefinitionId = DocumentDef.Get("WZ").Id });
                 A = LocationTests.Saved(new Location { Shortcut = "A1", Store = Store.Get("MG") });
                 B = LocationTests.Saved(new Location { Shortcut = "B1", Store = Store.Get("MG") });
                 App.SignIn(App.CreateUser("magazynier"));
@@ -185,15 +187,13 @@ namespace Tests.Web
             Assert.NotEqual(DbObject.ZeroId, doc.ForeignId);
         }
 
-        /// <summary>
-        /// Part info of a known lot lists its stocks through LotExtensions.GetStocks, whose given
-        /// SQL (GetNotIssuedQty) fails on MariaDB; only its unknown-lot message is checked below.
-        /// </summary>
         [Fact]
         public void ShowsLocationInfo()
         {
             Receive("L-INF", 7);
+            Receive("L-IN2", 5);
             Assert.True(Location.Move(null, _b, LotGroup.Get("L-INF", Article.Get("FARBA")), 3).Succeed);
+            Assert.True(Location.Move(null, _a, LotGroup.Get("L-IN2", Article.Get("FARBA")), 5).Succeed);
 
             Assert.Contains("Zeskanuj kod lokalizacji", _app.Get("Location/Info"));
             Assert.Contains("Zeskanuj kod partii", _app.Get("Location/PartInfo"));
@@ -201,6 +201,15 @@ namespace Tests.Web
 
             Assert.Contains("Lokalizacja B1", info);
             Assert.Contains("<td>L-INF</td><td>FARBA Farba proszkowa</td><td>3</td>", info);
+
+            // part info: the quantity per location and the rest of the store not placed on any
+            info = _app.Post("Location/PartInfo", "LotShortcut", "L-INF", "submit", "Dalej");
+            Assert.Contains("Partia L-INF: FARBA", info);
+            Assert.Contains("<tr><td>SYSTEM</td><td>4</td></tr>", info);
+            Assert.Contains("<tr><td>B1</td><td>3</td></tr>", info);
+            info = _app.Post("Location/PartInfo", "LotShortcut", "L-IN2", "submit", "Dalej");
+            Assert.Contains("<tr><td>A1</td><td>5</td></tr>", info);
+            Assert.DoesNotContain("SYSTEM", info);
         }
 
         [Fact]
@@ -227,28 +236,64 @@ namespace Tests.Web
             Assert.Contains("Lokalizacja już odczytana", _app.Post("Stocktaking/Details", Reading("1", _a.Id.ToString(), "0")));
             Assert.Contains("Błędny kod lokalizacji", _app.Post("Stocktaking/Details", Reading("1", "", "")));
             Assert.Contains("Brak dostawy / nie wystawiony dokument PW", _app.Post("Stocktaking/Scan", "LotShortcut", "NIEMA", "submit", "Potwierdź"));
+
+            // 5 on A1 and 3 on B1 of the 10 in the store: "Zapisz" issues the 2 missing and places the lot as read
+            _app.Post("Stocktaking/Details", Reading("2", _b.Id.ToString(), "3"));
+            _app.Post("Stocktaking/Details", "lotShortcut", "L-STK", "articleId", Farba.ToString(), "currentStep", "1", "submit", "Zapisz");
+            Assert.EndsWith("/Stocktaking/Scan", _app.LastUri.AbsolutePath);
+            var lot = DbObject<HMDocumentLot>.Where(l => l.Lot == "L-STK").Load().Single();
+            Assert.Equal(2, lot.Quantity);
+            Assert.Equal("WZ", lot.DocumentLine.Document.Name);
+            var erpLine = DbObject<StoreDocument>.Get(lot.DocumentLine.Document.ForeignId).Lines.Single();
+            Assert.Equal("L-STK", erpLine.LotGroup.Shortcut);
+            Assert.Equal(2, erpLine.Quantity);
+            Assert.Equal(5, Qty(_a, "L-STK"));
+            Assert.Equal(3, Qty(_b, "L-STK"));
         }
 
         [Fact]
-        public void ScansAnOrderAndShowsItsLines()
+        public void PicksAnOrderFromTheLotsOnLocations()
         {
-            var id = NewOrder("LAKIER", 4);
+            Receive("L-ORD", 6);
+            Receive("L-OR2", 3);
+            Assert.True(Location.Move(null, _a, LotGroup.Get("L-ORD", Article.Get("FARBA")), 4).Succeed);
+            Assert.True(Location.Move(null, _b, LotGroup.Get("L-OR2", Article.Get("FARBA")), 3).Succeed);
+            var id = NewOrder("FARBA", 4);
             var orderId = id.ToString();
 
             Assert.Contains("Zeskanuj kod zamówienia klienta", _app.Get("Order/ScanIssue"));
             Assert.Contains("Zamówienie o Id='999' nie istnieje", _app.Post("Order/Scan", "orderId", "999"));
             var page = _app.Post("Order/Scan", "orderId", orderId);
             Assert.Contains("Wydanie zamówienia", page);
-            Assert.Contains("LAKIER", page);
-            var lineId = DbObject<SalesOrderDocumentLine>.Get(l => l.DocumentId == id).Id;
-            Assert.Contains("Brak", _app.Get("Order/ChooseParties?lineId=" + lineId));
+            Assert.Contains("FARBA", page);
+            var lineId = DbObject<SalesOrderDocumentLine>.Get(l => l.DocumentId == id).Id.ToString();
+            Assert.Contains("<td>A1</td><td>L-ORD</td><td>4</td>", _app.Get("Order/ChooseParties?lineId=" + lineId));
             Assert.Contains("Żadna pozycja nie została wybrana.", _app.Post("Order/Details", "orderId", orderId, "submit", "Potwierdź"));
-            Assert.Contains("Błędny nr partii", _app.Post("Order/ChooseParties", "lineId", lineId.ToString(), "currentStep", "1", "lotShortcut", "NIEMA"));
+            string[] Pick(string step, string lot, string location, string quantity) => new[]
+                { "lineId", lineId, "currentStep", step, "lotShortcut", lot, "locationId", location, "takenQty", quantity };
+            Assert.Contains("Błędny nr partii", _app.Post("Order/ChooseParties", Pick("1", "NIEMA", "", "")));
+
+            // L-ORD lies on A1 and unplaced in the store: its location is scanned, and no more than A1 holds is taken
+            Assert.Contains("Zeskanuj kod lokalizacji", _app.Post("Order/ChooseParties", Pick("1", "L-ORD", "", "")));
+            Assert.Contains("Podaj ilość do spakowania", _app.Post("Order/ChooseParties", Pick("2", "L-ORD", _a.Id.ToString(), "")));
+            Assert.Contains("Ilość większa niż ilość w lokalizacji", _app.Post("Order/ChooseParties", Pick("3", "L-ORD", _a.Id.ToString(), "5")));
+            Assert.Contains("Do spakowania: 1", _app.Post("Order/ChooseParties", Pick("3", "L-ORD", _a.Id.ToString(), "3")));
+            // L-OR2 lies on B1 alone, which is taken without a scan
+            Assert.Contains("Lokalizacja: B1", _app.Post("Order/ChooseParties", Pick("1", "L-OR2", "", "")));
+            page = _app.Post("Order/ChooseParties", Pick("3", "L-OR2", _b.Id.ToString(), "1"));
+            Assert.EndsWith("/Order/Details", _app.LastUri.AbsolutePath);
+
+            _app.Post("Order/Details", "orderId", orderId, "submit", "Potwierdź");
+            Assert.True(page.Contains("Wydanie zamówienia") && _app.LastUri.AbsolutePath == "/", page);
+            var wz = DbObject<StoreDocument>.Get(DbObject<HMDocumentLot>.Where(l => l.Lot == "L-OR2").Load().Single().DocumentLine.Document.ForeignId);
+            Assert.Equal(new[] { "L-ORD 3", "L-OR2 1" }, wz.Lines.Select(l => l.LotGroup.Shortcut + " " + l.Quantity));
+            Assert.Contains(DocumentRelation.GetParentRelations(wz), r => r.ParentId == id);
+            Assert.Equal(1, Qty(_a, "L-ORD"));
+            Assert.Equal(2, Qty(_b, "L-OR2"));
             Assert.Contains("Rezerwacja zamówienia", _app.Get("Order/ScanReservation") + _app.Get("Order/Details?orderId=" + orderId));
             _app.Get("Order/ScanOwn");
             Assert.Contains("Kod kontrahenta na zamówieniu własnym powinien zaczynać się od", _app.Post("Order/Scan", "orderId", orderId));
             Assert.Contains("Zeskanuj kod zlecenia", _app.Get("Order/ScanMmPwt"));
-            Assert.Contains("Zamówienie o Id='999' nie istnieje", _app.Post("Order/Scan", "orderId", "999"));
         }
 
         [Fact]

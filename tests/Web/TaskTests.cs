@@ -186,10 +186,10 @@ namespace Tests.Web
             Assert.Contains("scheduleId=" + _t.Schedule.Id, _app.LastUri.Query);
         }
 
-        private static decimal Stock(string store)
+        private static decimal Stock(string store, string lot = null)
         {
             var storeId = Store.Get(store).Id;
-            return (decimal)DbObject<global::Hydra.Enova.Stock>.Where(s => s.StoreId == storeId).Load().Sum(s => s.Quantity);
+            return (decimal)DbObject<global::Hydra.Enova.Stock>.Where(s => s.StoreId == storeId).Load().Where(s => lot == null || s.LotGroup.Shortcut == lot).Sum(s => s.Quantity);
         }
 
         [Fact]
@@ -222,8 +222,13 @@ namespace Tests.Web
                 "ReturnUrl", "/Task/Usage?scheduleId=" + schedule, "CurrentLotId", lotId };
             _app.Post("Task/Allocate", allocate.Concat(new[] { "submitBtn", "AllocateLot" }).ToArray());
             Assert.Contains("/Task/Usage", _app.Post("Task/Allocate", allocate.Concat(new[] { "submitBtn", "Wskaż" }).ToArray()) + _app.LastUri);
+            Assert.Equal(new[] { 1m, 15m }, new[] { Stock("PR", "L-1"), Stock("PR", "L-2") });
             Assert.Contains("Rozliczono zużycie: FARBA 15", _app.Post("Task/Usage" + path, line.Concat(new[] { "submitBtn", "Potwierdź" }).ToArray()));
-            Assert.Equal(1m, Stock("PR"));
+            // the ERP document books the allocated lot, not the older one, which keeps its stock
+            var booked = DbObject<HMDocumentLot>.Where(l => l.Lot == "L-2").Load().Single(l => l.DocumentLine.Document.Name == "WZ").DocumentLine;
+            var erpLine = DbObject<StoreDocument>.Get(booked.Document.ForeignId).Lines.Single();
+            Assert.Equal("L-2 15", erpLine.LotGroup.Shortcut + " " + erpLine.Quantity);
+            Assert.Equal(new[] { 1m, 0m }, new[] { Stock("PR", "L-1"), Stock("PR", "L-2") });
 
             // the product received into its lot of the layout's template, then the order closed with the rest used
             Assert.Contains("Ilość musi być większa od zera", _app.Post("Task/Issue" + path, "ScheduleId", schedule, "ToIssueQty", "0", "submitBtn", "Potwierdź"));

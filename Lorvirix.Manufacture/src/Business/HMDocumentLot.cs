@@ -7,7 +7,7 @@ using Worm.Ui.Core;
 
 namespace Lorvirix.Manufacture.Business
 {
-    [DbTable("HmDocumentLot")]
+    [DbTable("HMDocumentLot", TableFlags.NoDefaultSchema)]
     public class HMDocumentLot : ManufactureObject<HMDocumentLot>
     {
         private HmDocumentLine _documentLine;

@@ -59,6 +59,8 @@ namespace Logistyka.Web.Models.WorkInProgress
             if (!lines.Any())
                 return result.AddError("Nie wskazano dostaw do rozliczenia.");
 
+            // the quantities are read before the lots are used up and their allocations cleared
+            var info = "Rozliczono zużycie: " + string.Join(", ", lines.Select(l => $"{l.Component.Shortcut} {l.Qty} {l.Component.Um}"));
             var issues = new List<WorkOrderIssue>();
             foreach (var line in lines)
             {
@@ -66,6 +68,7 @@ namespace Logistyka.Web.Models.WorkInProgress
                 {
                     var issue = WorkOrder.CreateIssue(line._bomLine, lot.Allocate, 0m, null, lot.Shortcut);
                     issue.StoreId = wipStore.Id;
+                    issue.LotIssues.Add(new LotIssue { LotGroupShortcut = lot.Shortcut, Quantity = lot.Allocate, Item = issue.Item });
                     result.Append(issue.Save());
                     if (result.Fail)
                         return result;
@@ -77,8 +80,7 @@ namespace Logistyka.Web.Models.WorkInProgress
             if (result.Fail)
                 return result;
 
-            // the quantities are read before the allocations are cleared
-            result.AddInfo("Rozliczono zużycie: " + string.Join(", ", lines.Select(l => $"{l.Component.Shortcut} {l.Qty} {l.Component.Um}")));
+            result.AddInfo(info);
             foreach (var line in lines)
                 UserData.ClearData(string.Format(LotEx.KeyPrefix, line.Id), Settings.UserHostAddress);
             return result;
