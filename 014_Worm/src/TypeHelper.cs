@@ -223,11 +223,12 @@ namespace Worm
 
         private static MemberInfo FindMember(Type type, string name)
         {
-            // A public member wins over a non-public one; a property over a field. Base classes
-            // are searched too, since non-public members are not inherited by reflection.
+            // A public member wins over a non-public one; a property over a field. The type's own
+            // search gives its inherited members as reflected from it; base classes are searched
+            // too, since private members of a base are not inherited by reflection.
             for (var t = type; t != null; t = t.BaseType)
             {
-                var members = t.GetMember(name, MemberTypes.Property | MemberTypes.Field, MemberFlags | BindingFlags.DeclaredOnly);
+                var members = t.GetMember(name, MemberTypes.Property | MemberTypes.Field, t == type ? MemberFlags : MemberFlags | BindingFlags.DeclaredOnly);
                 var found = members.OfType<PropertyInfo>().FirstOrDefault(p => p.GetIndexParameters().Length == 0)
                             ?? (MemberInfo)members.OfType<FieldInfo>().FirstOrDefault();
                 if (found != null)

@@ -574,6 +574,17 @@ namespace Worm.Provider
 				: base.FormatValue(value);
 		}
 
+		/// <summary>
+		/// MariaDB inserts an explicit AUTO_INCREMENT Id without SET IDENTITY_INSERT;
+		/// LAST_INSERT_ID(@Id) hands that Id to the SELECT LAST_INSERT_ID() that follows.
+		/// </summary>
+		public override string DeleteRollbackQuery(TableAdapter adapter)
+		{
+			string identityInsert = "SET IDENTITY_INSERT " + ObjectName(adapter.TableName);
+			return base.DeleteRollbackQuery(adapter).Replace(identityInsert + " ON;", "")
+				.Replace(identityInsert + " OFF;", "SELECT LAST_INSERT_ID(" + ParameterName(adapter.IdentityField.DbName) + ")");
+		}
+
 		public override DbDataAdapter GetDataAdapter(DbCommand command)
 		{
 			return new MySqlDataAdapter((MySqlCommand)command);

@@ -200,10 +200,12 @@ namespace Tests.Hydra
             var doc = new StoreDocument { DocumentDef = DocumentDef.Get("PZ"), Store = Store.Get("MG") };
             doc.Lines.Add(new StoreDocumentLine { Article = article, Quantity = 4, Um = "szt", NetValue = 12m });
             doc.Lines.Add(new StoreDocumentLine { Article = article, Quantity = 2, Um = "szt", GrossValue = 8m });
+            doc.Lines.Add(new StoreDocumentLine { Article = article, Quantity = 8, Um = "kg", NetValue = 36m });
             doc.RecalcValues(true);
             Assert.Equal(3m, doc.Lines[0].Price.Amount);
             Assert.Equal(8m, doc.Lines[1].NetValue);
-            Assert.Equal(20m, doc.NetValue);
+            Assert.Equal(4.5m, doc.Lines[2].Price.Amount);   // the article's price precision, 2
+            Assert.Equal(56m, doc.NetValue);
 
             Erp.Insert("KursyWalut", "Tabela", RateTable.Nbp.Id, "Waluta", CurrencyDef.Eur.Id, "Data", new DateTime(2026, 12, 1), "Krotnosc", 1, "Kurs", 4.25);
             Erp.Insert("KursyWalut", "Tabela", RateTable.Nbp.Id, "Waluta", CurrencyDef.Eur.Id, "Data", new DateTime(2026, 12, 2), "Krotnosc", 1, "Kurs", 4.30);

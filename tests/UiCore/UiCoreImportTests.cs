@@ -47,6 +47,12 @@ namespace Tests.UiCore
             Assert.Equal(new[] {("P-1", 7m), ("P-2", 3m)},
                 DbObject<ImportLot>.All().AsEnumerable().OrderBy(l => l.Shortcut).Select(l => (l.Shortcut, l.Quantity)));
 
+            var byId = Pasted("Id\tQuantity\r\n" + DbObject<ImportLot>.Get(l => l.Shortcut == "P-2").Id + "\t5");
+            Assert.True(byId.ValidateData().Succeed);
+            Assert.Equal(0, byId.NewObjects.Count);
+            Assert.True(byId.Save().Succeed);
+            Assert.Equal(new[] {7m, 5m}, DbObject<ImportLot>.All().AsEnumerable().OrderBy(l => l.Shortcut).Select(l => l.Quantity));
+
             Assert.True(Pasted("Shortcut\tQuantity\r\nP-3\tdużo").ValidateData().Fail);
             Assert.Contains("Waga", Pasted("Shortcut\tWaga\r\nP-3\t1").ValidateData().ToString());
         }

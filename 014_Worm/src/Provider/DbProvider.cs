@@ -672,7 +672,7 @@ namespace Worm.Provider
 			return fieldsQuery.ToString();
 		}
 
-		public string DeleteRollbackQuery(TableAdapter adapter)
+		public virtual string DeleteRollbackQuery(TableAdapter adapter)
 		{
 			var fieldsQuery = new StringBuilder();
 			var valuesQuery = new StringBuilder();

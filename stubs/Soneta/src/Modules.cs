@@ -254,6 +254,7 @@ namespace Soneta.Towary
     {
         private int _jednostkaId;
         private Jednostka _jednostka;
+        private int _precyzja = 2;   // the price precision of an article, 2 unless set
 
         public Guid Guid { get; set; }
         public string Kod { get; set; }
@@ -292,6 +293,7 @@ namespace Soneta.Towary
             KodCN = Get<string>(values, "KodCN");
             Typ = Get<TypTowaru>(values, "Typ");
             _jednostkaId = Get<int>(values, "Jednostka");
+            _precyzja = Get<int>(values, "Precyzja");
         }
 
         protected internal override void Write(IDictionary<string, object> values)
@@ -309,6 +311,7 @@ namespace Soneta.Towary
             values["KodCN"] = KodCN ?? "";
             values["Typ"] = (int)Typ;
             values["Jednostka"] = Jednostka?.ID ?? _jednostkaId;
+            values["Precyzja"] = _precyzja;
         }
 
         public override string ToString() => Kod;
