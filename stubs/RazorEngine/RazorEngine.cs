@@ -2,9 +2,15 @@
 // ITemplateKey, ITemplateSource, LoadedTemplateSource, NameOnlyTemplateKey, ResolveType,
 // TemplateServiceConfiguration.TemplateManager), of which only 3.3.0 is served. Only the members the
 // web app calls; the template is resolved through the configured ITemplateManager and rendered by
-// the served RazorEngine 3.3.0 (Razor.Parse).
+// the served RazorEngine 3.3.0 (its TemplateService), whose compiler service leaves out of the
+// references the loaded assemblies that define a type of mscorlib again (System.Memory's Span ...).
 extern alias RazorEngine33;
 using System;
+using System.CodeDom;
+using System.CodeDom.Compiler;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using RazorEngine.Configuration;
 using RazorEngine.Templating;
 
@@ -95,10 +101,13 @@ namespace RazorEngine.Templating
     public class RazorEngineService : IRazorEngineService
     {
         private readonly TemplateServiceConfiguration _config;
+        private readonly RazorEngine33::RazorEngine.Templating.TemplateService _templates;
 
         private RazorEngineService(TemplateServiceConfiguration config)
         {
             _config = config;
+            _templates = new RazorEngine33::RazorEngine.Templating.TemplateService(
+                new RazorEngine33::RazorEngine.Configuration.TemplateServiceConfiguration { CompilerServiceFactory = new CompilerServiceFactory() });
         }
 
         public static IRazorEngineService Create(TemplateServiceConfiguration config)
@@ -120,9 +129,59 @@ namespace RazorEngine.Templating
             if (_config.TemplateManager == null)
                 throw new InvalidOperationException("No TemplateManager is configured.");
             var source = _config.TemplateManager.Resolve(key);
-            return model == null
-                ? RazorEngine33::RazorEngine.Razor.Parse(source.Template)
-                : RazorEngine33::RazorEngine.Razor.Parse(source.Template, model);
+            return _templates.Parse(source.Template, model, null, null);
+        }
+    }
+
+    internal class CompilerServiceFactory : RazorEngine33::RazorEngine.Compilation.ICompilerServiceFactory
+    {
+        public RazorEngine33::RazorEngine.Compilation.ICompilerService CreateCompilerService(RazorEngine33::RazorEngine.Language language)
+        {
+            return new CompilerService();
+        }
+    }
+
+    /// <summary>
+    /// The C# compiler service as RazorEngine 3.3.0's CSharpDirectCompilerService makes it, over a C# provider
+    /// that drops the clashing references.
+    /// </summary>
+    internal class CompilerService : RazorEngine33::RazorEngine.Compilation.DirectCompilerServiceBase
+    {
+        public CompilerService()
+            : base(new RazorEngine33::RazorEngine.Compilation.CSharp.CSharpRazorCodeLanguage(true), new CodeProvider(), null)
+        {
+        }
+
+        public override IEnumerable<string> IncludeAssemblies()
+        {
+            return new[] { typeof(Microsoft.CSharp.RuntimeBinder.Binder).Assembly.Location };
+        }
+    }
+
+    internal class CodeProvider : Microsoft.CSharp.CSharpCodeProvider
+    {
+        private static readonly ConcurrentDictionary<string, bool> _clashing = new ConcurrentDictionary<string, bool>();
+
+        public override CompilerResults CompileAssemblyFromDom(CompilerParameters options, params CodeCompileUnit[] compilationUnits)
+        {
+            foreach (var path in options.ReferencedAssemblies.Cast<string>().Where(p => _clashing.GetOrAdd(p, Clashes)).ToList())
+                options.ReferencedAssemblies.Remove(path);
+            return base.CompileAssemblyFromDom(options, compilationUnits);
+        }
+
+        /// <summary>Whether the loaded assembly of the path defines a public type that mscorlib defines.</summary>
+        private static bool Clashes(string path)
+        {
+            var mscorlib = typeof(object).Assembly;
+            var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => !a.IsDynamic && a.Location == path);
+            try
+            {
+                return assembly != null && assembly != mscorlib && assembly.GetExportedTypes().Any(t => mscorlib.GetType(t.FullName) != null);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 

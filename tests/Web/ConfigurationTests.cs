@@ -124,10 +124,16 @@ namespace Tests.Web
 
             Assert.Contains("10.0.0.5", _app.Post("Configuration/AddDevice", "config", "Hala", "address", "10.0.0.5"));
             Assert.Equal(hala.Id, Device.Get("10.0.0.5").ConfigId);
-            Assert.Contains("Edycja urządzenia", _app.Get("Configuration/EditDevice?Config=Hala&Address=10.0.0.5"));
-            _app.Post("Configuration/EditDevice", "Config", "Hala", "Address", "10.0.0.5", "MachineId", _fixture.Machine.Id.ToString(),
-                "ReturnUrl", "/Configuration/Index?name=Hala", "submitBtn", "Zapisz");
+            var edit = _app.Get("Configuration/EditDevice?Config=Hala&Address=10.0.0.5");
+            Assert.Contains("Edycja urządzenia", edit);
+            // "Powrót" and the hidden ReturnUrl that "Zapisz" redirects to lead to the device's configuration
+            Assert.Contains("<a href=\"/Configuration?name=Hala\" class=\"prev\">Powrót</a>", edit);
+            Assert.Contains("name=\"ReturnUrl\" value=\"/Configuration?name=Hala\"", edit);
+            var saved = _app.Post("Configuration/EditDevice", "Config", "Hala", "Address", "10.0.0.5", "MachineId", _fixture.Machine.Id.ToString(),
+                "ReturnUrl", "/Configuration?name=Hala", "submitBtn", "Zapisz");
             Assert.Equal(_fixture.Machine.Id, Device.Get("10.0.0.5").MachineId);
+            Assert.Equal("/Configuration?name=Hala", _app.LastUri.PathAndQuery);
+            Assert.Contains("Konfiguracja Hala", saved);
 
             Assert.Contains("Konfiguracja posiada przypisane urządzenia", _app.Get("Configuration/Delete?name=Hala"));
             Assert.DoesNotContain("10.0.0.5", _app.Get("Configuration/RemoveDevice?config=Hala&address=10.0.0.5"));

@@ -292,6 +292,7 @@ namespace Tests.Web
             Has(page, "FARBA");
             page = App.Post("DigitalPrint/SelectOrderLine", "Serial", order.Serial.ToString(), "StoreId", store, "SalesOrderId", order.Id.ToString(), "SalesOrderLineId", line.SalesOrderLineId.ToString());
             Has(page, "Ilość farby na szt (g)");
+            Has(page, "1. FARBA");
             var fields = new[] { "SalesOrderLineId", line.SalesOrderLineId.ToString(), "SalesOrderId", order.Id.ToString(), "StoreId", store, "PaintPerPcs", "12", "Quantity", "12" };
             page = App.Post("DigitalPrint/InputQty", fields.Concat(new[] { "submitBtn", "Dalej" }).ToArray());
             Has(page, "Wprowadzona ilość:12 większa niż na pozycji zamówienia 10.");

@@ -7,14 +7,13 @@ namespace Tests.Web
     [Collection("Worm")]
     public sealed class DeviceConfigTests
     {
+        /// <summary>The rendered info is on the menu of the started program (StartTests).</summary>
         [Fact]
-        public void MenuInfoIsRenderedAsRazorAndABrokenOneShowsItsError()
+        public void ABrokenMenuInfoShowsItsCompileError()
         {
             RazorTemplateManager.Config();
-            var config = new DeviceConfig { MenuInfo = "Zmiana: @(1 + 2)" };
+            var config = new DeviceConfig { MenuInfo = "Zmiana: @(1 +" };
 
-            Assert.Equal("Zmiana: 3", config.MenuInfoFormated);
-            config.MenuInfo = "Zmiana: @(1 +";
             Assert.StartsWith("Błąd kompilacji: ", config.MenuInfoFormated);
         }
     }

@@ -6,7 +6,7 @@ namespace Tests.Web
 {
     /// <summary>
     /// The start of the web app: its log-on page in each authentication mode, the licence check,
-    /// and the menu behind the log-on.
+    /// and the menu behind the log-on with its terminal's info.
     /// </summary>
     [Collection("Worm")]
     public sealed class StartTests
@@ -28,7 +28,7 @@ namespace Tests.Web
                 var refused = app.Post("Account/LogOn", "userHash", "ABCDEF12345");
                 Assert.Contains("Wprowadź klucz w Settings.ini - LicenceKey", refused);
 
-                var terminal = new DeviceConfig("Terminal 1") { AllowedModules = Modules.Issue | Modules.Location | Modules.Priroren };
+                var terminal = new DeviceConfig("Terminal 1") { AllowedModules = Modules.Issue | Modules.Location | Modules.Priroren, MenuInfo = "Zmiana: @(2 + 5)" };
                 Assert.True(terminal.Save().Succeed);
                 Assert.True(new Device("127.0.0.1") { ConfigId = terminal.Id }.Save().Succeed);
                 var user = app.CreateUser("kierownik");
@@ -36,6 +36,7 @@ namespace Tests.Web
                 var menu = app.Get("Home/Index");
                 Assert.Contains("Lokalizacje", menu);
                 Assert.DoesNotContain("Linia Priroren", menu);
+                Assert.Contains("<div>Zmiana: 7</div>", menu);
                 Assert.Contains("Przesunięcie LIFO", app.Get("Home/Submenu?category=Location"));
                 Assert.Contains("/WorkOrderIssue/Issue?documentType=ZP&type=Waste", app.Get("Home/Submenu?category=Issue"));
                 Assert.Contains("web_start@127.0.0.1", app.Get("Home/About"));

@@ -20,7 +20,7 @@ namespace Logistyka.Web.ViewModel
             form.SetTitle("Edycja urządzenia");
             // The same URL goes to the model and the form so the hidden ReturnUrl field posts it
             // back and navigation returns to the device's configuration page.
-            model.ReturnUrl = form.ReturnUrl = _controller.UrlHelper.Action("Index", "Configuration", new { config = model.Config });
+            model.ReturnUrl = form.ReturnUrl = _controller.UrlHelper.Action("Index", "Configuration", new { name = model.Config });
 
             form.Field(m => m.ReturnUrl).Hidden();
             form.Field(m => m.Address).ReadOnly();

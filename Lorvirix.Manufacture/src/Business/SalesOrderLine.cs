@@ -47,5 +47,10 @@ namespace Lorvirix.Manufacture.Business
             _item = null;
             _workOrderLine = null;
         }
+
+        public override string ToString()
+        {
+            return $"{OrdinalNo}. {Article?.Shortcut}";
+        }
     }
 }
