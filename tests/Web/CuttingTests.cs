@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Hydra.Core;
 using Hydra.Enova;
 using Logistyka.Web.Models;
@@ -249,6 +251,16 @@ namespace Tests.Web
             var labels = _cut.Labels("Etykiety");
             Assert.Equal(2, labels.Length);
             Assert.All(labels, label => Assert.StartsWith("%!PS", File.ReadAllText(label)));
+            // the page's PostScript shows the lot and its material, and the bars (strokes x1 y1 m x2
+            // y2 l S) of the top barcode lie on the 75 x 135 mm page (212 x 382 pt)
+            var page1 = File.ReadAllText(labels[0]);
+            var text = string.Concat(Regex.Matches(page1, @"\[\((.*)\)\]TJ").Cast<Match>().Select(m => Regex.Replace(m.Groups[1].Value, @"\)-?\d+\(", "")));
+            Assert.Contains("L-ET1", text);
+            Assert.Contains("FARBA", text);
+            var bars = Regex.Matches(page1, @"(-?[\d.]+) (-?[\d.]+) m (-?[\d.]+) (-?[\d.]+) l S").Cast<Match>()
+                .Select(m => Enumerable.Range(1, 4).Select(i => double.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray()).ToArray();
+            Assert.NotEmpty(bars);
+            Assert.True(bars.Count(b => b.All(v => v >= 0) && b[0] <= 212 && b[2] <= 212 && b[1] <= 382 && b[3] <= 382) * 2 >= bars.Length);
         }
 
         [Fact]
@@ -312,6 +324,14 @@ namespace Tests.Web
             var page = App.Get("ValsazaLabor/CuttingValsaza");
             Has(page, "Wybierz/zeskanuj optymalizację");
             Has(page, "Pracownicy: Jan Rozkrój");
+            // the page posts its crew back: MVC binds both employees, then its validation of the
+            // model reads the program lines by T-SQL (README)
+            var second = CuttingApp.Saved(new Employee { Shortcut = "R2", FirstName = "Anna", LastName = "Tafla", State = EmployeeState.Active });
+            page = App.Get($"ValsazaLabor/CuttingValsaza?id={employee},{second.Id}");
+            Has(page, "Pracownicy: Jan Rozkrój, Anna Tafla");
+            var inputs = Regex.Matches(page, "<input type=\"(?:hidden|text)\" name=\"([^\"]+)\" value=\"([^\"]*)\"").Cast<Match>();
+            var post = Assert.Throws<InvalidOperationException>(() => App.Post("ValsazaLabor/CuttingValsaza", inputs.SelectMany(m => new[] { m.Groups[1].Value, m.Groups[2].Value }).Concat(new[] { "submit", "Dalej" }).ToArray()));
+            Assert.Contains("ValsazaLaborData.get_PieceArea", post.Message);
 
             page = App.Post("ValsazaLabor/UsableScraps", "dim1", "1200", "dim2", "500", "qty", "2", "employeeIds", employee);
             Has(page, "1200 x 500");

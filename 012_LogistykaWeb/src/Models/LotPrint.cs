@@ -163,8 +163,18 @@ internal class LotPrint :IDisposable
     private void IntiPage(PrintPageEventArgs e)
     {
         // Width and height are swapped on purpose to match the rotated label.
-        _pageWidth = (int)e.PageSettings.PrintableArea.Height;
-        _pageHeight = (int)e.PageSettings.PrintableArea.Width;
+        var area = e.PageSettings.PrintableArea;
+        if (area.IsEmpty)
+        {
+            // Mono's printable area is always empty: the page bounds (hundredths of an inch) stand
+            // for it. Its printer graphics place text in points whatever the page unit while lines
+            // take the unit, so both are drawn in points scaled to hundredths of an inch.
+            area = e.PageBounds;
+            _graphics.PageUnit = GraphicsUnit.Point;
+            _graphics.ScaleTransform(0.72f, 0.72f);
+        }
+        _pageWidth = (int)area.Height;
+        _pageHeight = (int)area.Width;
         _pageTop = e.PageSettings.Margins.Top;
         _pageLeft = e.PageSettings.Margins.Left;
     }
