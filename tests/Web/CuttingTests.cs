@@ -252,7 +252,7 @@ namespace Tests.Web
             Assert.Equal(2, labels.Length);
             Assert.All(labels, label => Assert.StartsWith("%!PS", File.ReadAllText(label)));
             // the page's PostScript shows the lot and its material, and the bars (strokes x1 y1 m x2
-            // y2 l S) of the top barcode lie on the 75 x 135 mm page (212 x 382 pt)
+            // y2 l S) of both barcodes lie on the 75 x 135 mm page (212 x 382 pt)
             var page1 = File.ReadAllText(labels[0]);
             var text = string.Concat(Regex.Matches(page1, @"\[\((.*)\)\]TJ").Cast<Match>().Select(m => Regex.Replace(m.Groups[1].Value, @"\)-?\d+\(", "")));
             Assert.Contains("L-ET1", text);
@@ -260,7 +260,7 @@ namespace Tests.Web
             var bars = Regex.Matches(page1, @"(-?[\d.]+) (-?[\d.]+) m (-?[\d.]+) (-?[\d.]+) l S").Cast<Match>()
                 .Select(m => Enumerable.Range(1, 4).Select(i => double.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray()).ToArray();
             Assert.NotEmpty(bars);
-            Assert.True(bars.Count(b => b.All(v => v >= 0) && b[0] <= 212 && b[2] <= 212 && b[1] <= 382 && b[3] <= 382) * 2 >= bars.Length);
+            Assert.All(bars, b => Assert.True(b.All(v => v >= 0) && b[0] <= 212 && b[2] <= 212 && b[1] <= 382 && b[3] <= 382, string.Join(" ", b)));
         }
 
         [Fact]

@@ -114,7 +114,7 @@ internal class LotPrint :IDisposable
         }
         _graphics.DrawString(lotShortcut, _fontSmall, _color, barcodeRectangleTop, _textBottomCenter);
 
-        var barcodeRectangleBottom = new Rectangle(_pageLeft, auxRectangleTop.Width - invisibleWidth, auxRectangleTop.Height, (int)(_pageHeight * 0.26m));
+        var barcodeRectangleBottom = new Rectangle(_pageLeft, auxRectangleTop.Width - invisibleWidth - (int)(_pageHeight * 0.26m), auxRectangleTop.Height, (int)(_pageHeight * 0.26m));
         for (int i = 0; i < barcodeWithText.EncodedData.Length; i++)
         {
             _graphics.DrawLine(barcodeWithText.EncodedData[i] == '1' ? blackPen : whitePen,
