@@ -282,9 +282,10 @@ namespace Tests.Web
             Assert.Contains("Lokalizacja: B1", _app.Post("Order/ChooseParties", Pick("1", "L-OR2", "", "")));
             page = _app.Post("Order/ChooseParties", Pick("3", "L-OR2", _b.Id.ToString(), "1"));
             Assert.EndsWith("/Order/Details", _app.LastUri.AbsolutePath);
+            Assert.Contains("Wydanie zamówienia", page);
 
-            _app.Post("Order/Details", "orderId", orderId, "submit", "Potwierdź");
-            Assert.True(page.Contains("Wydanie zamówienia") && _app.LastUri.AbsolutePath == "/", page);
+            page = _app.Post("Order/Details", "orderId", orderId, "submit", "Potwierdź");
+            Assert.True(_app.LastUri.AbsolutePath == "/", page);
             var wz = DbObject<StoreDocument>.Get(DbObject<HMDocumentLot>.Where(l => l.Lot == "L-OR2").Load().Single().DocumentLine.Document.ForeignId);
             Assert.Equal(new[] { "L-ORD 3", "L-OR2 1" }, wz.Lines.Select(l => l.LotGroup.Shortcut + " " + l.Quantity));
             Assert.Contains(DocumentRelation.GetParentRelations(wz), r => r.ParentId == id);
