@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -110,11 +109,30 @@ namespace Tests.Web
             return Directory.Exists(folder) ? string.Join("\n", Directory.GetFiles(folder, report + "*").Select(File.ReadAllText)) : "";
         }
 
-        /// <summary>The label files (PostScript) that the app printed with System.Drawing.</summary>
-        public string[] Labels(string printer)
+        /// <summary>
+        /// The labels that the label printer made since those given: the PDFs that its CUPS-PDF
+        /// queue writes into the checkout's App_Data/Print (scripts/printer.sh), named after their
+        /// jobs. CUPS prints asynchronously: it waits up to a minute for the queue to finish the
+        /// count of labels.
+        /// </summary>
+        public static string[] Labels(string[] before, int count = 0)
         {
-            var folder = Path.Combine(App.Folder, "App_Data", "Print", printer);
-            return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+            var folder = Path.Combine(WebApp.Root, "012_LogistykaWeb", "App_Data", "Print");
+            Func<string[]> labels = () => Directory.Exists(folder) ? Directory.GetFiles(folder, "*.pdf").Except(before).ToArray() : new string[0];
+            for (var i = 0; i < 120 && (labels().Length < count || Run("lpstat", "-o Etykiety") != ""); i++)
+                System.Threading.Thread.Sleep(500);
+            return labels();
+        }
+
+        /// <summary>What a program of this machine writes to its output.</summary>
+        public static string Run(string program, string arguments)
+        {
+            using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
         }
 
         /// <summary>
@@ -239,28 +257,43 @@ namespace Tests.Web
         [Fact]
         public void PrintsLotLabels()
         {
-            _cut.Receive("L-ET1", 5);
+            var lots = new[] { "L-ET1", "L-ET2" };
+            var before = CuttingApp.Labels(new string[0]);
 
-            var page = App.Post("ValsazaLabor/PrintLotLabel", "currentStep", "1", "scanedCode", "L-ET1", "submit", "Dalej");
-            Has(page, "Wprowadź ilość etykiet");
-            page = App.Post("ValsazaLabor/PrintLotLabel", "currentStep", "2", "lotShortcut", "L-ET1", "qty", "2", "submit", "Dalej");
-            Has(page, "Zatwierdź, aby wydrukować");
-            page = App.Post("ValsazaLabor/PrintLotLabel", "currentStep", "3", "lotShortcut", "L-ET1", "qty", "2", "submit", "Potwierdź");
+            foreach (var lot in lots)
+            {
+                _cut.Receive(lot, 5);
+                var page = App.Post("ValsazaLabor/PrintLotLabel", "currentStep", "1", "scanedCode", lot, "submit", "Dalej");
+                Has(page, "Wprowadź ilość etykiet");
+                page = App.Post("ValsazaLabor/PrintLotLabel", "currentStep", "2", "lotShortcut", lot, "qty", "2", "submit", "Dalej");
+                Has(page, "Zatwierdź, aby wydrukować");
+                page = App.Post("ValsazaLabor/PrintLotLabel", "currentStep", "3", "lotShortcut", lot, "qty", "2", "submit", "Potwierdź");
+                Has(page, "Zeskanuj nr partii");
+            }
 
-            Has(page, "Zeskanuj nr partii");
-            var labels = _cut.Labels("Etykiety");
-            Assert.Equal(2, labels.Length);
-            Assert.All(labels, label => Assert.StartsWith("%!PS", File.ReadAllText(label)));
-            // the page's PostScript shows the lot and its material, and the bars (strokes x1 y1 m x2
-            // y2 l S) of both barcodes lie on the 75 x 135 mm page (212 x 382 pt)
-            var page1 = File.ReadAllText(labels[0]);
-            var text = string.Concat(Regex.Matches(page1, @"\[\((.*)\)\]TJ").Cast<Match>().Select(m => Regex.Replace(m.Groups[1].Value, @"\)-?\d+\(", "")));
-            Assert.Contains("L-ET1", text);
-            Assert.Contains("FARBA", text);
-            var bars = Regex.Matches(page1, @"(-?[\d.]+) (-?[\d.]+) m (-?[\d.]+) (-?[\d.]+) l S").Cast<Match>()
-                .Select(m => Enumerable.Range(1, 4).Select(i => double.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray()).ToArray();
-            Assert.NotEmpty(bars);
-            Assert.All(bars, b => Assert.True(b.All(v => v >= 0) && b[0] <= 212 && b[2] <= 212 && b[1] <= 382 && b[3] <= 382, string.Join(" ", b)));
+            var labels = CuttingApp.Labels(before, 4);
+            Assert.Equal(4, labels.Length);
+            var texts = labels.Select(label => CuttingApp.Run("pdftotext", "\"" + label + "\" -")).ToArray();
+            Assert.All(lots, lot => Assert.Equal(2, texts.Count(text => text.Contains(lot))));
+            Assert.All(texts, text => Assert.Contains("FARBA", text));
+            foreach (var label in labels)
+            {
+                // at both ends of the page's long side a whole barcode: a line across it crosses
+                // many bars, the page's edge none
+                var image = Path.GetTempFileName();
+                CuttingApp.Run("pdftoppm", "-gray -r 72 -singlefile \"" + label + "\" \"" + image + "\"");
+                var pgm = File.ReadAllBytes(image + ".pgm");
+                File.Delete(image);
+                File.Delete(image + ".pgm");
+                var header = System.Text.Encoding.ASCII.GetString(pgm, 0, 20).Split('\n');
+                var size = header[1].Split(' ').Select(int.Parse).ToArray();
+                var offset = header[0].Length + header[1].Length + header[2].Length + 3;
+                int width = size[0], length = Math.Max(size[0], size[1]), across = Math.Min(size[0], size[1]);
+                Func<int, int, bool> dark = (l, a) => pgm[offset + (size[0] >= size[1] ? a * width + l : l * width + a)] < 128;
+                Func<int, int, int> bars = (from, to) => Enumerable.Range(from, to - from).Max(l => Enumerable.Range(1, across - 1).Count(a => dark(l, a) && !dark(l, a - 1)));
+                Assert.True(bars(0, length / 5) >= 20 && bars(0, 1) == 0, "no whole barcode at the start of " + label);
+                Assert.True(bars(length - length / 5, length) >= 20 && bars(length - 1, length) == 0, "no whole barcode at the end of " + label);
+            }
         }
 
         [Fact]
@@ -373,7 +406,7 @@ namespace Tests.Web
             global::Worm.Settings.Setting.SetValue("Logistic.Document.ValsazaLabor.ValsazaUsableStore", Store.Get("MG"));
             global::Worm.Settings.Setting.SetValue("Logistic.Document.ValsazaLabor.ValsazaUsableIssueDocumentDef", DocumentDef.Get("PW"));
             global::Worm.Settings.Setting.SetValue("Logistic.Document.ValsazaLabor.ValsazaUsableIssueRelationDocumentDef", relation);
-            var labels = _cut.Labels("Etykiety").Length;
+            var labels = CuttingApp.Labels(new string[0]);
             var store = Store.Get("MG").Id.ToString();
 
             var page = App.Post("Scrap/SelectOrderLine", "Serial", order.Serial.ToString(), "StoreId", store, "SalesOrderId", order.Id.ToString(), "SalesOrderLineId", line.SalesOrderLineId.ToString());
@@ -386,7 +419,7 @@ namespace Tests.Web
             Assert.True(App.LastUri.AbsolutePath.EndsWith("/Scrap/SelectSerial"), page);
             var receipt = DbObject<HMDocument>.Where(d => d.Description == "Zwrot z RW").Load().Single();
             Assert.Equal(1d, receipt.Lines.Single().Quantity);
-            Assert.Equal(labels + 1, _cut.Labels("Etykiety").Length);
+            Assert.Single(CuttingApp.Labels(labels, 1));
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace Tests.Web
     /// </summary>
     public sealed class WebApp : IDisposable
     {
-        private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
         private readonly Process _host;
         private readonly CookieContainer _cookies = new CookieContainer();
         private readonly HttpClient _client;

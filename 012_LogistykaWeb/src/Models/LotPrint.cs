@@ -43,7 +43,7 @@ internal class LotPrint :IDisposable
     /// </summary>
     internal static PrintDocument CreatePrintDocument(string printer)
     {
-        var document = new PrintDocument
+        return new PrintDocument
         {
             PrinterSettings =
             {
@@ -55,14 +55,6 @@ internal class LotPrint :IDisposable
                 Margins = new Margins(PrintTools.MmToHInch(0), PrintTools.MmToHInch(0), PrintTools.MmToHInch(0), PrintTools.MmToHInch(0))
             },
         };
-        // Each copy is also kept as a print file App_Data/Print/<printer>/<document name>.ps.
-        document.BeginPrint += (sender, e) =>
-        {
-            var folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Print", document.PrinterSettings.PrinterName)).FullName;
-            document.PrinterSettings.PrintToFile = true;
-            document.PrinterSettings.PrintFileName = System.IO.Path.Combine(folder, document.DocumentName + ".ps");
-        };
-        return document;
     }
 
     /// <summary>
