@@ -133,6 +133,7 @@ namespace ApiSync
             if (!Connect())
             {
                 rv.ErrorMessage = "Błąd podczas połącznia do serwera";
+                rv.Ok = false;
                 return rv;
             }
 
@@ -144,7 +145,10 @@ namespace ApiSync
                         propValues)).Result;
 
             if (!response.IsSuccessStatusCode)
+            {
                 AddError("Błąd połączenia " + response);
+                rv = Messages.Last();
+            }
 
             return rv;
         }
@@ -163,8 +167,10 @@ namespace ApiSync
         public void RemoveOrder(string guid)
         {
             if (Connect())
-                _http.GetAsync(string.Format("{0}&fid={1}",
-                        Uri("GetRemoveOrder"), guid));
+                using (var response = _http.GetAsync(string.Format("{0}&fid={1}",
+                        Uri("GetRemoveOrder"), guid)).Result)
+                    if (!response.IsSuccessStatusCode)
+                        AddError("Błąd połączenia " + response);
         }
     }
 

@@ -83,6 +83,7 @@ namespace Tests.ApiSync
             Assert.Equal("FZ/7/2026", (string)order["Symbol"]);
             Assert.Equal(guid, (string)order["Guid"]);
             Assert.Equal("Pilne", (string)order["Features"]["Marker"]);
+            Assert.False(sync.UpdateOrder("99", Guid.NewGuid().ToString(), "FZ/9/2026").Ok);   // no such order
         }
 
         [Fact]
@@ -106,8 +107,9 @@ namespace Tests.ApiSync
             Assert.Empty(sync.Docs);
             Assert.False(sync.IsOk);
             Assert.Contains("Błąd!.", sync.Result);
-            Assert.Equal("Błąd podczas połącznia do serwera",
-                sync.UpdateOrder("1", Guid.NewGuid().ToString(), "X").ErrorMessage);
+            var update = sync.UpdateOrder("1", Guid.NewGuid().ToString(), "X");
+            Assert.False(update.Ok);
+            Assert.Equal("Błąd podczas połącznia do serwera", update.ErrorMessage);
         }
     }
 }
