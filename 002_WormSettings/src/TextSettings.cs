@@ -92,7 +92,7 @@ namespace Worm.Settings
                     if (!string.IsNullOrEmpty(prefix))
                         pair[0] = prefix + "." + pair[0];
 
-                    _items.Add(pair[0].Trim(), pair[1].Trim());
+                    _items[pair[0].Trim()] = pair[1].Trim();
                 }
             }
         }

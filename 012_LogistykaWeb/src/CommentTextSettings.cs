@@ -18,7 +18,7 @@ namespace Logistyka.Web {
 
         /// <summary>
         /// Rebuilds both maps from scratch on each call; empty or null text leaves them empty. A
-        /// key repeated within one section makes Add throw.
+        /// key repeated within one section keeps its last value.
         /// </summary>
         public override void Load(string text) {
             _items = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
@@ -53,10 +53,10 @@ namespace Logistyka.Web {
                         // apart.
                         items[0] = section + "." + items[0];
                     }
-                    _items.Add(items[0].Trim(), items[1].Trim());
+                    _items[items[0].Trim()] = items[1].Trim();
                     // Only a '#' prefix is trimmed, so a ';' comment keeps its marker and is
                     // written back as "#;".
-                    _coments.Add(items[0].Trim(), commentLine == lineN - 1 ? comment.Trim('#') : "");
+                    _coments[items[0].Trim()] = commentLine == lineN - 1 ? comment.Trim('#') : "";
                 }
             }
         }

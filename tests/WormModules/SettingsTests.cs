@@ -57,6 +57,10 @@ namespace Tests.WormModules
             Assert.Equal(3307, reread.GetValue<int>("Database.Port"));
             Assert.Equal("worm", reread.GetValue<string>("Database.SqlUser"));
             Assert.Equal(StoreKind.MySql, reread.GetValue("Database.ProviderType", StoreKind.MsSql));
+
+            var repeated = new TextSettings();
+            repeated.Load("[Database]\nPort = 3306\nPort = 3307\n");
+            Assert.Equal(3307, repeated.GetValue<int>("Database.Port"));   // a repeated key keeps its last value
         }
     }
 }
