@@ -93,9 +93,31 @@ namespace Worm.Authentication
 			_permissions = null;
 		}
 
+		private static readonly List<WeakReference<UserBase<T>>> constructedUsers = new List<WeakReference<UserBase<T>>>();
+		private static bool roleChangedSubscribed;
+
 		protected override void OnConstruct()
 		{
-			Role.Changed += (se, e) => UpdatePermissions();
+			lock (constructedUsers)
+			{
+				if (!roleChangedSubscribed)
+				{
+					roleChangedSubscribed = true;
+					Role.Changed += (se, e) => UpdateConstructedUsers();
+				}
+				constructedUsers.RemoveAll(r => { UserBase<T> u; return !r.TryGetTarget(out u); });
+				constructedUsers.Add(new WeakReference<UserBase<T>>(this));
+			}
+		}
+
+		private static void UpdateConstructedUsers()
+		{
+			UserBase<T>[] alive;
+			lock (constructedUsers)
+				alive = constructedUsers.Select(r => { UserBase<T> u; return r.TryGetTarget(out u) ? u : null; })
+					.Where(u => u != null).ToArray();
+			foreach (var user in alive)
+				user.UpdatePermissions();
 		}
 
 		public RightSet Rights => new RightSet(this);
@@ -208,7 +230,9 @@ namespace Worm.Authentication
 				user.OnBeforeLogOn(result);
 				if (result.Fail)
 					return result;
-				var passwordMatch = user.IsPasswordMatch(password);
+				var passwordMatch = (!IsLoginIntegrated(loginName)
+				                     || string.Equals(loginName, CurrentWindowsIdentityName, StringComparison.OrdinalIgnoreCase))
+				                    && user.IsPasswordMatch(password);
 				if (createSession && AuthenticationModule.UseSessions)
 				{
 					var openInSystemUnitId = Session.IsUserLogged && Session.LoggedUser.IsInSystemRole;
