@@ -124,7 +124,7 @@ namespace Worm.Authentication
                return result;
            }
 
-           if (!AllowRemoveFromSystemRole(user))
+           if (Role.SystemRoles.Any(r => r.Id == role.Id) && !AllowRemoveFromSystemRole(user))
                return (result.AddError("Role", Resource.Strings.MustBeAtLeastOneSystemUser));
 
            var ur = GetUserRole(user, role);
