@@ -70,7 +70,7 @@ namespace Worm.Features
                 result.AddError("Dictionary", Resource.Strings.DictionaryIsNotValid);
                 return;
             }
-            if (typeof(SerializedItemValue).IsAssignableFrom(Type))
+            if (_itemValue != null && typeof(SerializedItemValue).IsAssignableFrom(Type))
                 SetValue(_itemValue);
         }
 
