@@ -100,8 +100,9 @@ namespace Worm.Features
         {
             var key = GetCacheKey(def.Id, obj.Id);
             Feature ret;
-            if (__cache.TryGetValue(key, out ret))
-                return ret;
+            lock (__cache)
+                if (__cache.TryGetValue(key, out ret))
+                    return ret;
 
             ret = Get<Feature>(f => f.DefinitionId == def.Id && f.ObjectId == obj.Id);
             AddToCache(key, ret);
@@ -166,7 +167,8 @@ namespace Worm.Features
             base.OnAfterSave(result);
             if ((bool)result.Data && Definition.IsRevisable)
                 result.Append(Revision.Save(this));
-            __cache.Remove(GetCacheKey(DefinitionId, ObjectId));
+            lock (__cache)
+                __cache.Remove(GetCacheKey(DefinitionId, ObjectId));
         }
 
         protected override void OnAfterDelete(Result result)
@@ -174,7 +176,8 @@ namespace Worm.Features
             base.OnAfterDelete(result);
             if (ObjectId == NullId)
                 Where<Feature>(f => f.DefinitionId == DefinitionId && f.ValueText == ValueText).Delete();
-            __cache.Remove(GetCacheKey(DefinitionId, ObjectId));
+            lock (__cache)
+                __cache.Remove(GetCacheKey(DefinitionId, ObjectId));
         }
 
         public void SetContext(DbObject dbObject)
