@@ -95,7 +95,7 @@ namespace Worm.Features
         public bool IsScript
         {
             get { return Script != null; }
-            set { Script = (value ? "" : null); }
+            set { Script = (value ? (Script ?? "") : null); }
         }
 
         public bool HasGetMethod
@@ -212,8 +212,11 @@ namespace Worm.Features
         {
             string key = methodName + "_" + ObjectTypeName + "_" + Shortcut;
             MethodInfo method;
-            if (__scriptMethodCache.TryGetValue(key, out method))
-                return method;
+            lock (__scriptMethodCache)
+            {
+                if (__scriptMethodCache.TryGetValue(key, out method))
+                    return method;
+            }
             var result = new Result();
             Assembly script = Compilate.GetAssembly(CacheKey, Script, result);
             if (result.Succeed)
@@ -293,7 +296,10 @@ namespace Worm.Features
         {
             if (type != null)
             {
-                __typeDefsCache.Remove(type);
+                lock (__typeDefsCache)
+                {
+                    __typeDefsCache.Remove(type);
+                }
                 Feature.ClearCache(type);
             }
         }
