@@ -45,7 +45,17 @@ namespace Worm.Provider
 			get { return !string.IsNullOrEmpty(Server) && !string.IsNullOrEmpty(Database); }
 		}
 
-		public bool MultipleActiveResultSets { get; set; }
+		private bool _multipleActiveResultSets;
+
+		public bool MultipleActiveResultSets
+		{
+			get { return _multipleActiveResultSets; }
+			set
+			{
+				_multipleActiveResultSets = value;
+				CachedConnectionString = null;
+			}
+		}
 
 		public override string ConnectionString
 		{
