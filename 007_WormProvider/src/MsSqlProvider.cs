@@ -411,8 +411,8 @@ namespace Worm.Provider
 			// 1.Удаление      
 			var queries = new List<string>();
 			// Step 1: database columns missing from CreatableFields are dropped;
-			// CreateDropFieldQuery removes their indexes, default constraint and the table's
-			// foreign key before the column.
+			// CreateDropFieldQuery removes their indexes, default constraint and the column's
+			// foreign keys before the column.
 			foreach (var col in existingFields.Where(col => !Array.Exists(targetFields, f => strcmp.Equals(f.DbName, col.ColumnName))))
 			{
 				result.AddInfo(string.Format(Strings.TableFieldRemoving, col.ColumnName, adapter.TableName));
@@ -467,7 +467,7 @@ namespace Worm.Provider
 
 				// A primary key is added only when the column becomes identity and was not before.
 				if (field.IsIdentity && !column.IsIdentity)
-					queries.Add("ALTER TABLE " + adapter.TableName + " ADD PRIMARY KEY (" + field.DbName + ")");
+					queries.Add("ALTER TABLE " + ObjectName(adapter.TableName) + " ADD PRIMARY KEY (" + ObjectName(field.DbName) + ")");
 			}
 
 			return queries;
@@ -495,7 +495,8 @@ namespace Worm.Provider
 			foreach (string str in CreateDropDefaultConstraintQuery(adapter, columnName))
 				yield return str;
 
-			yield return CreateDropForeignKeyQuery(adapter);
+			foreach (string str in CreateDropForeignKeyQuery(adapter, columnName))
+				yield return str;
 
 			yield return "ALTER TABLE " + ObjectName(adapter.TableName) + " DROP COLUMN " + ObjectName(columnName);
 		}
@@ -509,6 +510,32 @@ namespace Worm.Provider
 				string.Format(
 					"DECLARE @FKeyRemoveQuery NVarchar(max) IF EXISTS(SELECT 1 FROM sys.foreign_keys WHERE parent_object_id = OBJECT_ID(N'{0}')) BEGIN SELECT @FKeyRemoveQuery='ALTER TABLE {0} DROP CONSTRAINT [' + LTRIM(RTRIM([name])) + ']' FROM sys.foreign_keys WHERE parent_object_id = OBJECT_ID(N'{0}')EXECUTE Sp_executesql @FKeyRemoveQuery END",
 					adapter.TableName);
+		}
+
+		private IEnumerable<string> CreateDropForeignKeyQuery(TableAdapter adapter, string columnName)
+		{
+			var parameters = new DbParameters {
+				{"table", typeof(string), adapter.TableName},
+				{"column", typeof(string), columnName}
+			};
+
+			var names = new List<String>();
+			// Returns one row per foreign key of the table that includes the column.
+			using (var conn = GetConnection())
+			using (var command = CreateCommand(conn, @"SELECT DISTINCT fk.name
+				FROM sys.foreign_keys fk
+				JOIN sys.foreign_key_columns fkc ON fkc.constraint_object_id = fk.object_id
+				JOIN sys.columns col ON col.object_id = fkc.parent_object_id AND col.column_id = fkc.parent_column_id
+				WHERE fk.parent_object_id = object_id(@table) AND col.name=@column", parameters))
+			using (IDataReader reader = command.ExecuteReader(CommandBehavior.SingleResult))
+			{
+				while (reader.Read())
+				{
+					names.Add((String)reader[0]);
+				}
+			}
+
+			return names.Select(name => "ALTER TABLE " + ObjectName(adapter.TableName) + " DROP CONSTRAINT " + ObjectName(name));
 		}
 
 		private IEnumerable<string> CreateDropDefaultConstraintQuery(TableAdapter adapter, string columnName)
