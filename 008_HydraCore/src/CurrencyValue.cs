@@ -80,8 +80,8 @@ namespace Hydra.Core
     public int CompareTo(CurrencyValue other)
     {
       // Identical values give 0; otherwise the sign follows the converted Value, so 10 at rate 4.5
-      // (45) ranks above 40 at rate 1.
-      return Equals(other) ? 0 : Value > other.Value ? 1 : -1;
+      // (45) ranks above 40 at rate 1, and equal converted Values give 0.
+      return Equals(other) ? 0 : Value.CompareTo(other.Value);
     }
 
     public bool Equals(CurrencyValue other)
