@@ -143,16 +143,21 @@ namespace Forte.Api
             {
                 lock (CFactory)
                 {
+                    var pinged = false;
                     var thread = new Thread(f =>
                     {
                         try
                         {
                             ((CFactory)f).Ping();
                             _lastRespondingTime = DateTime.Now;
+                            pinged = true;
                         }
                         catch (ThreadAbortException)
                         {
                             Thread.ResetAbort();
+                        }
+                        catch (Exception)
+                        {
                         }
                     });
 
@@ -160,6 +165,7 @@ namespace Forte.Api
 
                     result = thread.Join(timeout);
                     if (!result) thread.Abort();
+                    else result = pinged;
                 }
             }
             finally
