@@ -133,7 +133,7 @@ namespace Hydra.Enova
 
         internal static string GetPostCode(int postCode)
         {
-            return postCode.ToString("00-000");
+            return postCode == 0 ? String.Empty : postCode.ToString("00-000");
         }
 
         #region IAddress Members
