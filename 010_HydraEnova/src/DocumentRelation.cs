@@ -60,7 +60,7 @@ namespace Hydra.Enova
 
 		public DocumentRelationLine AddLine(int lineNr)
 		{
-			var drl = new DocumentRelationLine {ParentId = ParentId, ChildId = ChildId, ParentLineNr = lineNr};
+			var drl = new DocumentRelationLine {RelationId = Id, ParentId = ParentId, ChildId = ChildId, ParentLineNr = lineNr};
 			Lines.Add(drl);
 			return drl;
 		}
