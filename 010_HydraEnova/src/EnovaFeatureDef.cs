@@ -30,14 +30,17 @@ namespace Hydra.Enova
 
         private Type GetEnovaObjectType()
         {
-            if (__typeTableNames.TryGetValue(ReferenceTypeName, out Type result))
+            lock (__typeTableNames)
             {
-                return result;
+                if (__typeTableNames.TryGetValue(ReferenceTypeName, out Type result))
+                {
+                    return result;
+                }
+                Type type = TypeResolver.GetSubTypes(typeof(IEnovaObject))
+                    .FirstOrDefault(t => t.GetAttribute<DbTableAttribute>().TableName == ReferenceTypeName) ?? typeof(IEnovaObject);
+                __typeTableNames.Add(ReferenceTypeName, type);
+                return type;
             }
-            Type type = TypeResolver.GetSubTypes(typeof(IEnovaObject))
-                .FirstOrDefault(t => t.GetAttribute<DbTableAttribute>().TableName == ReferenceTypeName) ?? typeof(IEnovaObject);
-            __typeTableNames.Add(ReferenceTypeName, type);
-            return type;
         }
 
         private static readonly Dictionary<string, EnovaFeatureDef[]> __typeDefsCache = new Dictionary<string, EnovaFeatureDef[]>();
