@@ -59,6 +59,8 @@ namespace Hydra.Enova
 
         private static bool _isModulesInit;
         private static Loader _loader;
+        private static readonly object _loadLock = new object();
+        private static volatile bool _isLoaded;
 
         static EnovaLoader()
         {
@@ -96,22 +98,28 @@ namespace Hydra.Enova
         public static string[] DllPrefixes = new[] { "Soneta.", "Devart.", "Oracle.", "System.ValueTuple" };
         public static async System.Threading.Tasks.Task LoadAsync(string appName = null)
         {
-            if (_loader != null) return;
+            if (_isLoaded) return;
             await System.Threading.Tasks.Task.Run(() => Load(appName));
         }
 
         public static void Load(string appName = null)
         {
-            if (_loader != null) return;
-            _loader = new Loader { WithExtensions = WithExtensions, WithExtra = false, WithUI = true };
+            if (_isLoaded) return;
+            lock (_loadLock)
+            {
+                if (_isLoaded) return;
+                _loader = new Loader { WithExtensions = WithExtensions, WithExtra = false, WithUI = true };
 
-            if (WithExtensions)
-                InitDatabaseExtensions();
+                if (WithExtensions)
+                    InitDatabaseExtensions();
 
-            _loader.Load();
+                _loader.Load();
 
-            if (appName != null)
-                BusApplication.Instance.ApplicationName = appName;
+                if (appName != null)
+                    BusApplication.Instance.ApplicationName = appName;
+
+                _isLoaded = true;
+            }
         }
 
         public static void InitModules(bool cacheTaskScripts = false, bool initHandelChildRel = false)
