@@ -179,7 +179,7 @@ namespace Hydra.Enova
         {
             get
             {
-                if (ParentDefinition != null && ChildDefinition != null)
+                if (ParentDefinition != null && ChildRealtionDefs.Any() && ChildDefinition != null)
                     return ParentDefinition.Shortcut + "-" + ChildDefinition.Shortcut;
                 else
                     return FromParentName;
