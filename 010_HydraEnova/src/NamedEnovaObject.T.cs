@@ -66,7 +66,8 @@ namespace Hydra.Enova
             {
                 result = Action(credential, OperationType.Insert);
 #pragma warning disable HAA0102 // Runtime measured as hot path: Write access to a 'value type' instance field
-                Id = (int)result.Data;
+                if (result.Data is int)
+                    Id = (int)result.Data;
 #pragma warning restore HAA0102 // Runtime measured as hot path: Write access to a 'value type' instance field
 
                 if (result.Succeed)
