@@ -56,7 +56,9 @@ public sealed class Price : DbObject<Price>, Hydra.Core.IPrice
         ArticleId = price.ArticleId;
         Type = price.Type;
         NetValue = netValue;
+        NetCurrency = price.NetCurrency;
         GrossValue = grossValue;
+        GrossCurrency = price.GrossCurrency;
     }
 
     public PriceDef Definition
