@@ -81,22 +81,38 @@ namespace Hydra.Enova
         
         private static IEnumerable<Substitute> LoadNested(Article parent)
         {
+            return LoadNested(parent, new HashSet<int>());
+        }
+
+        private static IEnumerable<Substitute> LoadNested(Article parent, HashSet<int> visited)
+        {
+            if (!visited.Add(parent.Id))
+                yield break;
+
             foreach (var row in Where(rl => rl.ArticleId == parent.Id).Load())
             {
                 yield return row;
 
-                foreach (var r in LoadNested(row.ArticleSubstitute))
+                foreach (var r in LoadNested(row.ArticleSubstitute, visited))
                     yield return r;
             }
         }
         
         private static IEnumerable<Substitute> LoadFromRevert(Article parent)
         {
+            return LoadFromRevert(parent, new HashSet<int>());
+        }
+
+        private static IEnumerable<Substitute> LoadFromRevert(Article parent, HashSet<int> visited)
+        {
+            if (!visited.Add(parent.Id))
+                yield break;
+
             foreach (var row in Where(rl => rl.IsDoubleSide && rl.ArticleSubstituteId == parent.Id).Load())
             {
                 yield return row;
                 
-                foreach (var r in LoadFromRevert(row.Article))
+                foreach (var r in LoadFromRevert(row.Article, visited))
                     yield return r;
             }
         }

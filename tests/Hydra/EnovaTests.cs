@@ -152,6 +152,16 @@ namespace Tests.Hydra
             Assert.Equal(101, DocumentDef.Get("PZ").Type);
             Assert.Contains(RelationDef.All().Load(), r => r.Type == RelationType.Kopiowania);
             Assert.Equal(StockPeriod.Current.Id, Stock.Load(article, Store.Get("MG")).Select(s => s.PeriodId).DefaultIfEmpty(StockPeriod.Current.Id).First());
+
+            // two articles that substitute each other are each listed once
+            if (Article.Get("FARBA-Z") == null)
+            {
+                Erp.Insert("Towary", "Kod", "FARBA-Z", "Nazwa", "Farba zamienna", "Jednostka", article.UmId);
+                var other = Article.Get("FARBA-Z");
+                Erp.Insert("ZamiennikiTowaru", "Towar", article.Id, "Zamiennik", other.Id, "WspolczynnikNum", 1, "WspolczynnikDen", 1, "Dwustronny", 0);
+                Erp.Insert("ZamiennikiTowaru", "Towar", other.Id, "Zamiennik", article.Id, "WspolczynnikNum", 1, "WspolczynnikDen", 1, "Dwustronny", 0);
+            }
+            Assert.Equal(2, Substitute.LoadAll(article).Count());
         }
 
         [Fact]
