@@ -87,6 +87,8 @@ namespace Hydra.Enova
             {
               if (eobj.IsValidPassword(oldPassword))
                 eobj.ResetPassword(newPassword, eobj.PromptPassword);
+              else
+                throw new Exception("Nieprawidłowe stare hasło");
             }
             else
             {
@@ -99,6 +101,8 @@ namespace Hydra.Enova
 
               if (ewobj != null && ewobj.IsValidPassword(oldPassword))
                 ewobj.ResetPassword(newPassword);
+              else if (ewobj != null)
+                throw new Exception("Nieprawidłowe stare hasło");
             }
 
             ts.Commit();
