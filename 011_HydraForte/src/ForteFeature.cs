@@ -106,8 +106,8 @@ namespace Hydra.Forte
 		/// <returns>Attrybut.</returns>
 		public static ForteFeature Get( ForteFeatureDef def, IFeaturable obj )
 		{
-			var feature = GetCached( nf => nf.Name == def.Shortcut && nf.ParentId == obj.Id ) ??
-						  Get((nf) => nf.Name == def.Shortcut && nf.ParentId == obj.Id);
+			var feature = GetCached( nf => nf.Name == def.Shortcut && nf.ParentId == obj.Id && nf.ParentType == def.ClasificationsDefId ) ??
+						  Get((nf) => nf.Name == def.Shortcut && nf.ParentId == obj.Id && nf.ParentType == def.ClasificationsDefId);
 
 			if ( feature != null )
 				feature._definition = def;
@@ -154,7 +154,7 @@ namespace Hydra.Forte
 				return new DbSet<ForteFeature>();
 
 			var names = defs.Select((def) => def.Shortcut );
-			return WhereIn( (f ) => f.Name, names ).Where( (f ) => f.ParentId == obj.Id ).Load();
+			return WhereIn( (f ) => f.Name, names ).Where( (f ) => f.ParentId == obj.Id && f.ParentType == owner ).Load();
 		}
 
 		private static void InitCustomQuery()
