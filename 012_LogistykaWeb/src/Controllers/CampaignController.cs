@@ -401,16 +401,24 @@ namespace Logistyka.Web.Controllers
 						break;
 					case "Tak":
 						model.Lock();
-						var result = model.Save(User.BusEmployee());
-						model.Unlock();
-						if (result.Succeed)
+						try
 						{
-							if (model.EndCampain)
-								return RedirectToAction("Submenu", "Home", new { category = Modules.Priroren });
-							else
-								return RedirectToAction("LogOut", "Account");
+							var result = model.Save(User.BusEmployee());
+							model.Unlock();
+							if (result.Succeed)
+							{
+								if (model.EndCampain)
+									return RedirectToAction("Submenu", "Home", new { category = Modules.Priroren });
+								else
+									return RedirectToAction("LogOut", "Account");
+							}
+							AddErrors(result);
 						}
-						AddErrors(result);
+						finally
+						{
+							if (Issue.IsLock)
+								model.Unlock();
+						}
 						break;
 					case "Nie":
 						return View(model);
