@@ -285,7 +285,7 @@ namespace Logistyka.Web.Controllers
         public ActionResult ClearCounter(bool manualmode)
         {
             CookieHelper.SetValue("ReadsNo", 0);
-            return RedirectToAction("Index");
+            return RedirectToAction("Index", new { manualMode = manualmode });
         }
     }
 }
