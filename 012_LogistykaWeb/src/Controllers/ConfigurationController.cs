@@ -213,6 +213,7 @@ namespace Logistyka.Web.Controllers
             return View("Register", new ConfigurationForm(this).EditDevice(model));
         }
 
+        [AuthorizeAccess(Permission.ManufacturerService, AccessRights.Change | AccessRights.Option | AccessRights.ReadOnly)]
         [HttpPost]
         public ActionResult EditDevice(DeviceModel model, string submitBtn)
         {
@@ -224,7 +225,7 @@ namespace Logistyka.Web.Controllers
                 if (result.Fail)
                     AddErrors(result);
                 else
-                    return Redirect(model.ReturnUrl);
+                    return Url.IsLocalUrl(model.ReturnUrl) ? Redirect(model.ReturnUrl) : RedirectToAction("Index", "Home");
             }
             return View("Register", new ConfigurationForm(this).EditDevice(model));
         }
