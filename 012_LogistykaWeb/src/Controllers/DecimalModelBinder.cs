@@ -33,7 +33,7 @@ namespace Logistyka.Web.Controllers
             {
                 // The wrong separator is swapped for the culture's one and parsing is tried again.
                 // For example, "2.5" under a "," culture becomes "2,5", which is 2.5. A second
-                // failure is not caught.
+                // failure is recorded in ModelState.
                 switch (CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)
                 {
                     case ",":
@@ -45,11 +45,18 @@ namespace Logistyka.Web.Controllers
                         break;
                 }
 
-                actualValue = Convert.ToDecimal(value, CultureInfo.CurrentCulture);
+                try
+                {
+                    actualValue = Convert.ToDecimal(value, CultureInfo.CurrentCulture);
+                }
+                catch (FormatException)
+                {
+                    actualValue = null;
 
-                // The first FormatException is still recorded in ModelState, even when the retry
-                // succeeds.
-                modelState.Errors.Add(e);
+                    // The first FormatException is recorded in ModelState only when the retry
+                    // fails too.
+                    modelState.Errors.Add(e);
+                }
             }
 
             if (addedSeparatelly)
