@@ -134,7 +134,7 @@ namespace Logistyka.Web.Controllers {
     }
 
     public ActionResult ItemInput() {
-        var form = InputForm((TestModel)TempData["ModelData"]);
+        var form = InputForm((TestModel)TempData["ModelData"] ?? new TestModel());
         return View("Register", form);
     }
 
