@@ -72,8 +72,14 @@ public class SessionController : Controller
 
     protected override void EndExecute(IAsyncResult asyncResult)
     {
-        base.EndExecute(asyncResult);
-        Worm.Authentication.Session.Drop();
+        try
+        {
+            base.EndExecute(asyncResult);
+        }
+        finally
+        {
+            Worm.Authentication.Session.Drop();
+        }
     }
 
     private void CreateSession()
