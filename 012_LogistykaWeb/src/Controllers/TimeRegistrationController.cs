@@ -643,7 +643,7 @@ namespace Logistyka.Web.Controllers
 			processId = 0;
 			routingLineId = 0;
 			var regex = new Regex(@"(?<Alpha>[a-zA-Z]*)(?<Numeric>[0-9]*)");
-			var match = regex.Match(code);
+			var match = regex.Match(code ?? string.Empty);
 			var alpha = match.Groups["Alpha"].Value;
 			var num = match.Groups["Numeric"].Value;
 			if (alpha.Equals(Settings.Instance.ProcessPrefix, StringComparison.CurrentCultureIgnoreCase) && Settings.Instance.IsRcpSheetMode)
