@@ -209,6 +209,13 @@ namespace Tests.Web
             Assert.Contains("(maks. 15)", quantity);
             Assert.Contains("name=\"IssueQty\" type=\"text\" value=\"50\"", quantity);
             Assert.Contains("name=\"IssueDescription\" type=\"hidden\" value=\"P-1\"", quantity);
+
+            var second = new Package(PackageType.Box) { Shortcut = "P-1B", WorkOrderLine = order.WorkOrderLine, Quantity = 10 };
+            second.Items.Add(new PackageItem { Article = farba, LotShortcut = "L-F", Quantity = 10 });
+            WorkOrderIssueFixture.Saved(second);
+            var both = _app.Post("WorkOrderIssue/ChooseIssuedPart", "WorkOrderId", order.Id.ToString(),
+                "Lot[P-1].IsChoosed", "true", "Lot[P-1B].IsChoosed", "true", "submitBtn", "Wybierz");
+            Assert.Contains("(maks. 15)", both);   // the scarcest component over both packages
         }
 
         [Fact]

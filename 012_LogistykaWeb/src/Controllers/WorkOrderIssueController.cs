@@ -108,10 +108,11 @@ namespace Logistyka.Web.Controllers
                                 return RedirectAfterSaveModel(model, saveResult);
                             }
                             ModelState.AddModelError("error", string.Join(" ", saveResult.Errors));
+                            break;
                         }
 
-                        // A failed save in step 1 falls through here. Since the step is still 1,
-                        // it lands in the else branch and advances the wizard.
+                        // A failed save in step 1 leaves the switch above, so only steps 2 and 3
+                        // or a start confirmation reach here.
                         if (model.ConfirmQuestionStep == 2)
                         {
                             model.DialogMsg = "UWAGA, po tym kroku nie będzie można nic dorejestrować do tej partii. Czy na pewno? ";
@@ -681,9 +682,10 @@ namespace Logistyka.Web.Controllers
                 var documentType = model.WorkOrder.WorkOrderType.Symbol;
                 if (!string.IsNullOrEmpty(model.LotShortcut))
                 {
-                    // The smallest coverage across all items in the chosen lot becomes MaxQty, so
-                    // the lot's scarcest component limits the output.
-                    maxQty = DbObject.Get<Package>(p => p.Shortcut == model.LotShortcut).Items
+                    // The smallest coverage across all items in the chosen lots becomes MaxQty, so
+                    // the scarcest component limits the output.
+                    maxQty = model.LotShortcut.Split(';')
+                        .SelectMany(shortcut => DbObject.Get<Package>(p => p.Shortcut == shortcut).Items)
                         .Select(pi =>
                         {
                             var bomLine = model.WorkOrder.BomLines.FirstOrDefault(bl => bl.Item.ArticleId == pi.ArticleId);
