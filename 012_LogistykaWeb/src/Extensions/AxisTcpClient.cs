@@ -98,7 +98,15 @@ namespace Logistyka.Web.Extensions
                 var response = GetResponse(__readMess, 16, result);
                 if (result.Succeed)
                 {
-                    return GetRead(response);
+                    try
+                    {
+                        return GetRead(response);
+                    }
+                    catch (Exception e)
+                    {
+                        result.AddError("Nieprawidłowy odczyt wagi: " + response);
+                        result.AddError(e);
+                    }
                 }
 
             }
@@ -156,10 +164,10 @@ namespace Logistyka.Web.Extensions
             // Keeps digits, signs and separators; a comma becomes a dot, so " -1,25 kg" gives
             // -1.25 and unit "kg".
             var numb = new string(withoutSpace.Where(c => char.IsDigit(c) || c.Equals('-') || c.Equals('.') || c.Equals(',')).ToArray());
-            numb = numb.Replace(',', '.');
             // Except is a set difference, so the unit keeps each remaining character once, in
             // first-seen order.
             var unit = new string(withoutSpace.Except(numb).ToArray());
+            numb = numb.Replace(',', '.');
 
             // Throws if the reply has no digits or several separators, since Convert.ToDecimal
             // cannot parse such text.
