@@ -48,7 +48,7 @@ namespace Logistyka.Web.Extensions
             // The unplaced remainder is lot availability minus quantity already on locations plus
             // the not-issued balance; e.g. 100 available, 70 on locations, -10 not issued gives 20
             // on the excess location.
-            var avai = lot.GetAvailable(locationOperationUm, lot.Store.Id) -
+            var avai = lot.GetAvailable(locationOperationUm, lot.Store?.Id) -
                        locStocks.Sum(ls => ls.Quantity) + toIssue;
             // Quantity may be zero or negative; it is yielded only when positive.
             var excess = new Stock(lot.Shortcut, GetExcessLoc((Store)lot.Store), avai);
