@@ -69,7 +69,7 @@ namespace Logistyka.Web.Extensions
         {
             var dimension = line.Article.WeightNetValue / 2.5;
             // A computed 3.152 is reported as 3.15; any other value is returned unchanged.
-            return Math.Abs(dimension - 3.152) < double.Epsilon ? 3.15 : dimension;
+            return Math.Round(dimension, 3) == 3.152 ? 3.15 : dimension;
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Logistyka.Web.Extensions
             {
                 case DateFilterType.Current:
                     DateTime first = Worm.Factory.DbNow.FirstDayOfYear();
-                    soQuery = soQuery.Where(so => so.Date > first);
+                    soQuery = soQuery.Where(so => so.Date >= first);
                     break;
                 case DateFilterType.YearBefore:
                     DateTime yearBefore = Worm.Factory.DbNow.AddYears(-1);
