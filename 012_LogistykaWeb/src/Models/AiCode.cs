@@ -81,8 +81,7 @@ namespace Logistyka.Web.Models
         }
 
         /// <summary>
-        /// Parsed lazily; AIs absent from the table are skipped until a known one matches the
-        /// buffer.
+        /// Parsed lazily; a field whose AI is absent from the table is skipped up to the next FNC1.
         /// </summary>
         public static IEnumerable<AiCode> Parse(string text)
         {
@@ -94,6 +93,8 @@ namespace Logistyka.Web.Models
             {
                 var c = text[i];
                 buf += c;
+                if (parse == null && c == Fnc1)
+                    buf = "";
 
                 // Checked after every character so a 2-digit AI matches before a 3-digit one is
                 // tried.
