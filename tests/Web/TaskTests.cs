@@ -221,6 +221,7 @@ namespace Tests.Web
             var allocate = new[] { "ScheduleId", schedule, "BomLineId", input, "ParentModel", typeof(Logistyka.Web.Models.WorkInProgress.Usage).FullName,
                 "ReturnUrl", "/Task/Usage?scheduleId=" + schedule, "CurrentLotId", lotId };
             _app.Post("Task/Allocate", allocate.Concat(new[] { "submitBtn", "AllocateLot" }).ToArray());
+            _app.Post("Task/Allocate", allocate.Concat(new[] { "submitBtn", "AllocateLot" }).ToArray());   // pressed again: the lot keeps 15
             Assert.Contains("/Task/Usage", _app.Post("Task/Allocate", allocate.Concat(new[] { "submitBtn", "Wskaż" }).ToArray()) + _app.LastUri);
             Assert.Equal(new[] { 1m, 15m }, new[] { Stock("PR", "L-1"), Stock("PR", "L-2") });
             Assert.Contains("Rozliczono zużycie: FARBA 15", _app.Post("Task/Usage" + path, line.Concat(new[] { "submitBtn", "Potwierdź" }).ToArray()));

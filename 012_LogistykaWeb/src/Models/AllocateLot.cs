@@ -44,12 +44,12 @@ namespace Logistyka.Web.Models
         private IAllocate CreateModel()
         {
             Type modelType = TypeResolver.ResolveType(ParentModel);
-            if (modelType != null && !typeof(IAllocate).IsAssignableFrom(modelType))
+            if (modelType == null || !typeof(IAllocate).IsAssignableFrom(modelType))
             {
                 return null;
             }
             // The constructor must take (int, int, decimal) arguments. A type name that does not
-            // resolve gives a null modelType here.
+            // resolve returns null above.
             return Activator.CreateInstance(modelType, ScheduleId, BomLineId, PlanQty) as IAllocate;
         }
 
@@ -72,12 +72,12 @@ namespace Logistyka.Web.Models
         public void Allocate()
         {
             // The sum includes the current lot's own earlier allocation, which is then
-            // overwritten.
+            // topped up.
             decimal alloc = BomLine.Lots.Sum(l=>l.Allocate);
             decimal toAlocate = BomLine.Component.OrderQty - alloc;
             if(toAlocate<=decimal.Zero)return;
-            decimal q = (decimal) CurrentLot.Available;
-            CurrentLot.Allocate = toAlocate > q ? q : toAlocate;
+            decimal q = (decimal) CurrentLot.Available - CurrentLot.Allocate;
+            CurrentLot.Allocate += toAlocate > q ? q : toAlocate;
         }
     }
 }
