@@ -109,14 +109,14 @@ public abstract class BaseLaborData
 
                 var documentResult = HMDocument.CreateIssueOutputDocument(issuesToCreate, wo.Key, store.First().Item3, 
                     "");
-                // The creation result's data is cast to an int document id; the document is only
+                // The creation result's data is read as an int document id; the document is only
                 // yielded when it loads, but the result is appended either way.
-                var doc = HMDocument.Get((int)documentResult.Data);
+                result.Append(documentResult);
+                var doc = documentResult.Data is int docId ? HMDocument.Get(docId) : null;
                 if (doc != null)
                 {
                     yield return doc;
                 }
-                result.Append(documentResult);
             }
         }
     }
