@@ -178,6 +178,8 @@ namespace Tests.Web
             Assert.True(Location.Move(null, _a, LotGroup.Get("L-BRK", Article.Get("FARBA")), 5).Succeed);
             var page = _app.Post("Location/BrokenPart", "CurrentStep", "3", "LotShortcut", "L-BRK", "ArticleId", Farba.ToString(), "SourceId", _a.Id.ToString(), "submit", "Dalej");
             Assert.Contains("Podaj ilość uszkodzonych", page);
+            Assert.Contains("Ilość musi być większa od 0", _app.Post("Location/BrokenPart", "CurrentStep", "4", "LotShortcut", "L-BRK",
+                "ArticleId", Farba.ToString(), "SourceId", _a.Id.ToString(), "Quantity", "-2", "submit", "Dalej"));
             page = _app.Post("Location/BrokenPart", "CurrentStep", "5", "LotShortcut", "L-BRK", "ArticleId", Farba.ToString(), "SourceId", _a.Id.ToString(), "Quantity", "2", "submit", "Zapisz");
 
             Assert.True(page.Contains("<h2>Menu</h2>"), page);

@@ -79,7 +79,7 @@ namespace Logistyka.Web.Models
                     }
                     break;
                 case QtyStepNo:
-                    if (Math.Abs(Quantity) < double.Epsilon)
+                    if (Quantity < double.Epsilon)
                     {
                         result.AddError("Ilość musi być większa od 0");
                     }

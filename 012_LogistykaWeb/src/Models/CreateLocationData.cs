@@ -86,7 +86,7 @@ namespace Logistyka.Web.Models
                     break;
                 case QtyStepNo:
                     // The quantity must be above zero and no more than what remains to be placed.
-                    if (Math.Abs(Quantity) < double.Epsilon || Quantity > Lot.GetToPlaceQty())
+                    if (Quantity < double.Epsilon || Quantity > Lot.GetToPlaceQty())
                     {
                         result.AddError("Ilość musi być większa od 0 i niewiększa niż pozostała ilość w partii");
                     }

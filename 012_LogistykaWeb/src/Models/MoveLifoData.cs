@@ -84,7 +84,7 @@ namespace Logistyka.Web.Models
                     // caps the amount.
                     var last = StocksToMove.LastOrDefault();
                     // A zero quantity is refused; only this error blocks the cap check below.
-                    if (Math.Abs(Quantity) < double.Epsilon) result.AddError("Ilość musi być większa od 0");
+                    if (Quantity < double.Epsilon) result.AddError("Ilość musi być większa od 0");
                     if (last != null && result.Succeed && Quantity > last.Quantity)
                         result.AddError("Ilość nie może być większa niż ilość w lokalizacji");
                     break;
