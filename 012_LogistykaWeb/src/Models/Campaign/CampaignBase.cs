@@ -141,7 +141,7 @@ namespace Logistyka.Web.Models.Campaign
         /// </summary>
         public bool CanRemove(PaintLine paintLine)
         {
-            var isCurrent = paintLine.Campaign.CurrentLine.Id == paintLine.Id && !paintLine.IsDone;
+            var isCurrent = paintLine.Campaign.CurrentLine?.Id == paintLine.Id && !paintLine.IsDone;
             var okQty = isCurrent ? paintLine.OkQty + this.OkQty : paintLine.OkQty;
             var secondQty = isCurrent ? paintLine.SecondQty + this.SecondQty : paintLine.SecondQty;
             var scrapQty = isCurrent ? paintLine.ScrapQty + this.ScrapQty : paintLine.ScrapQty;
