@@ -410,6 +410,7 @@ namespace Tests.Web
             Has(App.Post("Campaign/ChangeKind", Kind(2, _paint.Master.Id.ToString(), "PK-0")), "Błędny numer partii");
             Has(App.Post("Campaign/ChangeKind", Kind(2, _paint.Master.Id.ToString(), "TAF-E")), "Nie odczytano partii PRIROREN (cecha Asortyment != PRIROREN)");
             Has(App.Post("Campaign/ChangeKind", Kind(4, _paint.Master.Id.ToString(), "PK-E", "11")), "Ilość przekracza ilość w partii");
+            Has(App.Post("Campaign/ChangeKind", Kind(4, _paint.Master.Id.ToString(), "PK-E")), "Ilość musi być większa od zera");
             Has(App.Post("Campaign/ChangeKind", Kind(3, _paint.Master.Id.ToString(), "PK-E", store: 0)), "Nie wybrano magazynu");
         }
 

@@ -114,7 +114,11 @@ namespace Logistyka.Web.Models.Campaign
                 }
                 case QtyStepNo:
                 {
-                    if (Quantity > StockQty)
+                    if (Quantity <= 0)
+                    {
+                        res.AddError("Ilość musi być większa od zera");
+                    }
+                    else if (Quantity > StockQty)
                     {
                         res.AddError("Ilość przekracza ilość w partii");
                     }
