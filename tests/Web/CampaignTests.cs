@@ -400,6 +400,7 @@ namespace Tests.Web
             Has(App.Post("Campaign/Fill", "currentStep", "2", "lotShortcut", "TAF-E", "paintQty", "25", "activQty", "0", "thinnerQty", "0", "waterQty", "0", "submit", "Dalej"),
                 "Podana ilość 25 przekracza ilość dostępna w partii TAF-E");
             Has(App.Post("Campaign/PaintIssue", "currentStep", "1", "paintScrapQty", "0", "submit", "Dalej"), "Ilość musi być większa od 0");
+            Has(App.Post("Campaign/PaintIssue", "currentStep", "1", "paintScrapQty", "-1", "submit", "Dalej"), "Ilość musi być większa od 0");
             Has(App.Post("Campaign/PaintIssue", "currentStep", "1", "paintScrapQty", "999", "submit", "Dalej"), "Ilość przekracza ilość dolewek");
             Has(App.Get("Campaign/PaintIssueEnd"), "Nierozliczona pozycja zamówienia. Zatwierdź wykonanie z menu 'Rozładunek'.");
             Has(App.Post("Campaign/PrintReport", "CurrentStep", "1", "CampaignNo", "999", "submit", "Dalej"), "Nie znaleziono kampanii o numerze 999");

@@ -103,7 +103,7 @@ namespace Logistyka.Web.Models.Campaign
             {
                 // A quantity of zero is rejected. The quantity may not exceed the total paint in
                 // fills that are not yet issued.
-                if (Math.Abs(PaintScrapQty) < double.Epsilon)
+                if (PaintScrapQty < double.Epsilon)
                 {
                     result.AddError("Ilość musi być większa od 0");
                 }
@@ -144,11 +144,12 @@ namespace Logistyka.Web.Models.Campaign
             {
                 currentPaintLine.Reload();
                 // If only part of the open line was painted, a copy with the remaining quantity is
-                // added so the rest carries on into the next shift.
+                // added so the rest carries on into the next shift. An internal copy keeps the full
+                // quantity: its ToDoQty subtracts the earlier runs' OK.
                 if (!currentPaintLine.IsNew && unloadData.ToPaintQty > 0 && unloadData.ToPaintQty != currentPaintLine.Quantity)
                 {
                     camp.Reload(true);
-                    camp.DuplicateLine(currentPaintLine, currentPaintLine.Quantity);
+                    camp.DuplicateLine(currentPaintLine, currentPaintLine.IsInternal ? currentPaintLine.Quantity : unloadData.ToPaintQty);
                 }
             }
 
