@@ -151,7 +151,16 @@ namespace Logistyka.Web.Models.Campaign
                 }
             }
         }
-        public string StepError => Valid().ToString();
+        public string StepError
+        {
+            get
+            {
+                var step = CurrentStep;
+                var text = Valid().ToString();
+                CurrentStep = step;
+                return text;
+            }
+        }
 
         /// <summary>
         /// For an existing stock the limit is its quantity, otherwise what remains to place from
