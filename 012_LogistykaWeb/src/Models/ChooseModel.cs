@@ -9,7 +9,13 @@ namespace Logistyka.Web.Models
     {
         public int Compare(ChooseModelItem x, ChooseModelItem y)
         {
-            return x.StartDate.CompareTo(y.StartDate);
+            var result = x.StartDate.CompareTo(y.StartDate);
+            if (result != 0)
+                return result;
+            result = x.Type.CompareTo(y.Type);
+            if (result != 0)
+                return result;
+            return x.Id.CompareTo(y.Id);
         }
     }
 
