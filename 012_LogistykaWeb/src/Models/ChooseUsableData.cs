@@ -83,7 +83,7 @@ namespace Logistyka.Web.Models
             var thickness = currentMaterial.WeightNetValue / 2.5;
             // A computed 3.152 is reported as 3.15, so that material compares equal to sheets
             // whose weight yields 3.15.
-            if (Math.Abs(thickness - 3.152) < double.Epsilon) thickness = 3.15;
+            if (Math.Round(thickness, 3) == 3.152) thickness = 3.15;
             return thickness;
         }
 
@@ -133,7 +133,7 @@ namespace Logistyka.Web.Models
         }
 
 		/// <summary>
-		/// CurrentStock must be found, otherwise the stock lookup below throws.
+		/// CurrentStock must be found, otherwise an error is reported and nothing else is checked.
 		/// </summary>
 		internal void ValidStock(Result result)
 		{
@@ -141,6 +141,11 @@ namespace Logistyka.Web.Models
 			// with a foreman's scan.
 			var hasTakenQty = Program.UsedStocks.Any() || Stocks.Any(s => s.TakenQty > 0);
 			var currentStock = CurrentStock;
+			if (currentStock == null)
+			{
+				result.AddError("Nie wybrano partii");
+				return;
+			}
 			var stockRateRes = Stock.Get(currentStock.Id).GetMaterialRate();
 			var rate = stockRateRes.Item1;
 			var isRatePositive = stockRateRes.Item2 > 0 && rate > 0;
