@@ -22,6 +22,8 @@ namespace Logistyka.Web.Models
         private const string ThinnerFeatValue = "Płyn_płuczący";
         public const string RateFeatName = "Wskaźnik";
 
+        private Result issueResult;
+
         public DigitalPrint(int salesOrderId) : base(salesOrderId)
         {
         }
@@ -50,15 +52,18 @@ namespace Logistyka.Web.Models
             if (result.Succeed) {
                 // ToArray forces the lazy GetIssues sequence, so every BOM line and issue is saved
                 // before the documents are built.
+                issueResult = result;
                 var issues = GetIssues(labor).ToArray();
 
-                var hmDocuments = BaseLaborData.CreateIssueOutDocument(
-                    issues, 
-                    Settings.PrirorenIssueDocumentDef,
-                    Settings.PrirorenIssueRelationDocumentDef,
-                    result,
-                    true
-                ).ToArray();
+                if (result.Succeed) {
+                    var hmDocuments = BaseLaborData.CreateIssueOutDocument(
+                        issues, 
+                        Settings.PrirorenIssueDocumentDef,
+                        Settings.PrirorenIssueRelationDocumentDef,
+                        result,
+                        true
+                    ).ToArray();
+                }
             }
 
             return result;
@@ -112,7 +117,7 @@ namespace Logistyka.Web.Models
             var wol = workOrderBom.AddLine(item, issueQty);
             var wo = WorkOrder.CreateIssue(wol, issueQty, 0, labor);
             
-            wo.Save();
+            issueResult.Append(wo.Save());
             
             return new Tuple<WorkOrder, WorkOrderIssue, Store>(WorkOrderLine.WorkOrder, wo, DeviceConfig.Current.Store);
         }
