@@ -130,9 +130,16 @@ namespace Logistyka.Web.Models
         {
             string shift = GetShiftShortcut();
             EmployeeShift employeeShift = DbObject<EmployeeShift>.Get((EmployeeShift es) => es.Shortcut == shift);
-            // The shift end is placed on today's database date, so a shift ending after midnight
-            // is measured against today.
-            return Factory.DbNow.Date.Add(TimeSpan.Parse(employeeShift.End)).AddMinutes(15.0);
+            // The shift end is placed on the day the labor started, or the next day when the
+            // shift ends after midnight.
+            DateTime anchor = _timeSheet.StartDate ?? Factory.DbNow;
+            TimeSpan end = TimeSpan.Parse(employeeShift.End);
+            DateTime shiftEnd = anchor.Date.Add(end);
+            if (end < anchor.TimeOfDay)
+            {
+                shiftEnd = shiftEnd.AddDays(1.0);
+            }
+            return shiftEnd.AddMinutes(15.0);
         }
 
         protected string GetShiftShortcut()
