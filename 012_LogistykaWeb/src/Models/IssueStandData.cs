@@ -182,7 +182,7 @@ namespace Logistyka.Web.Models
 
         // Racks holding stock for this order. A rack with stock for several orders is emptied once
         // per order.
-        var targetStands = stockByOrder.Select(so => so.Target).ToArray();
+        var targetStands = stockByOrder.Select(so => so.Target).Distinct().ToArray();
         var woStands = targetStands.Where(st => st.Definition.Ai == StandAi.Storage3).ToArray();
         if (woStands.Any())
         {
