@@ -72,7 +72,7 @@ namespace Logistyka.Web.Models
             // them, and both the work order labor and the employee labor get that machine.
             if (_timeSheet.RoutingLine.Norms.OrderBy(n => n.Priority).FirstOrDefault() != null && !Settings.Instance.AllowChooseMachine)
             {
-                workOrderLabor.Machine = (Labor.Machine = _timeSheet.RoutingLine.Norms.FirstOrDefault()?.Machine);
+                workOrderLabor.Machine = (Labor.Machine = _timeSheet.RoutingLine.Norms.OrderBy(n => n.Priority).FirstOrDefault()?.Machine);
             }
             workOrderLabor.StartDate = startDate;
             workOrderLabor.EmployeeLabors.Add(Labor);
