@@ -197,7 +197,7 @@ namespace Logistyka.Web.Models.Order
                     }
                     break;
                 case LocStepNo:
-                    IsValid = CurrentLocation.IsSystem || !CurrentLocation.IsNew && stock != null;
+                    IsValid = CurrentLocation.IsSystem && CurrentPart != null || !CurrentLocation.IsNew && stock != null;
                     break;
                     
             }
