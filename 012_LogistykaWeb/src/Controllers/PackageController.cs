@@ -132,7 +132,7 @@ public class PackageController : SessionController
             switch (submit)
             {
                 case "Nie":
-                    packageReadData.CurrentStep = 2;
+                    packageReadData.MovePrev();
                     break;
                 case "Zapisz":
                     var result = HmSystemExtensions.InvokeInTransaction(packageReadData.Save, true);

@@ -207,7 +207,7 @@ namespace Logistyka.Web.Models
         {
             // Mirrors the skip in MoveNext, so stepping back from this step also passes over the
             // weight step when no weight is registered.
-            if (CurrentStep == QtyStepNo && !RegisterWeight)
+            if (CurrentStep == LastStepNo && !RegisterWeight)
                 CurrentStep--;
             base.MovePrev();
         }
