@@ -88,9 +88,9 @@ namespace Logistyka.Web.Models
                     case 1:
                         return "Błędny kod lokalizacji";
                     case 2:
-                        // A negative quantity gets the "must be greater than 0" message; a zero
+                        // A zero or negative quantity gets the "must be greater than 0" message; a positive
                         // quantity gets the "not more than available" message.
-                        return Quantity >= 0 ? $"Ilość musi być nie większa niż ilość dostępna" : $"Ilość musi być większa od 0";
+                        return Quantity > 0 ? $"Ilość musi być nie większa niż ilość dostępna" : $"Ilość musi być większa od 0";
                     default:
                         return null;
                 }
