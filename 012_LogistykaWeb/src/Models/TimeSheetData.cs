@@ -122,9 +122,9 @@ namespace Logistyka.Web.Models
             {
                 ProcessId = process;
             }
-            // This runs after every branch, so the machineId argument overwrites the machine read
-            // from an existing time sheet, including with null.
-            MachineId = machineId;
+            // This runs after every branch, so a given machineId argument overwrites the machine
+            // read from an existing time sheet; a null argument keeps it.
+            MachineId = machineId ?? MachineId;
         }
 
         /// <summary>
