@@ -153,7 +153,7 @@ namespace Logistyka.Web.Models
                     break;
                 case SheetQtyStepNo:
                     if (SheetQty > Stock.GetMaterialQty()) result.AddError("Wybrana ilość większa niż dostępna");
-                    if (SheetQty < 0) result.AddError("Ilość musi być większa od 0");
+                    if (SheetQty <= 0) result.AddError("Ilość musi być większa od 0");
                     break;
             }
 
@@ -210,7 +210,10 @@ namespace Logistyka.Web.Models
                     break;
                 case SheetQtyStepNo:
                     if(IsValid && !skipWarning && Math.Abs(SheetQty - Program.SheetQty) > double.Epsilon) 
+                    {
                         WarningMsg = "Ilość pobrana różna od przewidywanej ilości tafli.";
+                        return;
+                    }
                     break;
             }
 
@@ -323,10 +326,11 @@ namespace Logistyka.Web.Models
         private void SaveUsedStock(Stock stock, Location machineLoc, double takenQty, Result result)
         {
             var ware = stock.Ware;
-            result.Append(Location.Move(stock.Location, machineLoc, stock.Lot, takenQty));
+            var moveResult = Location.Move(stock.Location, machineLoc, stock.Lot, takenQty);
+            result.Append(moveResult);
 
             // A failed move leaves the usage record untouched.
-            if (!result.Succeed) return;
+            if (!moveResult.Succeed) return;
 
             var machStock = Stock.Get(st => st.Ware == ware && st.LocationId == machineLoc.Id);
 
