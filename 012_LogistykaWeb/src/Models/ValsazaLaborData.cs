@@ -415,10 +415,12 @@ namespace Logistyka.Web.Models
                 sdLine.LotGroup = lot;
                 var location = Lorvirix.Manufacture.Location.Location.Get(Settings.Instance.DefaultScrapLocation);
                 // Offcuts are placed on the default scrap location only when that location exists;
-                // the move result is not checked.
+                // a failed move stops the store document from being saved.
                 if (location != null)
-                    Lorvirix.Manufacture.Location.Location.Move(null, location, lot, scrap.Quantity, workerator: null);
+                    result.Append(Lorvirix.Manufacture.Location.Location.Move(null, location, lot, scrap.Quantity, workerator: null));
             }
+            if (result.Fail)
+                return result;
             result.Append(HMDocument.SaveStoreDocument(inputDoc, inputSd, DocumentState.Normal));
 
             return result;
@@ -439,7 +441,7 @@ namespace Logistyka.Web.Models
             var fromCuttingOrder = Program.HasCuttingOrder;
             var usedstocks = Program.UsedStocks.ToArray();
             var stock = usedstocks.FirstOrDefault();
-            var storeOut = stock != null ? stock.Location.Store : new Store();
+            var storeOut = stock != null ? stock.Location.Store : null;
             // For cutting orders the used sheets are first moved with an MM document into the
             // configured store, and later issues come from that store.
             if(fromCuttingOrder)
@@ -450,7 +452,7 @@ namespace Logistyka.Web.Models
                     result.AddError("Nie wskazany - Cięcie szkła magazyn docelowy MM");
                     return result;
                 }
-                result.Append(CreateMmDocument(usedstocks, storeOut, mmStoreIn));
+                result.Append(CreateMmDocument(usedstocks, storeOut ?? new Store(), mmStoreIn));
                 if (result.Fail)
                     return result;
                 // From here on every issue in this save uses the MM target store.
@@ -606,6 +608,11 @@ namespace Logistyka.Web.Models
             Result result)
         {
             var issues = manufactureIssue.Select(iss => CreateInputIssue(store, iss)).ToArray();
+            if (issues.Any(iss => iss == null))
+            {
+                result.AddError("Nie udało się zapisać przyjęcia z produkcji.");
+                return;
+            }
             BaseLaborData.CreateIssueInDocument(issues.Select( iss => new Tuple<WorkOrder, WorkOrderIssue, Store>(iss.WorkOrder, iss, iss.Store )), documentDef, relationDef, result);
             if(result.Succeed)
                 result += Worm.Ui.Core.Reports.ReportHelper.QuickPrint(issues,  "EtykietaPrzychod", DeviceConfig.Current.Printer1);
@@ -625,8 +632,7 @@ namespace Logistyka.Web.Models
             // Receipt cost is the net value of the store lines behind the matching issue.
             issue.Cost = iss.Item2.StoreDocumentLines.Sum(sdl => sdl.StoreDocumentLine.NetValue);
 
-            issue.Save();
-            return issue;
+            return issue.Save().Succeed ? issue : null;
         }
 
         private static Result CreateCuttingOrderWz(CuttingLineData[] cuttedLines, List<Tuple<WorkOrder, WorkOrderIssue, Store>> issues)
@@ -791,7 +797,7 @@ namespace Logistyka.Web.Models
                 //i minus tyle co zostało zarejestrowane w zleceniach
                 var availableQty = ((decimal)stock.Quantity * sheetQty / materialQty) - concreteQty;
 
-                var availableQtyLeft = issueQty < availableQty ? issueQty : availableQty;
+                var availableQtyLeft = issueQty < availableQty ? issueQty : Math.Max(availableQty, decimal.Zero);
                 // Only stock in the issuing store counts, oldest first, grouped by source document
                 // line so each group becomes at most one lot issue.
                 var paraStocks = lotGroup.Stocks.Where(st => st.Store.Id == store.Id)
@@ -824,12 +830,12 @@ namespace Logistyka.Web.Models
                     }
                     else
                     {
-                        qty = partAvailableQty;
+                        qty = Math.Max(partAvailableQty, decimal.Zero);
                         availableQtyLeft -= qty;
                         issueQty -= qty;
                     }
                     // Lines already used up, or net negative after earlier issues, add no lot
-                    // issue, but their quantity has still been taken off the counters.
+                    // issue and take nothing off the counters.
                     if (qty <= decimal.Zero)
                         continue;
 
