@@ -58,7 +58,7 @@ namespace Logistyka.Web.Models
                             // Piece-counted items are rounded up, so 7.2 planned becomes 8.
                             return new CloseLineData(bomLine, item.Um == "szt" ? Math.Ceiling(issueQty) : issueQty, plannedIssueQty,
                                 isg.Sum(iss => iss.ScrapQty),  issue.Um, issueState);
-                        }));
+                        }).ToList());
             }
         }
 
