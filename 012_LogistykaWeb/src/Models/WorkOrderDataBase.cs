@@ -403,7 +403,7 @@ namespace Logistyka.Web.Models
         protected void SetLots(BOMLine bomLine, Result result, decimal issueQty, WorkOrderIssue workOrderIssue)
         {
             var stocks = BomLineIssue.LoadStocks(bomLine, PwtStore).Cast<ILotData>().ToArray();
-            if (!stocks.Any())
+            if (!stocks.Any() || stocks.Sum(s => s.AvaliableQty) < (double)issueQty)
             {
                 result.AddError($"Brak wystarczającej ilości składnika {bomLine.Shortcut} na magazynie produkcji w toku");
             }
@@ -433,7 +433,7 @@ namespace Logistyka.Web.Models
                 // dates in the 2000s.
                 if (date.Year < 2000)
                 {
-                    date = date.AddYears(2000);
+                    date = date.AddYears(100);
                 }
                 return date;
             }

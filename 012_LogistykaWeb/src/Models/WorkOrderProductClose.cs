@@ -126,7 +126,7 @@ namespace Logistyka.Web.Models
                         Um = article.Um
                     };
                     var stocks = ArticleStock.LoadStocks(PwtStore, article, ReturnMode.Mm).Cast<ILotData>().ToArray();
-                    if (!stocks.Any())
+                    if (!stocks.Any() || stocks.Sum(s => s.AvaliableQty) < hmLine.Quantity)
                     {
                         valid.AddError($"Brak wystarczającej ilości składnika " +
                                        $"{article.Shortcut} na magazynie produkcji w toku");
