@@ -62,7 +62,10 @@ namespace Logistyka.Web.Models
                 // Both documents are attempted before the close itself, so closing only runs once
                 // they succeeded.
                 result.Append(CreateWdprDoc());
-                result.Append(CreateScrapDocument());
+                if (result.Succeed)
+                {
+                    result.Append(CreateScrapDocument());
+                }
             }
             if (result.Succeed)
             {
@@ -132,9 +135,9 @@ namespace Logistyka.Web.Models
                                        $"{article.Shortcut} na magazynie produkcji w toku");
                     }
                     
-                    // This tests the document-level result, not the line's own check, so a line
-                    // with no stock still goes on to lot assignment.
-                    if (result.Succeed)
+                    // This tests the line's own check, so a line with no stock skips lot
+                    // assignment.
+                    if (valid.Succeed)
                     {
                         valid.Append(SetLots(stocks, Convert.ToDecimal(hmLine.Quantity), (lotShortcut, qty) =>
                         {
@@ -147,15 +150,19 @@ namespace Logistyka.Web.Models
                             });
                         }));
                     }
-                    // A line without stock is left off the document, and its error goes no further
-                    // than this line's own result.
+                    // A line without stock is left off the document, and its error is passed on
+                    // to the document result.
                     if (valid.Succeed)
                     {
                         doc.Lines.Add(hmLine);
                     }
+                    result.Append(valid);
                 }
-                result.Append(doc.Save());
-                result.Append(HMDocument.SaveStoreDocument(doc));
+                if (result.Succeed)
+                {
+                    result.Append(doc.Save());
+                    result.Append(HMDocument.SaveStoreDocument(doc));
+                }
             }
             return result;
         }
