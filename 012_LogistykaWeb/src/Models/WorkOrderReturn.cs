@@ -58,6 +58,7 @@ namespace Logistyka.Web.Models
                     if (result.Fail) return result;
                     result.Append(
                         HMDocument.SaveStoreDocument(doc, null, DocumentState.LocationMoved));
+                    if (result.Fail) return result;
                 }
             }
 
