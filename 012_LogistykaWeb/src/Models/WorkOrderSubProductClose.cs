@@ -30,9 +30,9 @@ namespace Logistyka.Web.Models
             var input = HMDocument.CreateIssueOutputDocument(groupedIssues, workOrder, PwtStore,
                 workOrderType.OutputDocumentDef.Shortcut, "", null, null);
             result.Append(input);
+            if (result.Fail) return result;
 
-            // Every unposted issue is linked to the output document id even when creating that
-            // document failed.
+            // Every unposted issue is linked to the output document id.
             foreach (var iss in GetIssues(false))
             {
                 iss.StoreDocumentId = (int)input.Data;
@@ -46,6 +46,7 @@ namespace Logistyka.Web.Models
             {
                 input = CreateScrapDocument(inputArray, workOrder);
                 result.Append(input);
+                if (result.Fail) return result;
             }
 
             foreach (var iss in GetIssues(true))
