@@ -144,7 +144,7 @@ namespace Logistyka.Web.Models
                 {
                     Shortcut = $"{lotNumber}{(char)(65 + i)}",
                     WorkOrderLine = WorkOrder.WorkOrderLine,
-                    Quantity = Math.Min(quantityPerPallet < 0 ? palletQty : quantityPerPallet, palletQty)
+                    Quantity = Math.Min(quantityPerPallet <= 0 ? palletQty : quantityPerPallet, palletQty)
                 };
                 foreach (var line in BomLines)
                 {
