@@ -1261,14 +1261,15 @@ namespace Logistyka.Web
         /// Splits OrderCreatorStoresShortcut on commas and looks each piece up by name through
         /// NamedEnovaObject&lt;Store&gt;.Get. Pieces that find no store are dropped, so an unknown
         /// code disappears from the list without any error. The pieces are not trimmed, so "A, B"
-        /// looks up "A" and " B". The stored text must be non-null, because Split is called on it
-        /// directly. The query is lazy and runs the lookups again on every enumeration.
+        /// looks up "A" and " B". Null text yields an empty sequence. The query is lazy and runs
+        /// the lookups again on every enumeration.
         /// </summary>
         public static IEnumerable<Store> OrderCreatorStores
         {
             get
             {
-                return Instance.OrderCreatorStoresShortcut.Split(',').Select(ss => NamedEnovaObject<Store>.Get(ss)).Where(s => s != null);
+                var sc = Instance.OrderCreatorStoresShortcut;
+                return sc != null ? sc.Split(',').Select(ss => NamedEnovaObject<Store>.Get(ss)).Where(s => s != null) : Enumerable.Empty<Store>();
             }
         }
 
