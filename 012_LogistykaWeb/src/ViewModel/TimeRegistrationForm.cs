@@ -651,6 +651,9 @@ namespace Logistyka.Web.ViewModel
             form.Field(m => m.LaborTime)
                 .RenderIf(m => m.LaborTime > 0)
                 .Hidden();
+            form.Field(m => m.TakenQty)
+                .RenderIf(m => m.RegisterTaken)
+                .Hidden();
             form.Field(m => m.GoodQty)
                 .RenderIf(m => m.RegisterGood)
                 .Hidden();
