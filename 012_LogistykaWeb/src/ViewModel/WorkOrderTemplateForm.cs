@@ -19,8 +19,8 @@ namespace Logistyka.Web.ViewModel
             var form = WorkOrder(model);
             form.Info = "Wybierz partię";
             form.ReturnUrl = model.ReturnUrl ?? _controller.UrlHelper.Action("TemplateIssue", "WorkOrderIssue");
-            // FirstOrDefault().LotShortcut throws for a package with no items.
-            var tableBuilder = new TableBuilder<Package>(p => p.Id, new Column<Package>(p => p.Items.FirstOrDefault().LotShortcut, "Partia nastawu", "left"), new Column<Package>(p => p.Shortcut, "Partia zlecenia", "left"));
+            // A package with no items shows an empty lot.
+            var tableBuilder = new TableBuilder<Package>(p => p.Id, new Column<Package>(p => p.Items.Select(i => i.LotShortcut).FirstOrDefault(), "Partia nastawu", "left"), new Column<Package>(p => p.Shortcut, "Partia zlecenia", "left"));
             form.Field(m => m.CurrentPackageId).AvailableValues(m => m.Packages, tableBuilder);
             return form;
         }
