@@ -319,9 +319,9 @@ namespace Lorvirix.Priroren
             base.OnAfterDelete(result);
             if (!result.Succeed) return;
             // Child rows are removed only after the campaign itself has been deleted successfully.
-            Scraps.Delete();
-            Lines.Delete();
-            Fills.Delete();
+            result.Append(Scraps.Delete());
+            result.Append(Lines.Delete());
+            result.Append(Fills.Delete());
         }
         public WorkOrderIssue AddInputIssue(BOMLine bomLine, WorkOrderLabor labor, string lotShortcut, string um, int category, PaintLine paintLine, Result result, bool complete = true, bool save = true)
         {
