@@ -21,10 +21,10 @@ namespace Lorvirix.Priroren
 
         #region Properties
         /// <summary>
-        /// The lot Id is marked CannotInsert and CannotUpdate, so values set through PaintLot are
-        /// not written by this field.
+        /// The lot Id is stored, so values set through PaintLot are
+        /// written by this field.
         /// </summary>
-        [DbField(FieldFlags.CannotInsert | FieldFlags.CannotUpdate)]
+        [DbField]
         public int PaintLotId { get; set; }
         [DbField]
         public double PaintQty { get; set; }
