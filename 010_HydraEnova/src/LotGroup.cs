@@ -135,6 +135,8 @@ namespace Hydra.Enova
         {
             var baseQuantity = GetQuantity(outUm);
             var quantityInMass = GetQuantity(inputUm);
+            if (quantityInMass == 0)
+                return 0d;
 
             return baseQuantity / quantityInMass * quantity;
         }

@@ -271,7 +271,7 @@ namespace Lorvirix.Priroren
 			get
 			{
 				var thickness = SalesOrderLine.Article.WeightNetValue / 2.5;
-				return Math.Abs(thickness - 3.152) < double.Epsilon ? 3.15 : thickness;
+				return Math.Round(thickness, 3) == 3.152 ? 3.15 : thickness;
 			}
 		}
 
@@ -342,6 +342,8 @@ namespace Lorvirix.Priroren
 			}
 			var outQty = GetQuantity(outUm);
 			var inputQty = GetQuantity(inputUm);
+			if (inputQty == 0)
+				return 0d;
 			return outQty / inputQty * quantity;
 		}
 
