@@ -143,6 +143,10 @@ namespace Worm
                     break;
                 case DataType.Int32:
                     value = reader.ReadInt32();
+                    // A nullable enum field takes the enum value, which reflection does not make
+                    // from an Int32.
+                    if (field != null && (Nullable.GetUnderlyingType(field.Type)?.IsEnum ?? false))
+                        value = Enum.ToObject(Nullable.GetUnderlyingType(field.Type), value);
                     break;
                 case DataType.Int64:
                     value = reader.ReadInt64();
@@ -255,7 +259,7 @@ namespace Worm
         /// </summary>
         private static DataType GetDataType(Type type)
         {
-            if (type.IsEnum)
+            if (type.IsEnum || (Nullable.GetUnderlyingType(type)?.IsEnum ?? false))
                 return DataType.Int32;
             if (type == typeof(string))
                 return DataType.String;
@@ -277,7 +281,7 @@ namespace Worm
                 return DataType.DateTime;
             if (type == typeof(Guid) || type == typeof(Guid?))
                 return DataType.Guid;
-            if (type == typeof(byte))
+            if (type == typeof(byte) || type == typeof(byte?))
                 return DataType.Byte;
             if (type == typeof(byte[]))
                 return DataType.Bytes;
