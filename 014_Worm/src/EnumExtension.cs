@@ -38,6 +38,8 @@ namespace Worm
         {
             var type = value.GetType();
             var name = Enum.GetName(type, value);
+            if (name == null)
+                return null;
             return type.GetField(name)
                 .GetCustomAttributes(false)
                 .OfType<TAttribute>()
