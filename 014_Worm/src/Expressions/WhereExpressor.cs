@@ -83,6 +83,9 @@ namespace Worm.Expressions
 
         IEnumerable<char> VisitNot([NotNull] UnaryExpression expr)
         {
+            if (expr.Operand.NodeType != ExpressionType.MemberAccess && expr.Operand.NodeType != ExpressionType.Call)
+                return string.Format("(NOT {0})", VisitNode(expr.Operand));
+
             _not = true;
             var arg = VisitNode(expr.Operand);
             _not = false;
@@ -97,7 +100,7 @@ namespace Worm.Expressions
                 return parseResult;
 
             Delegate lambda = Expression.Lambda(expr).Compile();
-            Type resultType = lambda.GetType();
+            Type resultType = expr.Type;
             object result = lambda.DynamicInvoke();
             string paramName = _selector.AddParameter(result, resultType);
             return _selector.Adapter.Provider.ParameterName(paramName);
@@ -135,8 +138,8 @@ namespace Worm.Expressions
 
         IEnumerable<char> SqlListMethodFormat([NotNull] MethodCallExpression expr, string commandFormat)
         {
-            var left = (string)VisitNode(expr.Arguments[1]);
-            string sIn = (string)VisitNode(expr.Arguments[0]);
+            var left = (string)VisitNode(expr.Object == null ? expr.Arguments[1] : expr.Arguments[0]);
+            string sIn = (string)VisitNode(expr.Object ?? expr.Arguments[0]);
 
             sIn = string.Join(",", sIn.Split(',')
                 .Select(arg => _selector.Adapter.Provider.ParameterName(arg)));
@@ -305,7 +308,8 @@ namespace Worm.Expressions
         {
             if ((expr.Type != typeof(string)) && typeof(System.Collections.IEnumerable).IsAssignableFrom(expr.Type))
             {
-                var paramNames = ((IEnumerable<char>) expr.Value).Select(v => _selector.AddParameter(v, expr.Type.UnderlyingSystemType));
+                var elementType = expr.Type.GetElementType() ?? expr.Type.GetGenericArguments().FirstOrDefault() ?? typeof(object);
+                var paramNames = ((System.Collections.IEnumerable) expr.Value).Cast<object>().Select(v => _selector.AddParameter(v, elementType));
                 return string.Join(",", paramNames);
             }
 
@@ -338,7 +342,7 @@ namespace Worm.Expressions
                         return CreateJoin(expr, memberExpr);
                     var memExprMemb = memberExpr.Member;
                     value1 = TypeHelper.GetMemberValue
-                        (TypeHelper.GetMemberValue(((ConstantExpression) memberExpr.Expression).Value, memExprMemb),
+                        (Expression.Lambda(memberExpr).Compile().DynamicInvoke(),
                             member);
                     return _selector.AddParameter(value1, memberType);
 
