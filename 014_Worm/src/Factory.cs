@@ -117,12 +117,12 @@ namespace Worm
 
         private static void CreateThreads()
         {
-            // IsBackground is false, so this is a foreground thread: the process keeps running
-            // until Terminate clears _tickThread and the loop exits.
+            // IsBackground is true, so this is a background thread: it does not keep the process
+            // running, and Terminate clears _tickThread to make the loop exit.
             _tickThread = new Thread(TickWorker)
             {
                 Name = "Factory.Tick",
-                IsBackground = false,
+                IsBackground = true,
                 Priority = ThreadPriority.BelowNormal
             };
             _tickThread.Start();
@@ -284,7 +284,9 @@ namespace Worm
         public static TableAdapter GetRegisteredAdapter([NotNull] Type dbObjectType)
         {
             // Returns null for an unregistered type, since TryGetValue then leaves the default.
-            RegisteredTypeAdapters.TryGetValue(dbObjectType, out var adapter);
+            TableAdapter adapter;
+            lock (RegisteredAdapters)
+                RegisteredTypeAdapters.TryGetValue(dbObjectType, out adapter);
             return adapter;
         }
 
@@ -349,7 +351,7 @@ namespace Worm
             // through ChangeProvider.
             var adapter = new TableAdapter<T>(Provider);
             RegisterAdapter(typeof(T), adapter);
-            return adapter;
+            return (TableAdapter<T>)GetRegisteredAdapter(typeof(T));
         }
 
         public static DateTime DbNow

@@ -7,7 +7,7 @@ namespace Tests.Worm
 {
     /// <summary>
     /// Shared by all Worm tests (run one after another, as Factory.Provider is process-wide); at
-    /// the end it stops Factory's foreground tick thread so the test run can exit.
+    /// the end it stops Factory's tick thread.
     /// </summary>
     public sealed class WormFixture : IDisposable
     {
