@@ -15,7 +15,7 @@ namespace Worm
 
 		public static NullObject<T> Null()
 		{
-			return default(NullObject<T>);
+			return new NullObject<T>(default(T));
 		}
 		
 		public T Item { get; }
