@@ -124,7 +124,7 @@ namespace Worm.Provider
 			{
 				_useTransactions = value;
 				// need to reset because transaction flag is a part of connection string
-				_connectParams.CachedConnectionString = null;
+				ConnectParams.CachedConnectionString = null;
 			}
 		}
 
