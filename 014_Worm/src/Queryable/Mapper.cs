@@ -87,7 +87,7 @@ namespace Worm.Queryable
 	{
 		public T Map(IDataRecord record)
 		{
-			return (T)(record[0]);
+			return (T)Mapper.ChangeType(record[0], typeof(T));
 		}
 	}
 
