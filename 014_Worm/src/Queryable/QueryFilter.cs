@@ -132,10 +132,10 @@ namespace Worm.Queryable
 				return e;
 			}
 
-			Visit(e.Left);
-			Visit(e.Right);
+			var left = Visit(e.Left);
+			var right = Visit(e.Right);
 
-			return e;
+			return e.Update(left, e.Conversion, right);
 		}
 
 		private bool IsDb(MemberExpression e)
