@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Worm;
 using Xunit;
@@ -44,6 +45,7 @@ namespace Tests.Worm
             var top = DbObject<SalesOrder>.Where(o => o.Amount > 10m).OrderByDesc(o => o.Amount).Top(2).Load();
             Assert.Equal(new[] { "ZO/5", "ZO/3" }, top.Select(o => o.Number));
             Assert.Equal(3, DbObject<SalesOrder>.Where(o => o.Status == OrderStatus.Open).Count());
+            Assert.Equal(2, DbObject<SalesOrder>.Where(o => !(o.Status == OrderStatus.Open)).Count());
             Assert.Equal(74.75m, DbObject<SalesOrder>.All().Sum(o => o.Amount));
             Assert.Equal(6, DbObject<SalesOrder>.Where(o => o.Status == OrderStatus.Closed).Sum(o => o.Qty));
             Assert.True(DbObject<SalesOrder>.Where(o => o.Number == "ZO/4").Any());
@@ -52,6 +54,10 @@ namespace Tests.Worm
             var inQty = DbObject<SalesOrder>.WhereIn(o => o.Qty, new[] { 1, 3, 8 }).OrderBy(o => o.Qty).Load();
             Assert.Equal(new[] { "ZO/1", "ZO/3" }, inQty.Select(o => o.Number));
             Assert.Empty(DbObject<SalesOrder>.WhereIn(o => o.Qty, new int[0]).Load());
+            var listed = new List<int> { 2, 4 };
+            Assert.Equal(2, DbObject<SalesOrder>.Where(o => listed.Contains(o.Qty)).Count());
+            listed.Clear();
+            Assert.Equal(0, DbObject<SalesOrder>.Where(o => listed.Contains(o.Qty)).Count());
 
             var second = DbObject<SalesOrder>.Get(o => o.Number == "ZO/2");
             Assert.Equal(12.5m, second.Amount);

@@ -140,6 +140,8 @@ namespace Worm.Expressions
         {
             var left = (string)VisitNode(expr.Object == null ? expr.Arguments[1] : expr.Arguments[0]);
             string sIn = (string)VisitNode(expr.Object ?? expr.Arguments[0]);
+            if (sIn.Length == 0)
+                return _not ? "(0=0)" : "(0=1)";
 
             sIn = string.Join(",", sIn.Split(',')
                 .Select(arg => _selector.Adapter.Provider.ParameterName(arg)));

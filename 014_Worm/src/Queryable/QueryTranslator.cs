@@ -86,6 +86,18 @@ namespace Worm.Queryable
                         return Visit(args[0]);
 
                     case "Skip":
+                        var orderedBy = (args[0] as MethodCallExpression)?.Method.Name;
+                        if (orderedBy == "OrderBy" || orderedBy == "OrderByDescending" || orderedBy == "ThenBy" || orderedBy == "ThenByDescending")
+                        {
+                            value = _skipOffset;
+                            _skipOffset = true;
+                            Visit(args[0]);
+                            _skipOffset = value;
+                            Out(" OFFSET ");
+                            Visit(StripQuotes(args[1]));
+                            Out(" ROWS");
+                            return m;
+                        }
                         Out("SELECT * FROM (");
                         Visit(args[0]);
                         Out(") ");
@@ -113,6 +125,13 @@ namespace Worm.Queryable
                             Visit(args[0]);
                             Out(") ");
                             Out(AsNewTableContext());
+                            if (args.Count > 1)
+                            {
+                                Out(" WHERE ");
+                                _inWhere = true;
+                                Visit(((LambdaExpression) StripQuotes(args[1])).Body);
+                                _inWhere = false;
+                            }
                         }
                         return m;
 
@@ -125,17 +144,29 @@ namespace Worm.Queryable
                             Visit(args[0]);
                             Out(") ");
                             Out(AsNewTableContext());
+                            if (args.Count > 1)
+                            {
+                                Out(" WHERE ");
+                                _inWhere = true;
+                                Visit(((LambdaExpression) StripQuotes(args[1])).Body);
+                                _inWhere = false;
+                            }
                             Out(" HAVING COUNT(*) > 0");
                         }
                         return m;
 
                     case "Sum":
                         Out("SELECT SUM(");
-                        Visit(StripQuotes(args[1]));
+                        if (args.Count > 1)
+                            Visit(StripQuotes(args[1]));
+                        else
+                            Out("[Value]");
                         Out(") FROM (");
                         Visit(args[0]);
                         Out(") ");
                         Out(AsNewTableContext());
+                        if (args.Count == 1)
+                            Out(" ([Value])");
                         return m;
 
                     case "Select":
@@ -215,6 +246,13 @@ namespace Worm.Queryable
                         Visit(args[0]);
                         Out(") ");
                         Out(AsNewTableContext());
+                        if (args.Count > 1)
+                        {
+                            Out(" WHERE ");
+                            _inWhere = true;
+                            Visit(((LambdaExpression) StripQuotes(args[1])).Body);
+                            _inWhere = false;
+                        }
                         return m;
 
                     case "GroupBy":
@@ -293,7 +331,10 @@ namespace Worm.Queryable
                 Visit(args[1]);
                 _inWhere = bak;
                 Out(" IN (");
+                var start = _out.Length;
                 Visit(args[0]);
+                if (_out.Length == start)
+                    Out("SELECT NULL WHERE 1 = 0");
                 Out("))");
                 return m;
             }
@@ -324,6 +365,13 @@ namespace Worm.Queryable
 
         protected override Expression VisitBinary(BinaryExpression b)
         {
+            var sel = _inSelect;
+            if (sel > 0)
+            {
+                OutSelect("");
+                sel = _inSelect;
+                _inSelect = 0;
+            }
             Out("(");
             switch (b.NodeType)
             {
@@ -392,6 +440,7 @@ namespace Worm.Queryable
 
             }
             Out(")");
+            _inSelect = sel;
             return b;
         }
 
