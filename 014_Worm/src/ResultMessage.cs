@@ -43,9 +43,23 @@ namespace Worm
         {
             // Time and Site are not compared, so the same message raised at another moment or
             // place counts as equal.
-            return Type == other.Type
+            return !(other is null)
+                && Type == other.Type
                 && PropertyName == other.PropertyName
                 && Text == other.Text;
+        }
+
+        public override bool Equals(object obj) => Equals(obj as ResultMessage);
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = Type.GetHashCode();
+                hash = hash * 31 + (PropertyName?.GetHashCode() ?? 0);
+                hash = hash * 31 + (Text?.GetHashCode() ?? 0);
+                return hash;
+            }
         }
     }
 }
