@@ -122,7 +122,8 @@ namespace Worm
 
         protected override Result RollbackItem(KeyValuePair<ItemKey, Item> kit, HashSet<ItemKey> failes)
         {
-            var ret = base.RollbackItem(kit, failes);
+            // A deleted object is gone from its table: it is inserted again below, not updated by the base.
+            var ret = kit.Value.State == ItemState.Deleted ? new Result() : base.RollbackItem(kit, failes);
 
             var itemKey = kit.Key;
             var item = kit.Value;

@@ -83,8 +83,8 @@ namespace Worm
                     setMessage($"Unieważnienie zmian w obiektach {cnt / (decimal)items.Count * 100:N0}%");
                     cnt++;
                 }
-                // Deleted and Unmodified entries need no action, so they produce an empty result
-                // and are removed afterwards.
+                // Unmodified entries, and Deleted entries with no kept original, need no action,
+                // so they produce an empty result and are removed afterwards.
                 result.Append(RollbackItem(kit, failes));
             }
 
@@ -100,7 +100,7 @@ namespace Worm
             var key = kit.Key;
             var item = kit.Value;
             var result = new Result();
-            if (item.State == ItemState.Modified)
+            if (item.State == ItemState.Modified || (item.State == ItemState.Deleted && item.Orginal != null))
             {
                 var res = Save(item);
                 if (res.Fail)
@@ -131,8 +131,8 @@ namespace Worm
         }
 
         /// <summary>
-        /// Reached only for Modified items, whose Orginal was set in Save(IDbObject); Added items
-        /// have no original.
+        /// Reached only for Modified items, or Deleted items saved earlier, whose Orginal was set in
+        /// Save(IDbObject); Added items have no original.
         /// </summary>
         protected static Result Save(Item item)
         {

@@ -66,6 +66,12 @@ namespace Tests.Worm
                 Assert.Null(DbObject<Account>.Get(c.Id));
                 Assert.Equal(60m, DbObject<Account>.Get(a.Id).Balance);
                 Assert.Empty(unit.Items);
+
+                a.Balance = 70;
+                Assert.True(unit.Save(a).Succeed);
+                Assert.True(unit.Delete(a).Succeed);   // saved, then deleted in the same unit
+                Assert.True(unit.Rollback().Succeed);
+                Assert.Equal(60m, DbObject<Account>.Get(a.Id).Balance);
             }
             finally
             {
