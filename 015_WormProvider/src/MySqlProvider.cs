@@ -85,13 +85,15 @@ namespace Worm.Provider
 						object def = reader["Default"];
 						string info = (string)reader["Type"];
 						// For example, 'decimal(18,6)' gives Type decimal, Size 18 and Prec 6,
-						// while 'int(11) unsigned' gives Type int and Size 11, with no Prec.
+						// while 'int(11) unsigned' gives Type int unsigned and Size 11, with no Prec.
 						var parsed = __typeRegex.Match(info).Groups;
 						var type = parsed["Type"].Value;
 						// MySQL reports NVARCHAR columns as varchar, so the name is mapped back to
 						// compare equal with the NVARCHAR type declared for String.
 						if (String.Equals(type, "varchar", StringComparison.InvariantCultureIgnoreCase))
 							type = "nvarchar";
+						if (info.IndexOf("unsigned", StringComparison.OrdinalIgnoreCase) >= 0)
+							type += " unsigned";
 						var c = new ColumnInfo
 						{
 							Name = (string)reader["Field"],
@@ -387,9 +389,8 @@ namespace Worm.Provider
 
 		protected override string RenameTableQuery(TableAdapter adapter, string currentTableName)
 		{
-			// The current name is quoted as given, while the new name comes from
-			// TableNameWithoutSchema.
-			return "RENAME TABLE " + ObjectName(currentTableName) + " TO " + ObjectName(adapter.TableNameWithoutSchema);
+			// Both names are quoted through ObjectName, which folds a schema prefix into the name.
+			return "RENAME TABLE " + ObjectName(currentTableName) + " TO " + ObjectName(adapter.TableName);
 		}
 
 		protected override string RenameFieldQuery(TableAdapter adapter, string oldFieldName, string newFieldName)
@@ -398,7 +399,7 @@ namespace Worm.Provider
 			// type and size are appended.
 			FieldDef field = adapter.GetFieldDefByDbName(newFieldName);
 			var q = new StringBuilder();
-			q.Append("ALTER TABLE ").Append(ObjectName(adapter.TableNameWithoutSchema));
+			q.Append("ALTER TABLE ").Append(ObjectName(adapter.TableName));
 			q.Append(" CHANGE COLUMN ").Append(ObjectName(oldFieldName));
 			q.Append(' ').Append(ObjectName(newFieldName)).Append(' ');
 			AddDbType(field, q);
@@ -533,9 +534,7 @@ namespace Worm.Provider
 					// the column did not have.
 					if ((field.IsUnique && !col.IsUnique) || (field.IsIndexed && !col.IsIndexed))
 						updateList.Add(CreateIndexQuery(adapter, field));
-					// A primary key is added only when the column was not already one.
-					if (field.IsIdentity && !col.IsIdentity)
-						updateList.Add("ALTER TABLE " + ObjectName(adapter.TableName) + " ADD PRIMARY KEY (" + ObjectName(field.DbName) + ")");
+					// The primary key for an identity field is declared by CreateField in the MODIFY.
 				}
 			}
 			return updateList;
