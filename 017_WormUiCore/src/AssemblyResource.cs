@@ -56,7 +56,7 @@ namespace Worm.Ui.Core
             var names = ManifestResourceNames.Where(n => n.StartsWith(prefix, System.StringComparison.InvariantCultureIgnoreCase) && n.EndsWith("." + extension, System.StringComparison.InvariantCultureIgnoreCase));
             foreach (var name in names)
             {
-                yield return name.Replace(prefix, "").TrimStart('.');
+                yield return name.Substring(prefix.Length).TrimStart('.');
             }
         }
     }
