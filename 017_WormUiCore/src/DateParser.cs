@@ -43,14 +43,11 @@ namespace Worm.Ui.Core
             DateTime dateFrom = default(DateTime);
             DateTime dateTo = default(DateTime);
 
-            if (dateFromQuant == DateQuant.Empty)
-                return null;
-
             if ((dateFromQuant == DateQuant.Empty) && !DateTime.TryParse(to, out dateFrom))
             {
                 return null;
             }
-            if ((dateToQuant == DateQuant.Empty) && !DateTime.TryParse(from, out dateTo))
+            if ((dateToQuant == DateQuant.Empty) && (from != null || dateFromQuant == DateQuant.Empty) && !DateTime.TryParse(from, out dateTo))
             {
                 return null;
             }
@@ -60,7 +57,7 @@ namespace Worm.Ui.Core
                 return new DatePeriod(dateFrom, dateTo.EndOfDay());
             }
 
-            if ((dateFromQuant != DateQuant.Empty) && (dateToQuant == DateQuant.Empty))
+            if ((dateFromQuant != DateQuant.Empty) && (from == null))
             {
                 return GetDatePeriod(dateFromQuant);
             }
@@ -123,8 +120,8 @@ namespace Worm.Ui.Core
         {
             return string.IsNullOrEmpty(quantText) ?
                 DateQuant.Empty :
-                Enum.GetValues(typeof (DateQuant)).Cast<DateQuant>().FirstOrDefault(
-                    q => string.Equals(q.ToString(), quantText, StringComparison.InvariantCultureIgnoreCase));
+                Enum.GetValues(typeof (DateQuant)).Cast<DateQuant>().Where(
+                    q => string.Equals(q.ToString(), quantText, StringComparison.InvariantCultureIgnoreCase)).DefaultIfEmpty(DateQuant.Empty).First();
         }
 
         public static DateQuant ParseDateQuantDisplay(string quantDisplay)

@@ -117,6 +117,11 @@ namespace Tests.UiCore
             Assert.Equal("Miesiąc", DateParser.DateQuantKeyToDisplay("Month"));
             Assert.Equal("Month", DateParser.DateQuantDisplayToKey("Miesiąc"));
             Assert.Null(DateParser.GetDatePeriod(new[] {"Month", "Week"}));
+            // explicit dates: from the first day's start to the last day's end
+            var range = DateParser.GetDatePeriod(new[] {"2026-01-05", "2026-01-20"});
+            Assert.Equal(new DateTime(2026, 1, 5), range.DateFrom);
+            Assert.Equal(new DateTime(2026, 1, 21).AddMilliseconds(-1), range.DateTo);
+            Assert.Equal(new DateTime(2026, 1, 14), DateParser.GetDatePeriod(new[] {"Week", "2026-01-20"}).DateFrom);
         }
 
         [Fact]
