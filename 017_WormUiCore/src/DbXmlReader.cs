@@ -39,7 +39,7 @@ namespace Worm.Ui.Core
         /// </summary>
         public int ObjectsCount
         {
-            get { return _objects.Count(ob=>ob.GetType() == _objectType); }
+            get { return _objects.Count; }
         }             
              
         protected Result LoadObjects()
@@ -200,7 +200,7 @@ namespace Worm.Ui.Core
             foreach (var setElement in element.Elements().Where(el => !el.IsEmpty))
             {
                 var dbObject = ExportKeyAttribute.GetSelector(setObjType, def => GetFieldValue(def, setElement, result))
-                    .And().Where(dbSet.Selector.WhereTextWithValues).Get();
+                    ?.And().Where(dbSet.Selector.WhereTextWithValues).Get();
 
                 if (dbObject == null)
                 {
