@@ -73,7 +73,7 @@ namespace Worm.Ui.Core
                         ? fieldDef.IsNullable 
                             ? (XCData)null
                             : new XCData("")
-                        : new XCData((string)value);
+                        : new XCData(Clear(value));
                     element.Add(new XElement(fieldDef.ClrName, text));
                 }
                 else
@@ -113,7 +113,7 @@ namespace Worm.Ui.Core
             if (value is byte[] init)
                 return Convert.ToBase64String(init);
 
-            return new string(value.ToString().Where(c => c > 0x1F || c == 0x000D || c == 0x000F).ToArray());
+            return new string(value.ToString().Where(c => c > 0x1F || c == 0x0009 || c == 0x000A || c == 0x000D).ToArray());
         }
         
         /// <summary>
