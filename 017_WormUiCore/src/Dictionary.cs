@@ -152,10 +152,11 @@ namespace Worm.Ui.Core
             var result = new Result();
             OnBeforeSave(result);
 
-            Features[ItemsValuesFDef].SetValue(string.Join("|", ItemsValues.Select(iv => iv.Item1 + ";" + iv.Item2))).Save();
-
             if (result.Succeed)
+            {
+                Features[ItemsValuesFDef].SetValue(string.Join("|", ItemsValues.Select(iv => iv.Item1 + ";" + iv.Item2))).Save();
                 result.Append(Base.Save());
+            }
             return result;
         }
 
@@ -165,7 +166,7 @@ namespace Worm.Ui.Core
             OnBeforeDelete(result);
 
             if (result.Succeed)
-                Base.Delete();
+                result.Append(Base.Delete());
             return result;
         }
 
