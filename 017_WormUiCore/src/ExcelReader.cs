@@ -129,6 +129,7 @@ namespace Worm.Ui.Core
         public Result ValidateData()
         {
             var result = new Result();
+            _isValid = false;
             if (ClipboardLines == null || ClipboardLines.Count() < 2)
             {
                 result.AddError("Brak danych do wklejenia");
@@ -244,10 +245,12 @@ namespace Worm.Ui.Core
 
                 // Dane są sparsowane tabulatorem, jednak czasami zdarza się wczytanie ciągu oddzielonego średnikiem.
                 // Jeżeli tabulator nie podziali wiersza na wiersz wypełniony danymi z xlm, to wczytujemy dzielimy po średniku.
-                var strings = clipboardLine.ToString().Split(new char[]{'\t', ';'});
+                var strings = clipboardLine.ToString().Split('\t');
+                if (strings.Length == 1 && BindingProperties.Count() > 1)
+                    strings = clipboardLine.Split(';');
                 for (var i = 0; i < BindingProperties.Count(); i++)
                 {
-                    var str = strings[i];
+                    var str = i < strings.Length ? strings[i] : string.Empty;
                     try
                     {
                         dataLine[i] = TypeHelper.ChangeType(str, BindingProperties[i].Type);
@@ -293,6 +296,10 @@ namespace Worm.Ui.Core
         {
             _clipboardLines = null;
             BindingProperties = null;
+            _dataLines = null;
+            _addedObject = null;
+            _modifiedObjects = null;
+            _isValid = false;
         }
 
         public override Result Save()

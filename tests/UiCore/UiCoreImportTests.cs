@@ -55,6 +55,11 @@ namespace Tests.UiCore
 
             Assert.True(Pasted("Shortcut\tQuantity\r\nP-3\tdużo").ValidateData().Fail);
             Assert.Contains("Waga", Pasted("Shortcut\tWaga\r\nP-3\t1").ValidateData().ToString());
+            // a tab-separated row keeps a semicolon in its text; a row short of a cell is refused
+            var semicolon = Pasted("Shortcut\tQuantity\r\nP;4\t2");
+            Assert.True(semicolon.ValidateData().Succeed);
+            Assert.Equal("P;4", semicolon.NewObjects.Cast<ImportLot>().Single().Shortcut);
+            Assert.True(Pasted("Shortcut\tQuantity\r\nP-5").ValidateData().Fail);
         }
     }
 }
