@@ -364,13 +364,13 @@ namespace FeatureScript {
 		protected override void OnBeforeSave(Result result) {
 			if(Shortcut == null)
 				result.AddError("Shortcut", "Pole 'Nazwa' jest wymagane");
-			if(ObjectType == null)
+			if(FDef.ObjectType == null)
 				result.AddError("ObjectType", "Pole 'Objekt' jest wymagane");
 			if(ValueType == null)
 				result.AddError("ValueType", "Pole 'Typ zwracany' jest wymagane");
 
 			// The duplicate lookup by object type name and shortcut runs only for new definitions.
-			if(IsNew && ObjectType != null && FeatureDef.Get(ObjectType.Name, Shortcut) != null) {
+			if(IsNew && FDef.ObjectType != null && FeatureDef.Get(ObjectType.Name, Shortcut) != null) {
 				result.AddError("Shortcut", Strings.FeatureDefinitionWithThisShortcutAlreadyExists);
 			}
 
@@ -399,7 +399,9 @@ namespace FeatureScript {
 			// present; otherwise the name from GetClassName is replaced, so "public static class
 			// Foo {" becomes "public static class Script {". Replace changes every occurrence of
 			// that text.
-			Script = Script.Replace(Script.Contains("Script@") ? "Script@" : GetClassName(Script), "Script");
+			var className = Script.Contains("Script@") ? "Script@" : GetClassName(Script);
+			if(!string.IsNullOrEmpty(className))
+				Script = Script.Replace(className, "Script");
 			result.Append(ValidateScript(Script));
 		}
 
@@ -449,7 +451,7 @@ namespace FeatureScript {
 			var result = new Result();
 			OnBeforeDelete(result);
 			if(result.Succeed) {
-				FDef.Delete();
+				result.Append(FDef.Delete());
 			}
 			return result;
 		}
