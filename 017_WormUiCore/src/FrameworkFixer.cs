@@ -20,7 +20,7 @@ namespace Worm.Ui.Core
 {
 	public class FrameworkFixer : OrderedRunner
 	{
-		private static readonly Regex __getFeatValueRegex = new Regex("Features\\[(?<index>.*)\\].Value(?!Text)");
+		private static readonly Regex __getFeatValueRegex = new Regex("Features\\[(?<index>.*?)\\].Value(?!Text)");
 		private static readonly Regex __setFeatValueRegex = new Regex("\\.(?<toReplace>Features\\[(?<index>.*?)\\].Value\\s*=(?!=)\\s*(?<value>(\\r|\\n|.)*?));|\\.(?<toReplace>Features\\[(?<index>.*?)\\].SetValue\\((?<value>.*?)\\))");
 		private static readonly Regex __objectIdFilter = new Regex("ObjectIdEquals\\((?<TypeName>.*),(?<Property>.*),(?<Value>.*)\\)");
 		private static DatabaseTemplateProvider _templateProvider;
@@ -257,7 +257,7 @@ namespace Worm.Ui.Core
 
 		public void ConvertObjectIdFilterToEqualsFilter_6192(Result result)
 		{
-			var containers = UserView.LoadAll().Where(uv => uv.Container.IsList);
+			var containers = UserView.LoadAll().Where(uv => uv.Container != null && uv.Container.IsList);
 			foreach (var container in containers)
 			{
 				var cont = container.Container;
@@ -445,7 +445,7 @@ namespace Worm.Ui.Core
 					deleteResult += printsView.Delete();
 				}
 
-				foreach (var reportView in defaultsViews.Where(v => v.Container.ContainerType == UiContainerType.Report))
+				foreach (var reportView in defaultsViews.Where(v => v.Container != null && v.Container.ContainerType == UiContainerType.Report))
 				{
 					foreach (var report in reportView.Container.Items.OfType<UiGridReport>().SelectMany(gr => gr.Prints.Items.OfType<UiDbObjectReport>()))
 					{
