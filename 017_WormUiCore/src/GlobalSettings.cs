@@ -34,11 +34,15 @@ namespace Worm.Ui.Core
 
     public static bool IsDesign { get; set; }
 
-    public static readonly string TemplatesPath =
-    Path.Combine(CommonApplicationDataFolder, "Templates");
+    public static string TemplatesPath
+    {
+      get { return Path.Combine(CommonApplicationDataFolder, "Templates"); }
+    }
 
-    public static readonly string PluginsPath =
-      Path.Combine(CommonApplicationDataFolder, "Plugins");
+    public static string PluginsPath
+    {
+      get { return Path.Combine(CommonApplicationDataFolder, "Plugins"); }
+    }
 
     public static readonly string CustomControlsPath =
       Environment.CurrentDirectory;
@@ -47,8 +51,10 @@ namespace Worm.Ui.Core
     public static readonly string ReportReferencesPath =
       Environment.CurrentDirectory;
 
-    public static readonly string IconsPath =
-      Path.Combine(CommonApplicationDataFolder, "Icons");
+    public static string IconsPath
+    {
+      get { return Path.Combine(CommonApplicationDataFolder, "Icons"); }
+    }
 
     public static string _commonApplicationDataFolder;
 
