@@ -41,7 +41,7 @@ namespace Worm.Ui.Core
       {
         if (!string.IsNullOrEmpty(_shortcut))
           return _shortcut;
-        _shortcut = _type.Name;
+        _shortcut = _type?.Name;
         return _shortcut;
       }
       set { _shortcut = value; }
@@ -53,7 +53,7 @@ namespace Worm.Ui.Core
       {
         if (!string.IsNullOrEmpty(_ns))
           return _ns;
-        _ns = _type.Namespace;
+        _ns = _type?.Namespace;
         return _ns;
       }
       set { _ns = value; }
@@ -173,10 +173,12 @@ namespace Worm.Ui.Core
 
     public override Result Save()
     {
-      ClearCache(this);
+      var rs = base.Save();
+      if (rs.Succeed)
+        ClearCache(this);
 
       return
-        base.Save();
+        rs;
     }
 
     public Result SaveWithoutValidate()
