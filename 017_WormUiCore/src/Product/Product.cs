@@ -138,7 +138,7 @@ namespace Worm.Ui.Core.Product
         {
             Result result = new Result();
 
-            if (Setup.Content.Length == 0) return result;
+            if (Setup.Content == null || Setup.Content.Length == 0) return result;
 
 
             var identity = WindowsIdentity.GetCurrent();
