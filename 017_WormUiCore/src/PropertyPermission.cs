@@ -129,8 +129,8 @@ namespace Worm.Ui.Core
     public static PropertyPermission Get(Type type, string propertyName, IUser user, Role role)
     {
       return user == null ?
-            Load(type, propertyName).Where(pp => pp.RoleId == role.Id).Get() :
-            Load(type, propertyName).Where(pp => pp.UserId == user.Id).Get();
+            Load(type, propertyName).Where(pp => pp.RoleId == role.Id && pp.PropertyName == propertyName).Get() :
+            Load(type, propertyName).Where(pp => pp.UserId == user.Id && pp.PropertyName == propertyName).Get();
     }
 
     static IDbObjectCommand<PropertyPermission> Load(Type type, string propertyName)
