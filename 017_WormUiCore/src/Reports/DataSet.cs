@@ -177,7 +177,7 @@ namespace Worm.Ui.Core.Reports
 		{
 			base.OnBeforeSave(result);
 
-			if (!IsNew && Where(ds => ds.Name == Name && ds.Id != Id).Any())
+			if (Where(ds => ds.Name == Name && ds.Id != Id).Any())
 			{
 				result.AddError($"Zestaw danych o nazwie '{Name}' już istnieje");
 			}
@@ -419,7 +419,7 @@ namespace Worm.Ui.Core.Reports
 
 		public void SaveFilters(string reportName, SaveParamMode mode, int? userId = null)
 		{
-			var currentUserId = mode == SaveParamMode.ToAllUsers ? LoggedUserId : userId;
+			var currentUserId = mode == SaveParamMode.ToAllUsers ? null : userId ?? LoggedUserId;
 
 			var uiFilters = ReportFilters.Where(p => p.SaveValueMode == mode).ToArray();
 			foreach (var filter in uiFilters)
