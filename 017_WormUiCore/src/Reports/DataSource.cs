@@ -182,6 +182,9 @@ namespace Worm.Ui.Core.Reports
             if (AnalyticSource == null)
                 return new Result().AddError("Nie wybrano bazy analitycznej");
 
+            if (DbProvider == null)
+                return new Result().AddError("Nie można utworzyć dostawcy bazy danych");
+
             var tablesInfo = DbProvider.GetTablesInfo();
 
             var result = new Result();
