@@ -193,9 +193,13 @@ namespace DevExpress.XtraReports.UI
         public string DataMember { get; set; } = "";
     }
 
-    public class XtraReport : XtraReportBase
+    public class XtraReport : XtraReportBase, IDisposable
     {
         private readonly List<XRControl> _controls = new List<XRControl>();
+
+        public void Dispose()
+        {
+        }
 
         public ParameterCollection Parameters { get; } = new ParameterCollection();
         public CalculatedFieldCollection CalculatedFields { get; } = new CalculatedFieldCollection();
@@ -347,9 +351,13 @@ namespace DevExpress.XtraReports.UI
         }
     }
 
-    public class ReportPrintTool
+    public class ReportPrintTool : IDisposable
     {
         private readonly XtraReport _report;
+
+        public void Dispose()
+        {
+        }
 
         public ReportPrintTool(XtraReport report)
         {

@@ -43,7 +43,8 @@ namespace Worm.Ui.Core.Reports
 			var table = new DataTable(tableName);
 			try
 			{
-				dbProvider.GetDataAdapter(command).Fill(table);
+				if (commandBehavior == CommandBehavior.Default) dbProvider.GetDataAdapter(command).Fill(table);
+				else table = DbProvider.ExecuteDataTable(command, commandBehavior, tableName);
 			}
 			catch (Exception ex)
 			{
@@ -88,9 +89,12 @@ namespace Worm.Ui.Core.Reports
 						e.PrintDocument.PrinterSettings.Copies = (short) copies.Value;
 				}
 
-				var reportPrintTool = new ReportPrintTool(report);
-				if (string.IsNullOrEmpty(printerName)) reportPrintTool.Print();
-				else reportPrintTool.Print(printerName);
+				using (report)
+				using (var reportPrintTool = new ReportPrintTool(report))
+				{
+					if (string.IsNullOrEmpty(printerName)) reportPrintTool.Print();
+					else reportPrintTool.Print(printerName);
+				}
 			}
 			catch (Exception e)
 			{
@@ -111,7 +115,8 @@ namespace Worm.Ui.Core.Reports
 				if (result.Fail)
 					return result;
 
-				report.ExportToPdf(stream);
+				using (report)
+					report.ExportToPdf(stream);
 			}
 			catch (Exception e)
 			{
@@ -178,9 +183,9 @@ namespace Worm.Ui.Core.Reports
 			               $"private void FeatureCf_OnGetValue (object sender, DevExpress.XtraReports.UI.GetValueEventArgs e)  {{{Environment.NewLine}" +
 			               $"\tvar cf = sender as CalculatedField;{Environment.NewLine}" +
 			               $"\tvar feat = e.Row as Feature;{Environment.NewLine}" +
-			               $"\tif(feat == null) e.Value = \"\";{Environment.NewLine}" +
+			               $"\tif(feat == null) {{ e.Value = \"\"; return; }}{Environment.NewLine}" +
 			               $"\tvar obj = Factory.GetRegisteredAdapter(feat.Definition.ObjectType).CreateObject() as IFeaturable;{Environment.NewLine}" +
-			               $"\tif(obj == null) e.Value = \"\";{Environment.NewLine}" +
+			               $"\tif(obj == null) {{ e.Value = \"\"; return; }}{Environment.NewLine}" +
 			               $"\tobj.Load(({DbObject.ZeroId.GetType().Name})feat.ObjectId);{Environment.NewLine}" +
 			               $"\tvar feature = obj.Features[cf.DisplayName];{Environment.NewLine}" +
 			               $"\te.Value = feature != null ? feature.Value : \"\";{Environment.NewLine}" +
@@ -203,7 +208,7 @@ namespace Worm.Ui.Core.Reports
 			string parentName = "")
 		{
 			if (_nestLevel > 2) return;
-			if (typeof(IEnumerable<>).IsAssignableFrom(objectType))
+			if (typeof(System.Collections.IEnumerable).IsAssignableFrom(objectType))
 				objectType = objectType.GetGenericObjectType();
 			if (typeof(IFeaturable).IsAssignableFrom(objectType))
 			{
@@ -284,9 +289,7 @@ namespace Worm.Ui.Core.Reports
 		{
 			var report = new XtraReport();
 			DataSet[] dataSets;
-			SetDataSource(uiReport, reportName, report, filters, out dataSets);
 			var uiPrintReport = uiReport as UiPrintReport;
-			SetReportFilters(uiPrintReport, filters);
 
 			if (uiPrintReport?.LayoutData == null) throw new Exception("Brak szablonu wydruku!");
 			using (var reportStream = new MemoryStream(Encoding.UTF8.GetBytes(uiPrintReport.LayoutData)))
@@ -294,6 +297,9 @@ namespace Worm.Ui.Core.Reports
 				report.LoadLayout(reportStream);
 				reportStream.Close();
 			}
+
+			SetDataSource(uiReport, reportName, report, filters, out dataSets);
+			SetReportFilters(uiPrintReport, filters);
 
 			foreach (var param in dataSets.SelectMany(x => x.ParameterFilters).Concat(uiPrintReport.ParameterFilters))
 			{
