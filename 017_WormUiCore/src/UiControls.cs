@@ -440,6 +440,11 @@ namespace Worm.Ui.Core
     [Serializable]
     public class UiTimePicker : UiLabeledControl
     {
+        public UiTimePicker()
+        {
+            Interval = "15";
+        }
+
         [XmlAttribute]
         [DefaultValue(false)]
         public bool IsReadonly { get; set; }
