@@ -455,7 +455,7 @@ namespace Worm.Ui.Core
 		/// <summary>
 		/// rozmiar okna kontrolki z podglądem
 		/// </summary>
-		[DefaultValue(1.0)]
+		[DefaultValue(200.0)]
 		[Description("Rozmiar okna podglądu")]
 		[XmlAttribute]
 		public double PreviewSize { get; set; }
