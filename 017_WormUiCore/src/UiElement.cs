@@ -151,7 +151,7 @@ namespace Worm.Ui.Core
 		[DefaultValue("2")]
 		[Description("Margines")]
 		[XmlAttribute]
-		public string Margin { get; set; }
+		public string Margin { get; set; } = "2";
 
 		/// <summary>
 		/// Nazwa elementu
@@ -167,7 +167,7 @@ namespace Worm.Ui.Core
 		[Description("Elemet jest włączony")]
 		[DisplayName("Włączony")]
 		[XmlAttribute]
-		public bool IsEnabled { get; set; }
+		public bool IsEnabled { get; set; } = true;
 
 		/// <summary>
 		/// Pole wskazujące na widoczność
