@@ -12,7 +12,7 @@ namespace Worm.Ui.Core
 
         protected UiGrid()
         {
-            PrintParameters = PrintColumnsFilters = PrintReportName = true;
+            PrintParameters = PrintColumnsFilters = PrintReportName = PrintColumnHeaders = true;
         }
 
         [XmlAttribute]
@@ -68,11 +68,11 @@ namespace Worm.Ui.Core
         [XmlIgnore]
         public UiGridView DefaultView
         {
-            get => SubViews.FirstOrDefault(gv => gv.IsDefault);
+            get => SubViews?.FirstOrDefault(gv => gv.IsDefault);
             set
             {
-                SubViews.ForEach(v => v.IsDefault = false);
-                var v2 = SubViews.FirstOrDefault(v => v.Name == value?.Name);
+                SubViews?.ForEach(v => v.IsDefault = false);
+                var v2 = SubViews?.FirstOrDefault(v => v.Name == value?.Name);
                 if (v2 != null)
                     v2.IsDefault = true;
             }
