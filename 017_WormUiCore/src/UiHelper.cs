@@ -682,7 +682,7 @@ namespace Worm.Ui.Core
                             string[] names = filter.Parameter.Split(',');
                             string[] keys = filter.Value.Value.ToString().Split(',');
                             for(int i = 0; i < names.Length; i++)
-                                dnObject.Parameters.Add(names[i], new TypedValue(typeof(string), keys[i]));
+                                dnObject.Parameters.Add(names[i], new TypedValue(typeof(string), i < keys.Length ? keys[i] : null));
                         }
                         else
                             dnObject.Parameters.Add(filter.Parameter, new TypedValue(typeof(string), null));
