@@ -13,7 +13,7 @@ namespace Worm.Ui.Core
         [XmlAttribute]
         [DefaultValue("Black")]
         [Description("Kolor czcionki")]
-        public string FontColor { get; set; }
+        public string FontColor { get; set; } = "Black";
 
         [XmlAttribute]
         [Description("Szerokość opisu")]
