@@ -22,6 +22,7 @@ namespace Worm.Ui.Core
         public UiScheduler()
         {
             VisibleResources = 8;
+            NewAppointmentLabel = "Nowe wydarzenie...";
             AllowAppointmentFilter = AllowResourceFilter = AllowViewChooser = true;
         }
 
