@@ -73,7 +73,7 @@ namespace Worm.Ui.Core
             // raised.
             set
             {
-                string dictionaryName = Path.GetDirectoryName(FileName);
+                string dictionaryName = Path.GetDirectoryName(FileName) ?? string.Empty;
                 if (UitType == UitType.SingleFile)
                     FileName = Path.Combine(dictionaryName, value + Extension);
             }
