@@ -88,9 +88,10 @@ namespace Worm.Ui.Core
 
         public string Get(MemberInfo member)
         {
-            // The argument is typed MemberInfo, so this calls the private overload, which matches
-            // methods by name only.
-            var element = GetFromMember(member);
+            // Methods go to the overload that appends the parameter list; other members are
+            // matched by name only.
+            var methodInfo = member as MethodInfo;
+            var element = methodInfo != null ? GetFromMember(methodInfo) : GetFromMember(member);
             return Get(element);
         }
 
