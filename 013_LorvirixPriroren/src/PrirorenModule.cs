@@ -6,9 +6,9 @@ public class PrirorenModule : WormModule
 {
     protected override Result Init()
     {
-        // Evcom operations get notified through the adapters this module registers, before the
+        // Modify operations get notified through the adapters this module registers, before the
         // base module initialises.
-        Worm.Notification.Notifier.RegisterAdapters(OperationType.Evcom, RegisteredModulesAdapters);
+        Worm.Notification.Notifier.RegisterAdapters(OperationType.Modify, RegisteredModulesAdapters);
         return base.Init();
     }
 

@@ -19,7 +19,5 @@ public enum OperationType
     Save = Insert | Update,
     Modify = Save | Delete,
     LockUnlock = Lock | Unlock,
-    All = Modify | LockUnlock,
-    // The changes a module broadcasts to the other workstations (013 PrirorenModule).
-    Evcom = Modify
+    All = Modify | LockUnlock
 }

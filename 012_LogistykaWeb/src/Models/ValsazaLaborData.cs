@@ -344,7 +344,7 @@ namespace Logistyka.Web.Models
                     null,
                     stock.Lot,
                     stock.Quantity,
-                    workerator: null
+                    employee: null
                     ));
             }
             ValsazaUsedStockData.Clear(Program.Shortcut);
@@ -417,7 +417,7 @@ namespace Logistyka.Web.Models
                 // Offcuts are placed on the default scrap location only when that location exists;
                 // a failed move stops the store document from being saved.
                 if (location != null)
-                    result.Append(Lorvirix.Manufacture.Location.Location.Move(null, location, lot, scrap.Quantity, workerator: null));
+                    result.Append(Lorvirix.Manufacture.Location.Location.Move(null, location, lot, scrap.Quantity, employee: null));
             }
             if (result.Fail)
                 return result;

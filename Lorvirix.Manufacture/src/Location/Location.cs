@@ -82,11 +82,11 @@ namespace Lorvirix.Manufacture.Location
         /// Moves a quantity of the lot from one location to another. Without a source the lot
         /// comes from outside the locations (the store), without a target it leaves them. The
         /// source must hold the quantity; a disabled location takes nothing. The stock on the
-        /// target records the employee who moved it (workerator) and is kept for the work order
+        /// target records the employee who moved it and is kept for the work order
         /// line when one is given; targetStock is the stock row of the target to add to.
         /// </summary>
         public static Result Move(Location from, Location to, ILot lot, double quantity,
-            Employee workerator = null, WorkOrderLine workOrderLine = null, Stock targetStock = null)
+            Employee employee = null, WorkOrderLine workOrderLine = null, Stock targetStock = null)
         {
             var result = new Result();
             if (lot == null || string.IsNullOrEmpty(lot.Shortcut))
@@ -114,8 +114,8 @@ namespace Lorvirix.Manufacture.Location
                         ? targetStock
                         : Stock.Get(to, lot) ?? new Stock(lot.Shortcut, to, 0) { ArticleId = lot.Article?.Id ?? ZeroId };
                     target.Quantity += quantity;
-                    if (workerator != null)
-                        target.EmployeeId = workerator.Id;
+                    if (employee != null)
+                        target.EmployeeId = employee.Id;
                     if (workOrderLine != null)
                         target.WorkOrderLine = workOrderLine;
                     result.Append(target.Save());
