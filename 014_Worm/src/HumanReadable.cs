@@ -24,10 +24,9 @@ namespace Worm
             // remainder is 0.249999 and the result is 1.5 again. A quantizer of 0 makes the
             // remainder NaN.
             double value2 = value + quantizer - 0.000001d;
-            double pino = value2 % quantizer;
-            double chi = value2 - pino;
+            double remainder = value2 % quantizer;
 
-            return chi;
+            return value2 - remainder;
         }
         public static double Days(this double hours, TimeParams param) => hours / param.HoursPerDay;
 

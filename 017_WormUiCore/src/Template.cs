@@ -73,7 +73,7 @@ namespace Worm.Ui.Core
 
         public IEnumerable<FieldDef> NonRevisableFields
         {
-            get { yield return DbObject<Template>.Adapter.GetFieldDef(mpb => mpb.ModifiedDate); }
+            get { yield return DbObject<Template>.Adapter.GetFieldDef(t => t.ModifiedDate); }
         }
     }
 }

@@ -255,22 +255,22 @@ namespace Logistyka.Web.Controllers
                                         bool reprint = false, int perPage = 20, string returnUrl = null)
         {
             var issue = DbObject.Get<WorkOrderIssue>(workOrderIssueId);
-            var jrxml = string.Empty;
+            var reportName = string.Empty;
             // The label template is chosen by the work order type symbol. Any type other than ZPZ
             // or ZPN gets the GS1 label.
             switch (issue.WorkOrder.WorkOrderType.Symbol)
             {
                 case "ZPZ":
-                    jrxml = "EtykietaMesZestaw";
+                    reportName = "EtykietaMesZestaw";
                     break;
                 case "ZPN":
-                    jrxml = "EtykietaMesNastaw";
+                    reportName = "EtykietaMesNastaw";
                     break;
                 default:
-                    jrxml = "EtykietaMesGS1";
+                    reportName = "EtykietaMesGS1";
                     break;
             }
-            var result = ReportHelper.QuickPrint(issue, jrxml, DeviceConfig.Current.Printer1, new[] { new[] { "prLabelQty", labelQty.ToString() } });
+            var result = ReportHelper.QuickPrint(issue, reportName, DeviceConfig.Current.Printer1, new[] { new[] { "prLabelQty", labelQty.ToString() } });
             if (result.Fail)
             {
                 ModelState.AddModelError("error", result.ToString());

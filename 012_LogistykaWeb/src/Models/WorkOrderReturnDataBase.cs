@@ -64,7 +64,7 @@ namespace Logistyka.Web.Models
                         Stocks = lotGroup.Select(sl => new ArticleLotData(sl, Mode)).ToList(),
                         Mode = Mode
                     })
-                   .OrderBy(asd => asd.Article.Shortcut).ToList();
+                   .OrderBy(stock => stock.Article.Shortcut).ToList();
 
                 return _lines;
             }
