@@ -56,7 +56,7 @@ namespace Logistyka.Web.Models
                 var issues = GetIssues(labor).ToArray();
 
                 if (result.Succeed) {
-                    var hmDocuments = BaseLaborData.CreateIssueOutDocument(
+                    BaseLaborData.CreateIssueOutDocument(
                         issues, 
                         Settings.PrirorenIssueDocumentDef,
                         Settings.PrirorenIssueRelationDocumentDef,

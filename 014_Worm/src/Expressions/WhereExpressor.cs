@@ -342,7 +342,6 @@ namespace Worm.Expressions
 
                     if (memberExpr.Expression is ParameterExpression)
                         return CreateJoin(expr, memberExpr);
-                    var memExprMemb = memberExpr.Member;
                     value1 = TypeHelper.GetMemberValue
                         (Expression.Lambda(memberExpr).Compile().DynamicInvoke(),
                             member);

@@ -77,10 +77,9 @@ namespace Worm.Queryable
             var args = m.Arguments;
             bool value;
             LambdaExpression lambda;
-            string method;
             if (m.Method.DeclaringType == typeof(System.Linq.Queryable) || m.Method.DeclaringType == typeof(Enumerable))
             {
-                switch (method = m.Method.Name)
+                switch (m.Method.Name)
                 {
                     case "AsEnumerable":
                         return Visit(args[0]);
@@ -272,7 +271,7 @@ namespace Worm.Queryable
             }
             else if (m.Method.DeclaringType == typeof(string))
             {
-                switch (method = m.Method.Name)
+                switch (m.Method.Name)
                 {
                     case "Contains":
                         Visit(m.Object);
