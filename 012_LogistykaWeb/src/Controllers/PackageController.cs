@@ -28,7 +28,7 @@ public class PackageController : SessionController
         {
             packageLaborData.Employee = DbObject<Employee>.Get(employeeId);
             packageLaborData.Date = date.Value;
-            packageLaborData.CurrentStep = 2;
+            packageLaborData.CurrentStep = PackageLaborData.PackageStepNo;
         }
         else
         {
@@ -59,16 +59,16 @@ public class PackageController : SessionController
                 case "Zapisz":
                     return this.SaveActionResult(date, packageLaborData);
                 case "Ustaw":
-                    if (currentStep == 14)
+                    if (currentStep == PackageData.DateStepNo)
                     {
-                        packageLaborData.CurrentStep = 1;
+                        packageLaborData.CurrentStep = PackageLaborData.EmployeeStepNo;
                     }
 
                     break;
                 default:
                     packageLaborData.MoveNext();
 
-                    if (packageLaborData.IsValid && packageLaborData.CurrentStep == 5)
+                    if (packageLaborData.IsValid && packageLaborData.CurrentStep == PackageLaborData.LastStepNo)
                     {
                         return this.SaveActionResult(date, packageLaborData);
                     }
@@ -80,7 +80,7 @@ public class PackageController : SessionController
         {
             packageLaborData.MoveNext();
 
-            if (packageLaborData.IsValid && packageLaborData.CurrentStep == 5)
+            if (packageLaborData.IsValid && packageLaborData.CurrentStep == PackageLaborData.LastStepNo)
             {
                 return this.SaveActionResult(date, packageLaborData);
             }
@@ -148,16 +148,16 @@ public class PackageController : SessionController
                 case "Ustaw":
                     switch (currentStep)
                     {
-                        case 14:
-                            packageReadData.CurrentStep = 1;
+                        case PackageData.DateStepNo:
+                            packageReadData.CurrentStep = PackageReadData.PackageStepNo;
                             break;
-                        case 15:
+                        case PackageReadData.QtyStepNo:
                             if (quantity.HasValue)
                             {
                                 packageReadData.SetQty(quantity.Value);
                             }
 
-                            packageReadData.CurrentStep = packageReadData.RegisterWeight ? 2 : 3;
+                            packageReadData.CurrentStep = packageReadData.RegisterWeight ? PackageReadData.WeightStepNo : PackageReadData.LastStepNo;
                             break;
                     }
 
@@ -191,12 +191,12 @@ public class PackageController : SessionController
         {
             case "Read":
             {
-                var packageReadData = new PackageReadData(14, packageId, "", null, null);
+                var packageReadData = new PackageReadData(PackageData.DateStepNo, packageId, "", null, null);
                 return this.View(view, packageReadData);
             }
             default:
             {
-                var packageLaborData = new PackageLaborData(14, packageId, routingLineId, null, "", null, null, null);
+                var packageLaborData = new PackageLaborData(PackageData.DateStepNo, packageId, routingLineId, null, "", null, null, null);
                 return this.View(view, packageLaborData);
             }
         }
@@ -204,14 +204,14 @@ public class PackageController : SessionController
 
     public ActionResult SetQty(int packageId, decimal weight, DateTime? date)
     {
-        return this.View("Read", new PackageReadData(15, packageId, "", weight, date));
+        return this.View("Read", new PackageReadData(PackageReadData.QtyStepNo, packageId, "", weight, date));
     }
 
     public ActionResult ChooseEmployee(int employeeId, DateTime date, bool manual = false)
     {
         if (manual)
         {
-            dynamic data = new PackageLaborData() {CurrentStep = 1, Date = date};
+            dynamic data = new PackageLaborData() {CurrentStep = PackageLaborData.EmployeeStepNo, Date = date};
             return this.View("Labor", data);
         }
         else if (employeeId == 0)
@@ -222,7 +222,7 @@ public class PackageController : SessionController
         else
         {
             CookieHelper.SetValue(string.Format("{0}.CurrentEmployeeId", PackageData.CookiePrefix), employeeId.ToString());
-            return this.View("Labor", new PackageLaborData(2, 0, 0, employeeId, "", date, null, null));
+            return this.View("Labor", new PackageLaborData(PackageLaborData.PackageStepNo, 0, 0, employeeId, "", date, null, null));
         }
     }
 
