@@ -105,9 +105,9 @@ namespace Logistyka.Web.Controllers
 					AddError(result.ToString());
 					break;
 				case "OK":
-					if (model.CurrentStep == 2)
+					if (model.CurrentStep == ValsazaLaborData.PiecesStepNo)
 						model.FillLines();
-					if (model.CurrentStep == 3)
+					if (model.CurrentStep == ValsazaLaborData.PiecesEditStepNo)
 					{
 						model.SetLaborQty();
 						model.WarningMsg = null;
@@ -120,7 +120,7 @@ namespace Logistyka.Web.Controllers
 
 			if (!model.IsValid)
 				AddError(model.StepError);
-			else if((model.CurrentStep == 2) && (model.CurrentLineId.HasValue))
+			else if((model.CurrentStep == ValsazaLaborData.PiecesStepNo) && (model.CurrentLineId.HasValue))
 				ViewBag.ScrollTo = model.CurrentLineId;
 
 			if (Request.IsAjaxRequest())
@@ -148,7 +148,7 @@ namespace Logistyka.Web.Controllers
 				return View(ProgramData.Load());
 			}
 
-			return CuttingValsaza(new ValsazaLaborData(employeeIds.ToInts()) { ProgramShortcut = programShortcut, CurrentStep = 1 });
+			return CuttingValsaza(new ValsazaLaborData(employeeIds.ToInts()) { ProgramShortcut = programShortcut, CurrentStep = ValsazaLaborData.ProgramStepNo });
 		}
 
 		public ActionResult ChooseLine(int? wolId = default, string employeeIds = null)
@@ -156,12 +156,12 @@ namespace Logistyka.Web.Controllers
 			if (string.IsNullOrEmpty(employeeIds))
 				employeeIds = User.BusEmployeeId().ToString();
 
-			return View("CuttingValsaza", new ValsazaLaborData(employeeIds?.ToInts()) { CurrentStep = 3, CurrentLineId = wolId, IsLineEdit = true });
+			return View("CuttingValsaza", new ValsazaLaborData(employeeIds?.ToInts()) { CurrentStep = ValsazaLaborData.PiecesEditStepNo, CurrentLineId = wolId, IsLineEdit = true });
 		}
 
 		public ActionResult UsableScraps(string submit, string employeeIds)
 		{
-			var model = new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = 4 };
+			var model = new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = ValsazaLaborData.UsableScrapStepNo };
 			if (submit == "Lista")
 				return View("CuttingValsaza", model);
 
@@ -175,24 +175,24 @@ namespace Logistyka.Web.Controllers
 			if (!string.IsNullOrEmpty(usableScrap.IsValid))
 			{
 				AddError(usableScrap.IsValid);
-				return View(new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = 4 });
+				return View(new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = ValsazaLaborData.UsableScrapStepNo });
 			}
 
 			if (ModelState.IsValid)
 				usableScrap.Save();
 
-			return View(new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = 4 });
+			return View(new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = ValsazaLaborData.UsableScrapStepNo });
 		}
 
 		public ActionResult RemoveUsableScrap(int id, string employeeIds)
 		{
 			UsableScrapData.Delete(id);
-			return View(nameof(UsableScraps), new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = 4 });
+			return View(nameof(UsableScraps), new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = ValsazaLaborData.UsableScrapStepNo });
 		}
 
 		public ActionResult FillAll(string id)
 		{
-			var model = new ValsazaLaborData(id.ToInts()) { CurrentStep = 2, WarningMsg = "Dla wszytkich pozycji ilość dobrych zostanie ustawiona na ilość do wykonania. " };
+			var model = new ValsazaLaborData(id.ToInts()) { CurrentStep = ValsazaLaborData.PiecesStepNo, WarningMsg = "Dla wszytkich pozycji ilość dobrych zostanie ustawiona na ilość do wykonania. " };
 			return View("CuttingValsaza", model);
 		}
 
@@ -201,7 +201,7 @@ namespace Logistyka.Web.Controllers
 			TempData["EmployeeIds"] = employeeIds;
 			var model = new UsedStockData(program);
 			if (submit == "Produkty")
-				return View("CuttingValsaza", new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = 2 });
+				return View("CuttingValsaza", new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = ValsazaLaborData.PiecesStepNo });
 
 			return View("ChooseSheet", model);
 		}
@@ -231,7 +231,7 @@ namespace Logistyka.Web.Controllers
 			switch (submit) 
 			{
 				case "Anuluj":
-					if (currentStep == 4)
+					if (currentStep == UsedStockData.LastStepNo)
 						model.MovePrev();
 					break;
 				case "Wstecz":
@@ -257,7 +257,7 @@ namespace Logistyka.Web.Controllers
 
 		public ActionResult SetSheetQty(string employeeIds)
 		{
-			return View("CuttingValsaza", new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = 6 });
+			return View("CuttingValsaza", new ValsazaLaborData(employeeIds.ToInts()) { CurrentStep = ValsazaLaborData.SheetQtyStepNo });
 		}
 
 		public ActionResult PrintLotLabel() => View(new LotLabelData());
@@ -298,7 +298,7 @@ namespace Logistyka.Web.Controllers
 
 		public ActionResult ChooseUsableScraps(int locationId, string program, int? stockId = default)
 		{
-			var model = new ChooseUsableData(stockId == null ? 1 : 2, locationId, program, stockId);
+			var model = new ChooseUsableData(stockId == null ? ChooseUsableData.ChooseStepNo : ChooseUsableData.EditStepNo, locationId, program, stockId);
 			if(stockId != null)
             {
 				var result = new Result();
@@ -307,7 +307,7 @@ namespace Logistyka.Web.Controllers
                 {
 					model.IsValid = false;
 					AddError(result.ToString());
-					model.CurrentStep = 1;
+					model.CurrentStep = ChooseUsableData.ChooseStepNo;
 				}
 				ViewBag.ScrollTo = stockId;
 			}
@@ -329,11 +329,11 @@ namespace Logistyka.Web.Controllers
 					if(model.IsValid)
                     {
 						model.Save();
-						model.CurrentStep = 1;// powrót do głównego okna
+						model.CurrentStep = ChooseUsableData.ChooseStepNo;// powrót do głównego okna
 					}
 					break;
 				case "Powrót":
-					return View("ChooseSheet", new UsedStockData(2, program, null, locationId));
+					return View("ChooseSheet", new UsedStockData(UsedStockData.LotStepNo, program, null, locationId));
 				default:
 					model.MoveNext();
 					break;
