@@ -27,7 +27,7 @@ namespace Logistyka.Web.Controllers {
         break;
       default:
         model.MoveNext();
-        if (model.IsValid && model.CurrentStep == 3) {
+        if (model.IsValid && model.CurrentStep == CuttingData.LotStepNo) {
           TempData["CuttingData"] = model;
           return RedirectToAction("Lots", new {model = model, choosed = false});
         }

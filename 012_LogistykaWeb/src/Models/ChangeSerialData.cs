@@ -27,7 +27,7 @@ namespace Logistyka.Web.Models
             var result = new Result();
             switch (CurrentStep)
             {
-                case 1:
+                case MacStepNo:
                     if (string.IsNullOrEmpty(Mac))
                     {
                         return result.AddError("Nie odczytano numeru MAC");
@@ -51,7 +51,7 @@ namespace Logistyka.Web.Models
                     }
                     break;
 
-                case 2:
+                case ImcStepNo:
                     // Steps 2 and 3 are mandatory; later steps may stay empty.
                     if (string.IsNullOrWhiteSpace(Numbers[ImcStepNo]))
                     {
@@ -59,7 +59,7 @@ namespace Logistyka.Web.Models
                     }
 
                     break;
-                case 3:
+                case BaseStepNo:
                     if (string.IsNullOrWhiteSpace(Numbers[BaseStepNo]))
                     {
                         result.AddError("BASE jest obowiązkowy");

@@ -119,10 +119,10 @@ namespace Logistyka.Web.Models
             var result = new Result();
             switch (CurrentStep)
             {
-                case 1:
+                case ChooseStepNo:
                     ValidStock(result);
                     break;
-                case 2:
+                case EditStepNo:
                     // A lifted comparison with a null stock or a null quantity is false, so no
                     // error is added in that case.
                     if (CurrentStock?.Quantity < _takenQty) //Ilość wprowadzona na liście

@@ -32,7 +32,7 @@ namespace Logistyka.Web.Models
 
             switch (CurrentStep)
             {
-                case 1:
+                case MacStepNo:
                     var mac = Numbers[MacStepNo];
                     if (string.IsNullOrEmpty(mac))
                     {
@@ -47,14 +47,14 @@ namespace Logistyka.Web.Models
                     }
 
                     break;
-                case 2:
+                case ImcStepNo:
                     if (string.IsNullOrWhiteSpace(Numbers[ImcStepNo]))
                     {
                         result.AddError("IMC PASS jest obowiązkowy");
                     }
 
                     break;
-                case 3:
+                case BaseStepNo:
                     if (string.IsNullOrWhiteSpace(Numbers[BaseStepNo]))
                     {
                         result.AddError("BASE jest obowiązkowy");

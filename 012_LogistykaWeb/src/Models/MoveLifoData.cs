@@ -79,7 +79,7 @@ namespace Logistyka.Web.Models
                     if (Source == null || Source.IsNew)
                         result.AddError("Błędny kod lokzlizacji źródłowej " + ScanedCode);
                     break;
-                case 3: //Ilość
+                case QtyStepNo: //Ilość
                     // With the newest first, the last entry is the chosen stock, whose quantity
                     // caps the amount.
                     var last = StocksToMove.LastOrDefault();
@@ -88,12 +88,12 @@ namespace Logistyka.Web.Models
                     if (last != null && result.Succeed && Quantity > last.Quantity)
                         result.AddError("Ilość nie może być większa niż ilość w lokalizacji");
                     break;
-                case 4: //Docelowa
+                case TargetStepNo: //Docelowa
                     if (Target == null || Target.IsNew)
                         result.AddError("Błędny kod lokzlizacji docelowej " + ScanedCode);
 
                     break;
-                case 5:
+                case LastStepNo:
                     break;
             }
 

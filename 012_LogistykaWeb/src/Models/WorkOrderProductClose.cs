@@ -22,7 +22,7 @@ namespace Logistyka.Web.Models
             {
                 switch (CurrentStep)
                 {
-                    case 2:
+                    case LastStepNo:
                         return "Wybierz pozycję lub Zapisz";
 
                 }
@@ -38,7 +38,7 @@ namespace Logistyka.Web.Models
                 // Leaving the edit step stores the entered quantities and goes back to the line
                 // list, step 2, without running the base step logic.
                 SetIssueQuantity(this.RealIssueQty, this.RealScrapIssueQty);
-                CurrentStep = 2;
+                CurrentStep = LastStepNo;
                 return;
             }
             base.MoveNext();

@@ -29,11 +29,11 @@ namespace Logistyka.Web.Models
             {
                 switch (CurrentStep)
                 {
-                    case 2:
+                    case LotStepNo:
                         return "Wybierz partię do wydruku";
-                    case 3:
+                    case LabelQtyStepNo:
                         return "Wprowadź ilość etykiet";
-                    case 4:
+                    case LastStepNo:
                         return "Wydrukuj etykietę";
                 }
                 return base.StepInfo;
@@ -53,7 +53,7 @@ namespace Logistyka.Web.Models
         {
             var result = new Result();
             // The package check runs only on the first step and only after the base checks pass.
-            if (CurrentStep == 1)
+            if (CurrentStep == WorkOrderStepNo)
             {
                 result.Append(base.Valid());
                 if (result.Succeed && !Packages.Any())
@@ -72,14 +72,14 @@ namespace Logistyka.Web.Models
             IsValid = Valid().Succeed;
             // With exactly one package the choice step is skipped: the package is preselected and
             // the step advances twice, from 1 to 3.
-            if (IsValid && Packages.Count == 1 && CurrentStep == 1)
+            if (IsValid && Packages.Count == 1 && CurrentStep == WorkOrderStepNo)
             {
                 CurrentPackageId = Packages.First().Id;
                 CurrentStep++;
             }
 
             // Step 4 is the last step; a failed validation keeps the current step.
-            if (CurrentStep != 4 && IsValid) CurrentStep++;
+            if (CurrentStep != LastStepNo && IsValid) CurrentStep++;
         }
 
         public Result SetLabelQty()

@@ -135,7 +135,7 @@ namespace Logistyka.Web.Models.Campaign
 
       switch (CurrentStep)
       {
-        case 1:
+        case PaintLotStepNo:
           if (PaintLot == null || PaintLot.IsNew)
           {
             result.AddError("Błędny nr partii " + _scanedCode);
@@ -146,7 +146,7 @@ namespace Logistyka.Web.Models.Campaign
             result.AddError("Partia " + PaintLot.Shortcut + " zawiera " + PaintLot.Article.Shortcut + " w kampanii występuje " + Paint.Shortcut + "  ");
           break;
 
-        case 2:
+        case PaintQtyStepNo:
           // Quantity already filled but not yet issued is subtracted from the lot's availability.
           if (PaintQty > PaintLot.Available - PaintFill.GetNotIssuedQty(PaintLot))
             result.AddError(string.Format("Podana ilość {0} przekracza ilość dostępna w partii {1}",
@@ -159,7 +159,7 @@ namespace Logistyka.Web.Models.Campaign
           }
           break;
 
-        case 3:
+        case ActivQtyStepNo:
           if (Activator != null)
           {
             CheckActivatorQty();
@@ -170,7 +170,7 @@ namespace Logistyka.Web.Models.Campaign
             CurrentStep++;
           break;
 
-        case 4:
+        case ActivEanStepNo:
           Article activ = GetByEan(ActivatorEan);
           if (activ == null)
           {
@@ -186,14 +186,14 @@ namespace Logistyka.Web.Models.Campaign
           if (result.Succeed) CheckActivatorQty();
           break;
 
-        case 5:
+        case ThinnerQtyStepNo:
           // Skips the thinner EAN scan when the campaign already has a thinner or no thinner is
           // used.
           if (Thinner != null || Math.Abs(ThinnerQty) < double.Epsilon)
             CurrentStep++;
           break;
 
-        case 6:
+        case ThinnerEanStepNo:
           Article thinner = GetByEan(ThinnerEan);
           if (thinner == null)
           {

@@ -55,9 +55,9 @@ namespace Logistyka.Web.Models.Campaign
             {
                 switch (CurrentStep)
                 {
-                    case 1:
+                    case PaintScrapQtyStepNo:
                         return "Wprowadź ilość " + (EndCampain ? "zlanej farby" : "pozostałej farby");
-                    case 2:
+                    case LastStepNo:
                         return "Zatwierdź";
                     default:
                         return "";

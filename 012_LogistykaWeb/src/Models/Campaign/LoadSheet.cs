@@ -136,11 +136,11 @@ namespace Logistyka.Web.Models.Campaign
         public override string StepInfo {
             get {
                 switch (CurrentStep) {
-                    case 1:
+                    case LotStepNo:
                         return "Zeskanuj kod partii";
-                    case 2:
+                    case QtyStepNo:
                         return "Wprowadź ilość tafli";
-                    case 5:
+                    case LastStepNo:
                         return "Zatwierdź zgodne";
                     case ScrapStepNo:
                         return "Zatwierdź złom";
@@ -194,7 +194,7 @@ namespace Logistyka.Web.Models.Campaign
             var result = new Result();
             switch (CurrentStep)
             {
-                case 1:
+                case LotStepNo:
                     if (Lot == null || Lot.IsNew)
                     {
                         // A lot that does not resolve to a stored record is reported as a bad
@@ -222,7 +222,7 @@ namespace Logistyka.Web.Models.Campaign
                     }
 
                     break;
-                case 2:
+                case QtyStepNo:
                     // Zero and negative counts are both rejected, and both errors can appear
                     // together.
                     if (Quantity <= 0)
