@@ -68,7 +68,7 @@ namespace Hydra.Forte
 
 		public bool IsCleared
 		{
-			get { return Cleared != (short) 0; }
+			get { return Cleared != 0; }
 			set { Cleared = value ? (short) 1 : (short) 0; }
 		}
 

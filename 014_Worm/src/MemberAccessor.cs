@@ -57,7 +57,7 @@ namespace Worm
             // Expression.Convert casts or unboxes the object argument to the property type. A
             // value of the wrong type throws InvalidCastException, and null for a value-type
             // property throws NullReferenceException.
-            var setter = Expression.Lambda<Action<TObj, object>>(Expression.Call((Expression)t, method, Expression.Convert(p, property.PropertyType)), t, p).Compile();
+            var setter = Expression.Lambda<Action<TObj, object>>(Expression.Call(t, method, Expression.Convert(p, property.PropertyType)), t, p).Compile();
             return setter;
         }
 
@@ -67,7 +67,7 @@ namespace Worm
                 return null;
             ParameterExpression t = Expression.Parameter(field.DeclaringType, "t");
             var p = Expression.Parameter(typeof(object), "p");
-            var setter = Expression.Lambda<Action<TObj, object>>(Expression.Assign(Expression.Field((Expression)t, field), Expression.Convert(p, field.FieldType)), t, p).Compile();
+            var setter = Expression.Lambda<Action<TObj, object>>(Expression.Assign(Expression.Field(t, field), Expression.Convert(p, field.FieldType)), t, p).Compile();
             return setter;
         }
 
@@ -79,7 +79,7 @@ namespace Worm
             ParameterExpression t = Expression.Parameter(type, "t");
             // Converting to object boxes results of value types.
             var getter = Expression
-                .Lambda<Func<TObj, object>>(Expression.Convert(Expression.Call((Expression)t, method), typeof(object)), t)
+                .Lambda<Func<TObj, object>>(Expression.Convert(Expression.Call(t, method), typeof(object)), t)
                 .Compile();
             return getter;
         }
@@ -88,7 +88,7 @@ namespace Worm
         {
             ParameterExpression t = Expression.Parameter(field.DeclaringType, "t");
             var getter = Expression
-                .Lambda<Func<TObj, object>>(Expression.Convert(Expression.Field((Expression)t, field), typeof(object)), t)
+                .Lambda<Func<TObj, object>>(Expression.Convert(Expression.Field(t, field), typeof(object)), t)
                 .Compile();
             return getter;
         }

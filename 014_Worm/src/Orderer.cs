@@ -13,7 +13,7 @@ namespace Worm
         {
             if (level > 99)
             {
-                return (int)(nr + 1);
+                return nr + 1;
             }
 
             int levelLineNr = 1;

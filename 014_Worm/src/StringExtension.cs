@@ -53,8 +53,8 @@ namespace Worm
         private static char GetHexValue(int i)
         {
             if (i >= 0xA)
-                return (char) (i - 0xA + (int) 'A');
-            return (char) (i + (int) '0');
+                return (char) (i - 0xA + 'A');
+            return (char) (i + '0');
         }
 
         public static string Ellipsis(this string text, int maxLength, string ellipsis = "…")

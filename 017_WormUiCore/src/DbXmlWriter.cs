@@ -71,7 +71,7 @@ namespace Worm.Ui.Core
                 {
                     var text = isDbNull 
                         ? fieldDef.IsNullable 
-                            ? (XCData)null
+                            ? null
                             : new XCData("")
                         : new XCData(Clear(value));
                     element.Add(new XElement(fieldDef.ClrName, text));

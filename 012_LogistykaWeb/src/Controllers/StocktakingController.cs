@@ -165,7 +165,7 @@ namespace Logistyka.Web.Controllers
                 {
                     Name = documentDef.Shortcut,
                     Series = documentSeriesDefShortcut,
-                    StoreId = (int) (storeId ?? Settings.DefaultLocationStore.Id),
+                    StoreId = storeId ?? Settings.DefaultLocationStore.Id,
                     DocumentKind = HMDocumentKind.Warehouse,
                     Date = Worm.Factory.DbNow
                 };

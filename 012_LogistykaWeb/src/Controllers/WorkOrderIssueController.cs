@@ -248,7 +248,7 @@ namespace Logistyka.Web.Controllers
         {
             // Only a non-empty local ReturnUrl is followed, which keeps redirects inside this
             // site. Anything else uses the standard action.
-            return string.IsNullOrEmpty(model.ReturnUrl) || !Url.IsLocalUrl(model.ReturnUrl) ? standardAction : (ActionResult)Redirect(model.ReturnUrl);
+            return string.IsNullOrEmpty(model.ReturnUrl) || !Url.IsLocalUrl(model.ReturnUrl) ? standardAction : Redirect(model.ReturnUrl);
         }
 
         public ActionResult PrintLabel(int? workOrderIssueId, int? labelQty, string documentType,
@@ -343,7 +343,7 @@ namespace Logistyka.Web.Controllers
                 .Top(perPage * 10)
                 .OrderByDesc(p => p.Id)
                 .Load()
-                .Where(p => (decimal)p.Features[printedFDef].GetValue<int>() >= p.Quantity)
+                .Where(p => p.Features[printedFDef].GetValue<int>() >= p.Quantity)
                 .Take(perPage)
                 .ToList();
         }
@@ -1285,7 +1285,7 @@ namespace Logistyka.Web.Controllers
             if (submitBtn == "Dalej")
             {
                 var action = Validate(form);
-                return action ?? (ActionResult)RedirectToAction("OrderDetails", new { workOrderId = model.WorkOrderId, documentType = model.DocumentType });
+                return action ?? RedirectToAction("OrderDetails", new { workOrderId = model.WorkOrderId, documentType = model.DocumentType });
             }
             return View("Register", form);
         }

@@ -169,7 +169,7 @@ namespace Logistyka.Web.Models
                     IsValid = Quantity > 0;
                     break;
                 case WeightStepNo:
-                    IsValid = Weight < (decimal)Settings.Instance.MaxPackageWeight;
+                    IsValid = Weight < Settings.Instance.MaxPackageWeight;
                     if (DefaultWorkCenter.Shortcut == Settings.Instance.PackageSubIssueWorkCenterShortcut)
                     {
                         var bom = Parent.BaseBom;

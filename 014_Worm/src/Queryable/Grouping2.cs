@@ -61,7 +61,7 @@ namespace Worm.Queryable
 			var memberExpression = (MemberExpression)groupInfo.Key.Body;
 			var type = memberExpression.Type;
 			var member = memberExpression.Member.Name;
-			var filter = Expression.Lambda(Expression.Equal(Expression.PropertyOrField((Expression)parameter, member), Expression.Convert(Expression.Constant(key), type)), parameter);
+			var filter = Expression.Lambda(Expression.Equal(Expression.PropertyOrField(parameter, member), Expression.Convert(Expression.Constant(key), type)), parameter);
 			return Expression.Call(whereMethod, groupInfo.Subquery, filter);
 		}
 

@@ -319,7 +319,7 @@ namespace Worm.Ui.Core.Reports
 			{
 				rp.Type = filter.FieldType;
 				var stringVal = string.Join(",", filter.Arguments);
-				rp.Value = filter.FieldType == typeof(string) ? (object) stringVal : stringVal.ChangeTypeOrDefault(filter.FieldType);
+				rp.Value = filter.FieldType == typeof(string) ? stringVal : stringVal.ChangeTypeOrDefault(filter.FieldType);
 			}
 
 			var rpTitle = xtraReport.Parameters.FirstOrDefault(p => p.Name == uiFilter.Binding + "_Title");

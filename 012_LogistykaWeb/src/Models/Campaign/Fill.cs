@@ -68,13 +68,13 @@ namespace Logistyka.Web.Models.Campaign
     /// W przypadku tych zleceń każde kolejne zlecenia muszą mieć artykuł.
     /// ale kolejna partia może mieć artykuł który jest podstawieniem.
     /// </remarks>
-    public IArticle PaintArticle => Paint != null ? (IArticle)Paint.Article : PaintLot?.Article;
+    public IArticle PaintArticle => Paint != null ? Paint.Article : PaintLot?.Article;
 
     /// <summary>
     /// Artykuł którym pracuje system.
     /// </summary>
-    public IArticle ActivatorArticle => Activator != null ? (IArticle)Activator.Article : GetByEan(ActivatorEan);
-    public IArticle ThinnerArticle => Thinner != null ? (IArticle)Thinner.Article : GetByEan(ThinnerEan);
+    public IArticle ActivatorArticle => Activator != null ? Activator.Article : GetByEan(ActivatorEan);
+    public IArticle ThinnerArticle => Thinner != null ? Thinner.Article : GetByEan(ThinnerEan);
 
     public Lorvirix.Manufacture.Business.Item Activator => Campaign.ActivatorItem;
 
