@@ -8,12 +8,12 @@ set -e
 cd "$(dirname "$0")/.."
 bash scripts/db.sh
 bash scripts/printer.sh
-for p in 012_LogistykaWeb/Logistyka.Web.csproj stubs/WebHost/WebHost.csproj stubs/OrderService/OrderService.csproj stubs/Scale/Scale.csproj; do
+for p in Logistyka.Web/Logistyka.Web.csproj stubs/WebHost/WebHost.csproj stubs/OrderService/OrderService.csproj stubs/Scale/Scale.csproj; do
   dotnet build "$p" -v q -nologo
 done
-cp stubs/WebHost/bin/Debug/net48/WebHost.exe 012_LogistykaWeb/bin/
-[ -f 012_LogistykaWeb/App_Data/orders.json ] || echo "[]" > 012_LogistykaWeb/App_Data/orders.json
-mono stubs/OrderService/bin/Debug/net48/OrderService.exe 5300 012_LogistykaWeb/App_Data/orders.json &
+cp stubs/WebHost/bin/Debug/net48/WebHost.exe Logistyka.Web/bin/
+[ -f Logistyka.Web/App_Data/orders.json ] || echo "[]" > Logistyka.Web/App_Data/orders.json
+mono stubs/OrderService/bin/Debug/net48/OrderService.exe 5300 Logistyka.Web/App_Data/orders.json &
 tail -f /dev/null | mono stubs/Scale/bin/Debug/net48/Scale.exe 0 &
-cd 012_LogistykaWeb
+cd Logistyka.Web
 MONO_IOMAP=all exec mono bin/WebHost.exe "${PORT:-8080}" .

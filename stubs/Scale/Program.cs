@@ -1,5 +1,5 @@
 // Stand-in for the weighing scale (an Axis scale on the network) that
-// 012_LogistykaWeb/src/Extensions/AxisTcpClient.cs talks to; the device can't be had here.
+// Logistyka.Web/src/Extensions/AxisTcpClient.cs talks to; the device can't be had here.
 // It listens on TCP at 127.0.0.1:<port> (the web app always dials port 1001 at
 // DeviceConfig.LibraAddress) and answers, one command per connection, as the device does:
 // "SJ" (test) -> "MJ", "SI" (read) -> a 16-byte frame: sign, weight (8 chars, decimal comma),

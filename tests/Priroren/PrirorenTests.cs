@@ -16,7 +16,7 @@ using Stock = Lorvirix.Manufacture.Location.Stock;
 namespace Tests.Priroren
 {
     /// <summary>
-    /// The paint line's campaign (013) on the ERP's database beside the manufacturing domain: a
+    /// The paint line's campaign on the ERP's database beside the manufacturing domain: a
     /// machine, a work order line of FARBA planned on it, and lots of FARBA.
     /// </summary>
     [Collection("Worm")]

@@ -117,7 +117,7 @@ namespace Tests.Web
         /// </summary>
         public static string[] Labels(string[] before, int count = 0)
         {
-            var folder = Path.Combine(WebApp.Root, "012_LogistykaWeb", "App_Data", "Print");
+            var folder = Path.Combine(WebApp.Root, "Logistyka.Web", "App_Data", "Print");
             Func<string[]> labels = () => Directory.Exists(folder) ? Directory.GetFiles(folder, "*.pdf").Except(before).ToArray() : new string[0];
             for (var i = 0; i < 120 && (labels().Length < count || Run("lpstat", "-o Etykiety") != ""); i++)
                 System.Threading.Thread.Sleep(500);

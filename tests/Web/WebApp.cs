@@ -56,7 +56,7 @@ namespace Tests.Web
             Address = new Uri($"http://127.0.0.1:{port}/");
             if (Directory.Exists(Folder))
                 Directory.Delete(Folder, true);
-            var app = Path.Combine(Root, "012_LogistykaWeb");
+            var app = Path.Combine(Root, "Logistyka.Web");
             foreach (var dir in new[] { "bin", "Views", "App_Data" })
                 Copy(Path.Combine(app, dir), Path.Combine(Folder, dir));
             File.Copy(Path.Combine(app, "Global.asax"), Path.Combine(Folder, "Global.asax"));
