@@ -22,7 +22,7 @@ namespace Logistyka.Web.Models
         private const string ThinnerFeatValue = "Płyn_płuczący";
         public const string RateFeatName = "Wskaźnik";
 
-        private Result issueResult;
+        private Result _issueResult;
 
         public DigitalPrint(int salesOrderId) : base(salesOrderId)
         {
@@ -52,7 +52,7 @@ namespace Logistyka.Web.Models
             if (result.Succeed) {
                 // ToArray forces the lazy GetIssues sequence, so every BOM line and issue is saved
                 // before the documents are built.
-                issueResult = result;
+                _issueResult = result;
                 var issues = GetIssues(labor).ToArray();
 
                 if (result.Succeed) {
@@ -117,7 +117,7 @@ namespace Logistyka.Web.Models
             var wol = workOrderBom.AddLine(item, issueQty);
             var wo = WorkOrder.CreateIssue(wol, issueQty, 0, labor);
             
-            issueResult.Append(wo.Save());
+            _issueResult.Append(wo.Save());
             
             return new Tuple<WorkOrder, WorkOrderIssue, Store>(WorkOrderLine.WorkOrder, wo, DeviceConfig.Current.Store);
         }
