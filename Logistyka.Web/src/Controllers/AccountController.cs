@@ -117,14 +117,14 @@ namespace Logistyka.Web.Controllers {
       Lorvirix.Manufacture.Business.User user;
       if (Settings.USLoginWithPin && userId.HasValue && userHash == "") {
         user = Lorvirix.Manufacture.Business.User.Get(userId);
-        if (String.IsNullOrEmpty(user.Pin)) {
+        if (user != null && String.IsNullOrEmpty(user.Pin)) {
           AddError("Użytkownik nie ma kodu PIN, zaloguj się używająć kodu kreskowego.");
         }
-        else if (!userPin.HasValue) {
+        else if (user != null && !userPin.HasValue) {
           ViewBag.Id = userId;
           AddError("Podaj kod pin z prefiksem " + Settings.Instance.PinPrefix);
         }
-        else if (!user.IsPinMatch(userPin.ToString())) {
+        else if (user != null && !user.IsPinMatch(userPin.ToString())) {
           AddError("Zły kod pin, spróbuj ponownie.");
           ViewBag.Id = userId;
         }
@@ -133,11 +133,11 @@ namespace Logistyka.Web.Controllers {
         user = Lorvirix.Manufacture.Business.User.Get(userId);
       }
 
-      if (user != null) {
-        User.LogOn(user, null);
-      }
-      else {
+      if (user == null) {
         AddError($"Nie znaleziono użytkownika o Id={userId}");
+      }
+      else if (ModelState.IsValid) {
+        User.LogOn(user, null);
       }
       return user;
     }
