@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 using Worm.Authentication;
 using Worm.Ui.Core.Properties;
 
@@ -56,11 +57,16 @@ namespace Worm.Ui.Core
             T master = Get(DefaultMasterLoginName);
 			if (master == null)
 			{
-				master = new T() { LoginName = DefaultMasterLoginName, Password = DefaultMasterPassword };
+				// each install gets its own password, given once in the result's info
+				var passwordBytes = new byte[9];
+				using (var random = RandomNumberGenerator.Create())
+					random.GetBytes(passwordBytes);
+				var password = Convert.ToBase64String(passwordBytes);
+				master = new T() { LoginName = DefaultMasterLoginName, Password = password };
 				var saveResult = master.Save();
 				result += saveResult;
 				if (saveResult.Succeed)
-					result.AddInfo("Master user '" + master.LoginName + "' created");
+					result.AddInfo("Master user '" + master.LoginName + "' created with password '" + password + "'");
 			    result += master.AddRole(systemRole, 0);
                 return result.Succeed;
 			}

@@ -32,6 +32,8 @@ namespace Tests.UiCore
             Assert.False(Operator.GetOrCreateMasterUser(new Result()));
             var admin = Operator.Get(Operator.DefaultMasterLoginName);
             Assert.True(admin.IsInSystemRole);
+            Assert.False(admin.IsPasswordMatch("admin"));
+            Assert.True(admin.IsPasswordMatch(master.ToString().Split(new[] { "with password '" }, System.StringSplitOptions.None)[1].Split('\'')[0]));
             Assert.True(admin.Delete().Fail);
 
             var user = new Operator {LoginName = "nowak", Name = "Jan Nowak", Password = "Haslo123"};
