@@ -128,6 +128,13 @@ namespace Tests.WormModules
                 Assert.True(TerminalUser.LogOn("adam", "Start1", false).Fail);   // salted hash differs
                 CreateUser("olek", "Start1");
                 Assert.True(TerminalUser.LogOn("olek", "Start1", false).Succeed);
+
+                var renamed = TerminalUser.Get("olek");
+                renamed.LoginName = "aleksander";
+                Assert.True(renamed.Save().Fail);   // the hash is salted with the old login
+                renamed.Password = "Start2";
+                Assert.True(renamed.Save().Succeed);
+                Assert.True(TerminalUser.LogOn("aleksander", "Start2", false).Succeed);
             }
             finally
             {

@@ -305,6 +305,9 @@ namespace Worm.Authentication
 				result.AddError("LoginName", Strings.LoginNameConnotBeEmpty);
 			if (IsNew && Exists(LoginName))
 				result.AddError("LoginName", Strings.UserWithThisNameAlreadyExists);
+			// the stored hash is salted with the login it was set under
+			if (!IsNew && _newPassword == null && !UseSimpleHashing && !Where(u => u.Id == Id && u.LoginName == LoginName).Any())
+				result.AddError("Password", Strings.PasswordRequiredForNewLoginName);
 			if (result.Fail)
 				return;
 			if (AllowEmptyPassword)

@@ -41,6 +41,7 @@ namespace Worm.Resource
         public static string NameConnotBeEmpty => "Nazwa nie może być pusta.";
         public static string PasswordLenghtMustBeAtLeast => "Hasło musi mieć co najmniej {0} znaków.";
         public static string PasswordLenghtMustBeNoMoreThen => "Hasło może mieć najwyżej {0} znaków.";
+        public static string PasswordRequiredForNewLoginName => "Po zmianie loginu należy podać hasło.";
         public static string PasswordRequiredDigits => "Hasło musi zawierać cyfrę.";
         public static string PasswordRequiredLetters => "Hasło musi zawierać literę.";
         public static string PasswordRequiredMultiCaseLeters => "Hasło musi zawierać małe i wielkie litery.";
