@@ -84,6 +84,16 @@ public class SettingsController : SessionController
             Settings.LocationInMinusDocumentDef = DbObject<DocumentDef>.Get(limdd);
         }
 
+        if (lipdsd > 0)
+        {
+            Settings.LocationInPlusDocumentSeriesDef = DbObject<DocumentDef>.Get(lipdsd);
+        }
+
+        if (limdsd > 0)
+        {
+            Settings.LocationInMinusDocumentSeriesDef = DbObject<DocumentDef>.Get(limdsd);
+        }
+
         if (dlst > 0)
         {
             Settings.DefaultLocationStore = DbObject<Store>.Get(dlst);
