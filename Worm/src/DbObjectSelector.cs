@@ -422,13 +422,29 @@ namespace Worm
 		// Czy dany spełniający selektor obiekt istnieje
 		public bool Any()
 		{
-			return Top(1).Count() > 0;
+			return Copy().Top(1).Count() > 0;
 		}
 
 		// Czy istnieje obiekt spełniający dany predykat
 		public bool Any(Expression<Func<T, bool>> predicate)
 		{
-			return Where(predicate).Top(1).Count() > 0;
+			return Copy().Where(predicate).Top(1).Count() > 0;
+		}
+
+		// Kopia do sprawdzenia z limitem lub dodatkowym warunkiem; ten selektor zostaje bez zmian
+		private DbObjectSelector<T> Copy()
+		{
+			var copy = new DbObjectSelector<T>(Adapter)
+			{
+				Parameters = new DbParameters(Parameters),
+				Joins = Joins == null ? null : new Dictionary<string, string>(Joins),
+				IsEmpty = IsEmpty,
+				_predicate = _predicate,
+				_and = _and,
+				_lparen = _lparen
+			};
+			copy.WhereBuilder.Append(WhereBuilder);
+			return copy;
 		}
 
 		// Zwraca sumę wartości
