@@ -85,22 +85,53 @@ namespace Worm.Expressions
             if (ht.Head == null) 
                 return null;
 
+            return ParseTokens(ref ht, exprType, 0);
+        }
+
+        // Operators bind as in SQL (OR, AND, comparisons, + -, * /), those of one level from left to right
+        Expression ParseTokens(ref HeadAndTail ht, Type exprType, int minPrecedence)
+        {
             Expression leftExpr = GetExpression(ref ht, exprType);
 
-            if (ht.Head == null) 
-                return leftExpr;
-
-            string token = ht.Head.ToUpperInvariant();
-
-            // check for 2-word operator
-            if (token == "IS" && string.Equals("NOT", ht.PeekNext(), StringComparison.OrdinalIgnoreCase))
+            while (ht.Head != null && Precedence(ht.Head) >= minPrecedence)
             {
-                token = "IS NOT";       // probably "IS NULL" or "IS NOT NULL"
-                ht = ht.Decapitate();   // forget the "NOT" 
+                string token = ht.Head.ToUpperInvariant();
+
+                // check for 2-word operator
+                if (token == "IS" && string.Equals("NOT", ht.PeekNext(), StringComparison.OrdinalIgnoreCase))
+                {
+                    token = "IS NOT";       // probably "IS NULL" or "IS NOT NULL"
+                    ht = ht.Decapitate();   // forget the "NOT" 
+                }
+                ht = ht.Decapitate();
+
+                Expression rightExpr = ParseTokens(ref ht, leftExpr.Type, Precedence(token) + 1);
+                leftExpr = Operate(token, leftExpr, rightExpr);
             }
+            return leftExpr;
+        }
 
-            Expression rightExpr = ParseTokens(ht.Tail, leftExpr.Type);
+        static int Precedence(string token)
+        {
+            switch (token.ToUpperInvariant())
+            {
+                case "OR":
+                    return 1;
+                case "AND":
+                    return 2;
+                case "+":
+                case "-":
+                    return 4;
+                case "*":
+                case "/":
+                    return 5;
+                default:
+                    return 3;
+            }
+        }
 
+        static Expression Operate(string token, Expression leftExpr, Expression rightExpr)
+        {
             switch (token)
             {
                 // handle these operators
