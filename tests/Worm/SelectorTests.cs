@@ -50,6 +50,9 @@ namespace Tests.Worm
             Assert.Equal(6, DbObject<SalesOrder>.Where(o => o.Status == OrderStatus.Closed).Sum(o => o.Qty));
             Assert.True(DbObject<SalesOrder>.Where(o => o.Number == "ZO/4").Any());
             Assert.False(DbObject<SalesOrder>.Where(o => o.Number == "ZO/9").Any());
+            var open = DbObject<SalesOrder>.Where(o => o.Status == OrderStatus.Open);
+            Assert.True(open.Any() && open.Any(o => o.Qty == 1));
+            Assert.Equal(3, open.Load().Count);   // Any leaves the selector's condition and limit as they were
 
             var inQty = DbObject<SalesOrder>.WhereIn(o => o.Qty, new[] { 1, 3, 8 }).OrderBy(o => o.Qty).Load();
             Assert.Equal(new[] { "ZO/1", "ZO/3" }, inQty.Select(o => o.Number));
@@ -74,6 +77,10 @@ namespace Tests.Worm
 
             var byText = DbObject<SalesOrder>.Adapter.CreateSelector().Where("Qty >= 4 AND Number LIKE 'ZO/%'");
             Assert.Equal(2, byText.Count());
+            var parsed = ((DbObjectSelector<SalesOrder>)byText).CompiledPredicate;   // as SQL binds: AND after the comparisons, minus to the left
+            Assert.Equal(new[] { 4, 5 }, DbObject<SalesOrder>.All().Load().Where(parsed).Select(o => o.Qty).OrderBy(q => q));
+            var minus = ((DbObjectSelector<SalesOrder>)DbObject<SalesOrder>.Adapter.CreateSelector().Where("Qty - 2 - 1 = 2")).CompiledPredicate;
+            Assert.Equal(new[] { 5 }, DbObject<SalesOrder>.All().Load().Where(minus).Select(o => o.Qty));
             Assert.Equal(new[] { 4, 5 }, ((IDbObjectCommand<SalesOrder>)byText).Load().Select(o => o.Qty).OrderBy(q => q));
 
             Assert.Equal(2, DbObject<SalesOrder>.Where(o => o.Amount < 10m).Delete());
