@@ -20,7 +20,7 @@ namespace Worm.Ui.Core
 		/// Each match is either text between a quote and a closing quote followed by a comma or the
 		/// end, or an unquoted run between commas: "'a,b',c" gives "a,b" and "c".
 		/// </summary>
-		static readonly Regex parseRegex = new Regex(@"((?<=')[^']*(?='(,|$)+)|(?<=,|^)[^,']*(?=,|$))", RegexOptions.Compiled);
+		static readonly Regex parseRegex = new Regex(@"((?<=')([^']|'')*(?='(,|$)+)|(?<=,|^)[^,']*(?=,|$))", RegexOptions.Compiled);
 
 		protected FilterBase(string arguments, UiFilter uiFilter) {
 			var type = uiFilter.IsReport ? typeof(System.Data.DataTable) : uiFilter.Container.ObjectType;
@@ -123,15 +123,15 @@ namespace Worm.Ui.Core
 		public static string[] ParseArguments(string joinedArguments) {
 			if(joinedArguments == null)
 				joinedArguments = "";
-			return parseRegex.Matches(joinedArguments).Cast<Match>().Select(m => m.Value).Where(arg => !string.IsNullOrEmpty(arg)).ToArray();
+			return parseRegex.Matches(joinedArguments).Cast<Match>().Select(m => m.Value.Replace("''", "'")).Where(arg => !string.IsNullOrEmpty(arg)).ToArray();
 		}
 
 		public static string Join(params string[] arguments) {
 			if(arguments == null || !arguments.Any())
 				return "";
 			// The reverse of ParseArguments: Join("a,b","c") gives "'a,b','c'", which parses back
-			// to the same two values.
-			return string.Join(",", arguments.Select(arg => "'" + arg + "'"));
+			// to the same two values; an apostrophe in a value is doubled.
+			return string.Join(",", arguments.Select(arg => "'" + arg?.Replace("'", "''") + "'"));
 		}
 
 		public abstract string GetSqlExpression(DbProvider provider);

@@ -91,6 +91,7 @@ namespace Tests.UiCore
             Assert.Equal("<= 15", Create("Quantity", "LessOrEqual(15)").GetSqlExpression(provider).Trim());
             Assert.Equal("IN (5,25)", Create("Quantity", "In('5','25')").GetSqlExpression(provider).Replace(".0", "").Trim());
             Assert.Equal("NotLike(ST%)", Create("Shortcut", "NotLike(ST%)").Expression);
+            Assert.Equal(new[] {"O'Brien", "a,b"}, FilterBase.ParseArguments(FilterBase.Join("O'Brien", "a,b")));   // the stored form of the arguments
 
             // the enabled database filters select through the provider
             container.Filters.Clear();
