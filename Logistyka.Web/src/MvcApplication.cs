@@ -50,7 +50,9 @@ namespace Logistyka.Web
 			RegisterGlobalFilters(GlobalFilters.Filters);
 			RegisterRoutes(RouteTable.Routes);
 			RazorTemplateManager.Config();
-			Connect();
+			var result = Connect();
+			if (result.Fail)
+				Factory.OnTrace(result);
 		}
 
 		protected void Application_End()
