@@ -9,8 +9,8 @@ namespace Logistyka.Web.ViewModel
     {
         public static TValue Sum<T, TValue>(IEnumerable<T> source, Func<T, TValue> selector)
         {
-            // Aggregate throws on an empty sequence, and t1.GetType() throws when a value is null.
-            return source.Select(selector).Aggregate((t1, t2) => // (a, b) => a + b
+            // Null values are skipped, as Enumerable.Sum does; no value at all gives default(TValue).
+            return source.Select(selector).Where(v => v != null).DefaultIfEmpty().Aggregate((t1, t2) => // (a, b) => a + b
             {
                 // Builds and compiles an expression per pair so + resolves on the runtime types;
                 // mixed types such as int and decimal with no matching operator throw.
