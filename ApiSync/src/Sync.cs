@@ -141,8 +141,8 @@ namespace ApiSync
                 _http.GetAsync(
                     string.Format("{0}&oid={1}&fid={2}&pvs={3}",
                         Uri("GetUpdateOrder"),
-                        id, guid,
-                        propValues)).Result;
+                        System.Uri.EscapeDataString(id ?? ""), guid,
+                        System.Uri.EscapeDataString(propValues ?? ""))).Result;
 
             if (!response.IsSuccessStatusCode)
             {

@@ -77,12 +77,14 @@ namespace Tests.ApiSync
 
             var result = sync.UpdateOrder("3", guid, "FZ/7/2026");
             sync.UpdateOrderProperty(null, guid, "Features|Marker=Pilne");
+            sync.UpdateOrderProperty(null, guid, "Features|Uwagi=A&B #2");
 
             Assert.True(result.Ok && sync.IsOk, sync.Result);
             var order = _service.Orders.Single(o => (string)o["Id"] == "3");
             Assert.Equal("FZ/7/2026", (string)order["Symbol"]);
             Assert.Equal(guid, (string)order["Guid"]);
             Assert.Equal("Pilne", (string)order["Features"]["Marker"]);
+            Assert.Equal("A&B #2", (string)order["Features"]["Uwagi"]);
             Assert.False(sync.UpdateOrder("99", Guid.NewGuid().ToString(), "FZ/9/2026").Ok);   // no such order
         }
 
