@@ -142,7 +142,8 @@ namespace Hydra.Enova
 
     public DbSet<RolePermission> UserRolePermissions =>
       _userRolePermissions ??
-      (_userRolePermissions = DbObject<RolePermission>.Where(rp => rp.Id == this.Id)
+      (_userRolePermissions = new DbObjectSelector<RolePermission>(DbObject<RolePermission>.Adapter)
+        .Where(DbObject<RolePermission>.Adapter.GetFieldDefByClrName("UserId"), this.Id)
         .Load());
 
     public bool IsInSystemRole => false;
