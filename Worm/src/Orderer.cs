@@ -22,12 +22,12 @@ namespace Worm
             {
                 if (n.ParentId == parent?.Id)
                 {
-                    // Children are numbered before their parent: for a root A with a child B, B
-                    // gets LineNr 1 and A gets LineNr 2.
-                    nr = Renumber(items, n, nr, level + 1);
+                    // A parent is numbered before its children: for a root A with a child B, A
+                    // gets LineNr 1 and B gets LineNr 2.
                     n.Parent = parent;
                     n.LineNr = nr++;
                     n.LevelLineNr = levelLineNr++;
+                    nr = Renumber(items, n, nr, level + 1);
                 }
             }
             return nr;
