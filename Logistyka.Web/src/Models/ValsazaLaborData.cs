@@ -512,12 +512,12 @@ namespace Logistyka.Web.Models
                         sumReg += issueQty;
 
                         // May add the material to the BOM when it is not there yet.
-                        var bomLine = GetBomLine(line);
+                        var bomLine = GetBomLine(line, result);
                         IStore issueStore = storeOut ?? line.WorkOrderLine.SalesOrderLine.Document.Store;
 
-                        var issueMain = CreateWorkOrderIssue(issueStore, labor, bomLine, issueQty);
                         if (!result.Fail)
                         {
+                            var issueMain = CreateWorkOrderIssue(issueStore, labor, bomLine, issueQty);
                             AssignLot(issueMain, bomLine, issues, issueStore);
                             result.Append(issueMain.Save());
                             if (!result.Fail)
@@ -534,7 +534,7 @@ namespace Logistyka.Web.Models
             // issued equals the full sheet area.
             if (eqArea > decimal.Zero && Settings.Instance.ValsazaAutoRwPw)
             {
-                CreateUsableScrapIssues(largestPos, storeOut, eqArea, issues);
+                CreateUsableScrapIssues(largestPos, storeOut, eqArea, issues, result);
             }
 
             // Cutting orders get one combined store document; otherwise either issue and receipt
@@ -688,10 +688,12 @@ namespace Logistyka.Web.Models
             return relationDef;
         }
 
-        private void CreateUsableScrapIssues(CuttingLineData largestPos, Store stockStore, decimal usableScrapArea, List<Tuple<WorkOrder, WorkOrderIssue, Store>> issues)
+        private void CreateUsableScrapIssues(CuttingLineData largestPos, Store stockStore, decimal usableScrapArea, List<Tuple<WorkOrder, WorkOrderIssue, Store>> issues, Result result)
         {
             var wol = largestPos.WorkOrderLine;
-            var bomLine = GetBomLine(largestPos);
+            var bomLine = GetBomLine(largestPos, result);
+            if (bomLine == null)
+                return;
 
             var store = stockStore ?? wol.SalesOrderLine.Document.Store;
             var issue = new WorkOrderIssue()
@@ -763,14 +765,15 @@ namespace Logistyka.Web.Models
             return result;
         }
 
-        private BOMLine GetBomLine(CuttingLineData lineData)
+        private BOMLine GetBomLine(CuttingLineData lineData, Result addResult)
         {
             // Finds the BOM line for the current material; when missing, it is added with the
-            // sheet area as quantity and searched again, and may still be null if that add failed.
+            // sheet area as quantity and searched again, and is null if that add failed (its
+            // errors go to addResult).
             var result = lineData.WorkOrderLine.BOM.ItemLines.FirstOrDefault(il => il.Item.Article.Id == Material.Id);
             if (result != null)
                 return result;
-            AddItem(lineData.WorkOrderLine, Material.Shortcut, SheetArea, true);
+            addResult.Append(AddItem(lineData.WorkOrderLine, Material.Shortcut, SheetArea, true));
             //Zarejestrowanie nowego indeksu
             result = lineData.WorkOrderLine.BOM.ItemLines.FirstOrDefault(il => il.Item.Article.Id == Material.Id);
             return result;
