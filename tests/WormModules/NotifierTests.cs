@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using Worm;
 using Worm.Notification;
@@ -55,6 +56,7 @@ namespace Tests.WormModules
                 Factory.SessionId = second;
                 Assert.False(Notifier.IsRemotelyLocked(note));
                 Assert.True(Notifier.Lock(note));
+                Assert.True(Notifier.Lock(DbObject<Notification>.All().Load().First()));   // a type no registration names
             }
             finally
             {

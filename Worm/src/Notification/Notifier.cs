@@ -122,7 +122,7 @@ namespace Worm.Notification
         {
             if (args.IsRemote)
                 return;
-            if ((__adapterOps[adapter] & args.Operation) == 0)
+            if (!__adapterOps.TryGetValue(adapter, out var handled) || (handled & args.Operation) == 0)
                 return;
             var notif = new Notification(args.Operation, adapter.ObjectType, args.DbObjectId);
             if (NotificationInfo != null)
