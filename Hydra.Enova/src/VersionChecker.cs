@@ -115,7 +115,7 @@ namespace Hydra.Enova
 
         private static ObjectHandle CreateInstance(AppDomain domain, string className)
         {
-            return domain.CreateInstance("Soneta.Business", className, false, BindingFlags.Static | BindingFlags.NonPublic, null,
+            return domain.CreateInstance("Soneta.Business", className, false, BindingFlags.Instance | BindingFlags.NonPublic, null,
                 new object[0], CultureInfo.CurrentCulture, new object[0]);
         }
 
